@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using NLClientApp.Core.ViewModels;
+
+namespace NLClientApp.FilterEditor
+{
+    /// <summary>
+    /// Interaction logic for FilterFunctionEditor.xaml
+    /// </summary>
+    public partial class FilterFunctionEditor : Window
+    {
+        public FilterFunctionEditorVM ViewModel;
+
+        /// <summary>
+        /// The view model is built and set as DataContext before InitializeComponent, so bindings
+        /// in the XAML resolve against it from the first load.
+        /// </summary>
+        public FilterFunctionEditor(NLClientApp.Core.ViewModels.FilterVM flt, NLClientApp.Core.ViewModels.FilterFunctionVM selectedFn)
+        {
+            ViewModel = new FilterFunctionEditorVM(flt, selectedFn);
+            this.DataContext = ViewModel;
+
+            InitializeComponent();
+        }
+
+        private void BtnSave_Click(object sender, RoutedEventArgs e)
+        {
+            // Setting DialogResult to true tells the ShowDialog caller to keep the edits; Cancel
+            // closes with false.
+            this.DialogResult = true;
+            this.Close();
+        }
+    }
+}

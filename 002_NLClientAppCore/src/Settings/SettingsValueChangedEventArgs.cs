@@ -1,0 +1,8 @@
+using System;
+namespace NLClientApp.Core.Settings
+{
+    public class SettingsValueChangedEventArgs : EventArgs
+    {
+        public string ValueName { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+using NetLimiter;
+using NetLimiter.Service;
+using System.Xml.Serialization;
+using AppR = NLClientApp.Properties.Resources;
+
+namespace NLClientApp.Core.ViewModels
+{
+	/// <summary>
+	/// All is 0, so an unset field of this type reads as All.
+	/// </summary>
+	public enum ActivityVisibilityType { All, Online, Offline, Hidden}
+}
