@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using NLClientApp.Core.ViewModels;
-using NLClientApp.Core.Tools;
 using System.Windows.Controls;
 using NLClientApp.Core.Settings;
 

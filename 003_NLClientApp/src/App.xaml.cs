@@ -19,7 +19,6 @@ using NLClientApp.Modules.Blocker;
 using NLClientApp.Modules.CnnInfo;
 using NLClientApp.Modules.Quotas;
 using NLClientApp.Networks;
-using NLClientApp.PacketCap;
 using NLClientApp.Priorities;
 using NLClientApp.Rules;
 using NLClientApp.Stats;

@@ -5,7 +5,6 @@ using System.Linq;
 using NetLimiter;
 using NLClientApp.Core.Settings;
 using NLClientApp.Core.ViewModels;
-using NLClientApp.Core.Model;
 
 namespace NLClientApp.Activity
 {

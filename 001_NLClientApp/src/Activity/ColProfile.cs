@@ -6,8 +6,6 @@ using NetLimiter.Service;
 using NLClientApp;
 using System.Windows;
 using System.Windows.Controls;
-using NLClientApp.ViewModels;
-using NLClientApp.Themes;
 using System.Drawing.Design;
 using NLClientApp.Core;
 

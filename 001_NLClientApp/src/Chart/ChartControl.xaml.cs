@@ -10,7 +10,6 @@ using Veltabex.Wpf.Controls;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.Settings;
-using NLClientApp.Core.Trace;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Options;
 using NetLimiter.Service;

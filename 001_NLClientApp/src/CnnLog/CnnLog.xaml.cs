@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using LiveChartsCore.SkiaSharpView.Painting;
 using Locktime.Wpf.Controls;
 using NetLimiter.Service;
 using NLClientApp.Core;
@@ -20,7 +19,6 @@ using NLClientApp.Modules.CnnInfo;
 using NLClientApp.Stats.TimeSelector;
 using Whois.NET;
 
-using NLClientApp.Core.Controls;
 
 namespace NLClientApp.CnnLog
 {

@@ -7,7 +7,6 @@ using NLInfoTools;
 using Nager.Country;
 using System.IO;
 using NLClientApp.Core.MarkupExtensions;
-using NLClientApp.UI.Controls;
 
 namespace NLClientApp.Stats
 {

@@ -1,4 +1,3 @@
-using NLClientApp.Core.Services.Settings;
 using NLClientApp.Stats;
 using System;
 using System.Text;

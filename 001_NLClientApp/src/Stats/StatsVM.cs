@@ -1,7 +1,6 @@
 using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
-using NLClientApp.Core.Utilities;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Stats.TimeSelector;
 using NLClientApp.Stats.ZoneSelector;

@@ -2,9 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Core;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
-using NLClientApp.Core.ViewModels.Dialogs;
 using NLClientApp.Core.Settings;
 using System.Linq.Expressions;
 

@@ -1,5 +1,4 @@
 using NetLimiter.Service;
-using NLClientApp.Core.Helpers;
 using System;
 using System.Globalization;
 using System.Text;

@@ -1,4 +1,3 @@
-using NLClientApp.Core.Helpers;
 using NLClientApp.Core.ViewModels;
 using System;
 using System.Linq;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections.ObjectModel;
 using NetLimiter.Service;
 using NLClientApp.Core.MarkupExtensions;
-using NLClientApp.Core.Helpers;
 
 namespace NLClientApp.Core.ViewModels
 {

@@ -4,7 +4,6 @@ using CR = NLClientApp.Core.Properties.Resources;
 using NR = NetLimiter.Service.Properties.Resources;
 using NetLimiter.Service;
 using System.Windows;
-using NLClientApp.Core.AdvancedApps;
 
 namespace NLClientApp.Core.ViewModels
 {

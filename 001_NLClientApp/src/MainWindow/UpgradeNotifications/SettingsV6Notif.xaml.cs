@@ -6,7 +6,6 @@ namespace NLClientApp.MainWindow.UpgradeNotifications
 
     using NLClientApp.Core;
     using NLClientApp.Core.ViewModels;
-    using NLClientApp.Core.Locale;
     using CoreLib.Process;
     using Veltabex.Wpf.Controls;
 

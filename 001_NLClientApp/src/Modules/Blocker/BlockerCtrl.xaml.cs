@@ -1,12 +1,9 @@
 using Locktime.Wpf;
 using Locktime.Wpf.Controls;
-using Locktime.Wpf.Dialogs;
-using Locktime.Wpf.Html;
 using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.DataFilters;
 using NLClientApp.Core.ViewModels;
-using NLClientApp.Core.Views;
 using NLClientApp.Modules.AppSelector;
 using NLClientApp.Modules.InlineRuleEditor;
 using NLClientApp.Modules.RuleTable;

@@ -1,7 +1,6 @@
 using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.ViewModels;
-using NLClientApp.Core.ViewModels.FileSystem;
 using System;
 using System.Linq;
 

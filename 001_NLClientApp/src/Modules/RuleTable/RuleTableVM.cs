@@ -3,7 +3,6 @@ using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.ViewModels;
-using NLClientApp.Core.ViewModels.FileSystem;
 using System;
 using System.Collections.Generic;
 using System.Linq;

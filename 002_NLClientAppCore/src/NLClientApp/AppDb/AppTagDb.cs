@@ -1,5 +1,4 @@
 using LiteDB;
-using Locktime.Wpf.Converters;
 using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.Properties;
