@@ -1890,5 +1890,7704 @@ namespace NLClientApp.Core.Properties {
                 return ResourceManager.GetString("CnnLogChkBtnFilteredView", resourceCulture);
             }
         }
+        
+        public static string CnnLogCmdShowAppInfo {
+            get {
+                return ResourceManager.GetString("CnnLogCmdShowAppInfo", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogCmdShowFilter {
+            get {
+                return ResourceManager.GetString("CnnLogCmdShowFilter", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogCmdShowRule {
+            get {
+                return ResourceManager.GetString("CnnLogCmdShowRule", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogCnnDurationColon {
+            get {
+                return ResourceManager.GetString("CnnLogCnnDurationColon", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogExportWndTitle {
+            get {
+                return ResourceManager.GetString("CnnLogExportWndTitle", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogFilterCBItemLessOrEqualTo {
+            get {
+                return ResourceManager.GetString("CnnLogFilterCBItemLessOrEqualTo", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogFilterCBItemMoreThan {
+            get {
+                return ResourceManager.GetString("CnnLogFilterCBItemMoreThan", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogFilterColon {
+            get {
+                return ResourceManager.GetString("CnnLogFilterColon", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrAppName {
+            get {
+                return ResourceManager.GetString("CnnLogHdrAppName", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrAppNameTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrAppNameTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrCnn {
+            get {
+                return ResourceManager.GetString("CnnLogHdrCnn", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrCnnTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrCnnTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrDetails {
+            get {
+                return ResourceManager.GetString("CnnLogHdrDetails", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrDetailsTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrDetailsTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrEvent {
+            get {
+                return ResourceManager.GetString("CnnLogHdrEvent", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrEventTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrEventTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrLocalAddress {
+            get {
+                return ResourceManager.GetString("CnnLogHdrLocalAddress", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrLocalAddressTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrLocalAddressTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrRemoteAddress {
+            get {
+                return ResourceManager.GetString("CnnLogHdrRemoteAddress", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrRemoteAddressTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrRemoteAddressTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrTime {
+            get {
+                return ResourceManager.GetString("CnnLogHdrTime", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogHdrTimeTT {
+            get {
+                return ResourceManager.GetString("CnnLogHdrTimeTT", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogIPsFrom {
+            get {
+                return ResourceManager.GetString("CnnLogIPsFrom", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogIPsOn {
+            get {
+                return ResourceManager.GetString("CnnLogIPsOn", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogIPsOnFrom {
+            get {
+                return ResourceManager.GetString("CnnLogIPsOnFrom", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogIPsToFrom {
+            get {
+                return ResourceManager.GetString("CnnLogIPsToFrom", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogLabelAction {
+            get {
+                return ResourceManager.GetString("CnnLogLabelAction", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogLabelFilter {
+            get {
+                return ResourceManager.GetString("CnnLogLabelFilter", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogLabelType {
+            get {
+                return ResourceManager.GetString("CnnLogLabelType", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogMsgManualModeInfo {
+            get {
+                return ResourceManager.GetString("CnnLogMsgManualModeInfo", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogMsgNoData {
+            get {
+                return ResourceManager.GetString("CnnLogMsgNoData", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogRuleColon {
+            get {
+                return ResourceManager.GetString("CnnLogRuleColon", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogTypeAccept {
+            get {
+                return ResourceManager.GetString("CnnLogTypeAccept", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogTypeAll {
+            get {
+                return ResourceManager.GetString("CnnLogTypeAll", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogTypeClosed {
+            get {
+                return ResourceManager.GetString("CnnLogTypeClosed", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogTypeCnn {
+            get {
+                return ResourceManager.GetString("CnnLogTypeCnn", resourceCulture);
+            }
+        }
+        
+        public static string CnnLogTypeListen {
+            get {
+                return ResourceManager.GetString("CnnLogTypeListen", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionTypeForward {
+            get {
+                return ResourceManager.GetString("ConnectionTypeForward", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionTypeIncoming {
+            get {
+                return ResourceManager.GetString("ConnectionTypeIncoming", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionTypeListen {
+            get {
+                return ResourceManager.GetString("ConnectionTypeListen", resourceCulture);
+            }
+        }
+        
+        public static string ConnectionTypeOutgoing {
+            get {
+                return ResourceManager.GetString("ConnectionTypeOutgoing", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuAddRule {
+            get {
+                return ResourceManager.GetString("CtxMenuAddRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuAddRuleDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuAddRuleDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCollapse {
+            get {
+                return ResourceManager.GetString("CtxMenuCollapse", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCollapseChildren {
+            get {
+                return ResourceManager.GetString("CtxMenuCollapseChildren", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCreateAppIdAddressFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuCreateAppIdAddressFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCreateAppIdFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuCreateAppIdFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCreateAppPathAddressFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuCreateAppPathAddressFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCreateAppPathFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuCreateAppPathFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuCreateFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuCreateFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteApp {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteApp", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteApps {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteApps", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteFilters {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteFilters", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteRule {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteRules {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteRules", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDeleteRulesDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuDeleteRulesDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDisableRule {
+            get {
+                return ResourceManager.GetString("CtxMenuDisableRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuDisableRules {
+            get {
+                return ResourceManager.GetString("CtxMenuDisableRules", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditFilter {
+            get {
+                return ResourceManager.GetString("CtxMenuEditFilter", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditFilterDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuEditFilterDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditRule {
+            get {
+                return ResourceManager.GetString("CtxMenuEditRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditRuleDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuEditRuleDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditRuleHotKey {
+            get {
+                return ResourceManager.GetString("CtxMenuEditRuleHotKey", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEditTags {
+            get {
+                return ResourceManager.GetString("CtxMenuEditTags", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEnableRule {
+            get {
+                return ResourceManager.GetString("CtxMenuEnableRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuEnableRules {
+            get {
+                return ResourceManager.GetString("CtxMenuEnableRules", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuExpand {
+            get {
+                return ResourceManager.GetString("CtxMenuExpand", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuInitQuotaFromStats {
+            get {
+                return ResourceManager.GetString("CtxMenuInitQuotaFromStats", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuInitQuotasFromStats {
+            get {
+                return ResourceManager.GetString("CtxMenuInitQuotasFromStats", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuKillConnection {
+            get {
+                return ResourceManager.GetString("CtxMenuKillConnection", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuKillConnections {
+            get {
+                return ResourceManager.GetString("CtxMenuKillConnections", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuOpenFolder {
+            get {
+                return ResourceManager.GetString("CtxMenuOpenFolder", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuOpenFolderDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuOpenFolderDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuResetQuotaRule {
+            get {
+                return ResourceManager.GetString("CtxMenuResetQuotaRule", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuResetQuotaRules {
+            get {
+                return ResourceManager.GetString("CtxMenuResetQuotaRules", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowCnnHist {
+            get {
+                return ResourceManager.GetString("CtxMenuShowCnnHist", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowCnnHistDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuShowCnnHistDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowCnnInfo {
+            get {
+                return ResourceManager.GetString("CtxMenuShowCnnInfo", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowFilterInfo {
+            get {
+                return ResourceManager.GetString("CtxMenuShowFilterInfo", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowFilterInfoDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuShowFilterInfoDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowInfo {
+            get {
+                return ResourceManager.GetString("CtxMenuShowInfo", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowInfoDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuShowInfoDesc", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowQuotaStatus {
+            get {
+                return ResourceManager.GetString("CtxMenuShowQuotaStatus", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowTrafficStats {
+            get {
+                return ResourceManager.GetString("CtxMenuShowTrafficStats", resourceCulture);
+            }
+        }
+        
+        public static string CtxMenuShowTrafficStatsDesc {
+            get {
+                return ResourceManager.GetString("CtxMenuShowTrafficStatsDesc", resourceCulture);
+            }
+        }
+        
+        public static string CyanAccent {
+            get {
+                return ResourceManager.GetString("CyanAccent", resourceCulture);
+            }
+        }
+        
+        public static string DarkAccent {
+            get {
+                return ResourceManager.GetString("DarkAccent", resourceCulture);
+            }
+        }
+        
+        public static string DataFltBtnClear {
+            get {
+                return ResourceManager.GetString("DataFltBtnClear", resourceCulture);
+            }
+        }
+        
+        public static string DataFltBtnFilteredView {
+            get {
+                return ResourceManager.GetString("DataFltBtnFilteredView", resourceCulture);
+            }
+        }
+        
+        public static string DataFltViewIsFiltered {
+            get {
+                return ResourceManager.GetString("DataFltViewIsFiltered", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekFriday {
+            get {
+                return ResourceManager.GetString("DayOfWeekFriday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekMonday {
+            get {
+                return ResourceManager.GetString("DayOfWeekMonday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekSaturday {
+            get {
+                return ResourceManager.GetString("DayOfWeekSaturday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekSunday {
+            get {
+                return ResourceManager.GetString("DayOfWeekSunday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekThursday {
+            get {
+                return ResourceManager.GetString("DayOfWeekThursday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekTuesday {
+            get {
+                return ResourceManager.GetString("DayOfWeekTuesday", resourceCulture);
+            }
+        }
+        
+        public static string DayOfWeekWednesday {
+            get {
+                return ResourceManager.GetString("DayOfWeekWednesday", resourceCulture);
+            }
+        }
+        
+        public static string DeepOrangeAccent {
+            get {
+                return ResourceManager.GetString("DeepOrangeAccent", resourceCulture);
+            }
+        }
+        
+        public static string DeepPurpleAccent {
+            get {
+                return ResourceManager.GetString("DeepPurpleAccent", resourceCulture);
+            }
+        }
+        
+        public static string ErrMsgMaxLimit {
+            get {
+                return ResourceManager.GetString("ErrMsgMaxLimit", resourceCulture);
+            }
+        }
+        
+        public static string ExceptionWndFatalErrorMessage {
+            get {
+                return ResourceManager.GetString("ExceptionWndFatalErrorMessage", resourceCulture);
+            }
+        }
+        
+        public static string ExceptionWndLetUsKnowMessage {
+            get {
+                return ResourceManager.GetString("ExceptionWndLetUsKnowMessage", resourceCulture);
+            }
+        }
+        
+        public static string ExceptionWndSystemLogMessage {
+            get {
+                return ResourceManager.GetString("ExceptionWndSystemLogMessage", resourceCulture);
+            }
+        }
+        
+        public static string ExceptionWndUnhandledExc {
+            get {
+                return ResourceManager.GetString("ExceptionWndUnhandledExc", resourceCulture);
+            }
+        }
+        
+        public static string FFAppIdEqualF {
+            get {
+                return ResourceManager.GetString("FFAppIdEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFAppIdEqualT {
+            get {
+                return ResourceManager.GetString("FFAppIdEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFConnectionNodeIdEqualsF {
+            get {
+                return ResourceManager.GetString("FFConnectionNodeIdEqualsF", resourceCulture);
+            }
+        }
+        
+        public static string FFConnectionNodeIdEqualsT {
+            get {
+                return ResourceManager.GetString("FFConnectionNodeIdEqualsT", resourceCulture);
+            }
+        }
+        
+        public static string FFDomainNameEqualF {
+            get {
+                return ResourceManager.GetString("FFDomainNameEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFDomainNameEqualT {
+            get {
+                return ResourceManager.GetString("FFDomainNameEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFIsForwardTrafficF {
+            get {
+                return ResourceManager.GetString("FFIsForwardTrafficF", resourceCulture);
+            }
+        }
+        
+        public static string FFIsForwardTrafficT {
+            get {
+                return ResourceManager.GetString("FFIsForwardTrafficT", resourceCulture);
+            }
+        }
+        
+        public static string FFIsInternetTrafficF {
+            get {
+                return ResourceManager.GetString("FFIsInternetTrafficF", resourceCulture);
+            }
+        }
+        
+        public static string FFIsInternetTrafficT {
+            get {
+                return ResourceManager.GetString("FFIsInternetTrafficT", resourceCulture);
+            }
+        }
+        
+        public static string FFIsLocalNetworkTrafficF {
+            get {
+                return ResourceManager.GetString("FFIsLocalNetworkTrafficF", resourceCulture);
+            }
+        }
+        
+        public static string FFIsLocalNetworkTrafficT {
+            get {
+                return ResourceManager.GetString("FFIsLocalNetworkTrafficT", resourceCulture);
+            }
+        }
+        
+        public static string FFIsLoopbackTrafficF {
+            get {
+                return ResourceManager.GetString("FFIsLoopbackTrafficF", resourceCulture);
+            }
+        }
+        
+        public static string FFIsLoopbackTrafficT {
+            get {
+                return ResourceManager.GetString("FFIsLoopbackTrafficT", resourceCulture);
+            }
+        }
+        
+        public static string FFLocalAddressInRangeF {
+            get {
+                return ResourceManager.GetString("FFLocalAddressInRangeF", resourceCulture);
+            }
+        }
+        
+        public static string FFLocalAddressInRangeT {
+            get {
+                return ResourceManager.GetString("FFLocalAddressInRangeT", resourceCulture);
+            }
+        }
+        
+        public static string FFLocalPortInRangeF {
+            get {
+                return ResourceManager.GetString("FFLocalPortInRangeF", resourceCulture);
+            }
+        }
+        
+        public static string FFLocalPortInRangeT {
+            get {
+                return ResourceManager.GetString("FFLocalPortInRangeT", resourceCulture);
+            }
+        }
+        
+        public static string FFNetworkIxEqualsF {
+            get {
+                return ResourceManager.GetString("FFNetworkIxEqualsF", resourceCulture);
+            }
+        }
+        
+        public static string FFNetworkIxEqualsT {
+            get {
+                return ResourceManager.GetString("FFNetworkIxEqualsT", resourceCulture);
+            }
+        }
+        
+        public static string FFPathContainsF {
+            get {
+                return ResourceManager.GetString("FFPathContainsF", resourceCulture);
+            }
+        }
+        
+        public static string FFPathContainsT {
+            get {
+                return ResourceManager.GetString("FFPathContainsT", resourceCulture);
+            }
+        }
+        
+        public static string FFPathEqualF {
+            get {
+                return ResourceManager.GetString("FFPathEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFPathEqualT {
+            get {
+                return ResourceManager.GetString("FFPathEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFProcessIdEqualF {
+            get {
+                return ResourceManager.GetString("FFProcessIdEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFProcessIdEqualT {
+            get {
+                return ResourceManager.GetString("FFProcessIdEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFProtocolEqualF {
+            get {
+                return ResourceManager.GetString("FFProtocolEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFProtocolEqualT {
+            get {
+                return ResourceManager.GetString("FFProtocolEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFRemoteAddressInRangeF {
+            get {
+                return ResourceManager.GetString("FFRemoteAddressInRangeF", resourceCulture);
+            }
+        }
+        
+        public static string FFRemoteAddressInRangeT {
+            get {
+                return ResourceManager.GetString("FFRemoteAddressInRangeT", resourceCulture);
+            }
+        }
+        
+        public static string FFRemotePortInRangeF {
+            get {
+                return ResourceManager.GetString("FFRemotePortInRangeF", resourceCulture);
+            }
+        }
+        
+        public static string FFRemotePortInRangeT {
+            get {
+                return ResourceManager.GetString("FFRemotePortInRangeT", resourceCulture);
+            }
+        }
+        
+        public static string FFTagEqualF {
+            get {
+                return ResourceManager.GetString("FFTagEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFTagEqualT {
+            get {
+                return ResourceManager.GetString("FFTagEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FFUserEqualF {
+            get {
+                return ResourceManager.GetString("FFUserEqualF", resourceCulture);
+            }
+        }
+        
+        public static string FFUserEqualT {
+            get {
+                return ResourceManager.GetString("FFUserEqualT", resourceCulture);
+            }
+        }
+        
+        public static string FilterPerTypeNone {
+            get {
+                return ResourceManager.GetString("FilterPerTypeNone", resourceCulture);
+            }
+        }
+        
+        public static string FilterPerTypePerApp {
+            get {
+                return ResourceManager.GetString("FilterPerTypePerApp", resourceCulture);
+            }
+        }
+        
+        public static string FilterPerTypePerConnection {
+            get {
+                return ResourceManager.GetString("FilterPerTypePerConnection", resourceCulture);
+            }
+        }
+        
+        public static string FilterPerTypePerProcess {
+            get {
+                return ResourceManager.GetString("FilterPerTypePerProcess", resourceCulture);
+            }
+        }
+        
+        public static string FiltersActivityNodeDesc {
+            get {
+                return ResourceManager.GetString("FiltersActivityNodeDesc", resourceCulture);
+            }
+        }
+        
+        public static string FiltersBtnAddFilter {
+            get {
+                return ResourceManager.GetString("FiltersBtnAddFilter", resourceCulture);
+            }
+        }
+        
+        public static string FiltersBtnDeleteFilter {
+            get {
+                return ResourceManager.GetString("FiltersBtnDeleteFilter", resourceCulture);
+            }
+        }
+        
+        public static string FiltersBtnEditFilter {
+            get {
+                return ResourceManager.GetString("FiltersBtnEditFilter", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltFor {
+            get {
+                return ResourceManager.GetString("FiltersDataFltFor", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOther {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOther", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherHasNoRules {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherHasNoRules", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherHasRules {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherHasRules", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherIsNotPredef {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherIsNotPredef", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherIsNotTmp {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherIsNotTmp", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherIsPredef {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherIsPredef", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltOtherIsTmp {
+            get {
+                return ResourceManager.GetString("FiltersDataFltOtherIsTmp", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltPerType {
+            get {
+                return ResourceManager.GetString("FiltersDataFltPerType", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltState {
+            get {
+                return ResourceManager.GetString("FiltersDataFltState", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltStateIsDead {
+            get {
+                return ResourceManager.GetString("FiltersDataFltStateIsDead", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltStateIsNotDead {
+            get {
+                return ResourceManager.GetString("FiltersDataFltStateIsNotDead", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltType {
+            get {
+                return ResourceManager.GetString("FiltersDataFltType", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltTypeComposite {
+            get {
+                return ResourceManager.GetString("FiltersDataFltTypeComposite", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltTypeFilter {
+            get {
+                return ResourceManager.GetString("FiltersDataFltTypeFilter", resourceCulture);
+            }
+        }
+        
+        public static string FiltersDataFltTypeZone {
+            get {
+                return ResourceManager.GetString("FiltersDataFltTypeZone", resourceCulture);
+            }
+        }
+        
+        public static string FiltersName {
+            get {
+                return ResourceManager.GetString("FiltersName", resourceCulture);
+            }
+        }
+        
+        public static string FiltersNotes {
+            get {
+                return ResourceManager.GetString("FiltersNotes", resourceCulture);
+            }
+        }
+        
+        public static string FiltersRules {
+            get {
+                return ResourceManager.GetString("FiltersRules", resourceCulture);
+            }
+        }
+        
+        public static string FiltersType {
+            get {
+                return ResourceManager.GetString("FiltersType", resourceCulture);
+            }
+        }
+        
+        public static string FilterTypeComposite {
+            get {
+                return ResourceManager.GetString("FilterTypeComposite", resourceCulture);
+            }
+        }
+        
+        public static string FilterTypeFilter {
+            get {
+                return ResourceManager.GetString("FilterTypeFilter", resourceCulture);
+            }
+        }
+        
+        public static string FilterTypeZone {
+            get {
+                return ResourceManager.GetString("FilterTypeZone", resourceCulture);
+            }
+        }
+        
+        public static string FitersActivityNodeName {
+            get {
+                return ResourceManager.GetString("FitersActivityNodeName", resourceCulture);
+            }
+        }
+        
+        public static string FltEdDnsNameHint {
+            get {
+                return ResourceManager.GetString("FltEdDnsNameHint", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterEditor {
+            get {
+                return ResourceManager.GetString("FltEdFilterEditor", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterFilterFunctions {
+            get {
+                return ResourceManager.GetString("FltEdFilterFilterFunctions", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterName {
+            get {
+                return ResourceManager.GetString("FltEdFilterName", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterPerType {
+            get {
+                return ResourceManager.GetString("FltEdFilterPerType", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterSelectBaseFilters {
+            get {
+                return ResourceManager.GetString("FltEdFilterSelectBaseFilters", resourceCulture);
+            }
+        }
+        
+        public static string FltEdFilterType {
+            get {
+                return ResourceManager.GetString("FltEdFilterType", resourceCulture);
+            }
+        }
+        
+        public static string FltEdNoFltAddedMsg {
+            get {
+                return ResourceManager.GetString("FltEdNoFltAddedMsg", resourceCulture);
+            }
+        }
+        
+        public static string FltEdPathHint {
+            get {
+                return ResourceManager.GetString("FltEdPathHint", resourceCulture);
+            }
+        }
+        
+        public static string FltFunEdChooseFunction {
+            get {
+                return ResourceManager.GetString("FltFunEdChooseFunction", resourceCulture);
+            }
+        }
+        
+        public static string FltFunEdEmptyFunction {
+            get {
+                return ResourceManager.GetString("FltFunEdEmptyFunction", resourceCulture);
+            }
+        }
+        
+        public static string FltFunEdFilterFunctionEditor {
+            get {
+                return ResourceManager.GetString("FltFunEdFilterFunctionEditor", resourceCulture);
+            }
+        }
+        
+        public static string FltFunEdFunction {
+            get {
+                return ResourceManager.GetString("FltFunEdFunction", resourceCulture);
+            }
+        }
+        
+        public static string FltFunEdNoFunctionSelected {
+            get {
+                return ResourceManager.GetString("FltFunEdNoFunctionSelected", resourceCulture);
+            }
+        }
+        
+        public static string FltValEdAddApp {
+            get {
+                return ResourceManager.GetString("FltValEdAddApp", resourceCulture);
+            }
+        }
+        
+        public static string FltValEdAddValue {
+            get {
+                return ResourceManager.GetString("FltValEdAddValue", resourceCulture);
+            }
+        }
+        
+        public static string FltValEdEditValue {
+            get {
+                return ResourceManager.GetString("FltValEdEditValue", resourceCulture);
+            }
+        }
+        
+        public static string FltValEdValueList {
+            get {
+                return ResourceManager.GetString("FltValEdValueList", resourceCulture);
+            }
+        }
+        
+        public static string FltValIpRngEdExample {
+            get {
+                return ResourceManager.GetString("FltValIpRngEdExample", resourceCulture);
+            }
+        }
+        
+        public static string FltValIpRngEdIpRange {
+            get {
+                return ResourceManager.GetString("FltValIpRngEdIpRange", resourceCulture);
+            }
+        }
+        
+        public static string FltValNetNetwork {
+            get {
+                return ResourceManager.GetString("FltValNetNetwork", resourceCulture);
+            }
+        }
+        
+        public static string FltValPathEdPath {
+            get {
+                return ResourceManager.GetString("FltValPathEdPath", resourceCulture);
+            }
+        }
+        
+        public static string FltValPathEdPathFragment {
+            get {
+                return ResourceManager.GetString("FltValPathEdPathFragment", resourceCulture);
+            }
+        }
+        
+        public static string FltValPortRngEdExample {
+            get {
+                return ResourceManager.GetString("FltValPortRngEdExample", resourceCulture);
+            }
+        }
+        
+        public static string FltValPortRngEdInvalidPortRangeMsg {
+            get {
+                return ResourceManager.GetString("FltValPortRngEdInvalidPortRangeMsg", resourceCulture);
+            }
+        }
+        
+        public static string FltValPortRngEdPortRange {
+            get {
+                return ResourceManager.GetString("FltValPortRngEdPortRange", resourceCulture);
+            }
+        }
+        
+        public static string FltValPortRngErrorInvalid {
+            get {
+                return ResourceManager.GetString("FltValPortRngErrorInvalid", resourceCulture);
+            }
+        }
+        
+        public static string FltValProtocol {
+            get {
+                return ResourceManager.GetString("FltValProtocol", resourceCulture);
+            }
+        }
+        
+        public static string FltValUser {
+            get {
+                return ResourceManager.GetString("FltValUser", resourceCulture);
+            }
+        }
+        
+        public static string ForwardAppNodeInfo {
+            get {
+                return ResourceManager.GetString("ForwardAppNodeInfo", resourceCulture);
+            }
+        }
+        
+        public static string ForwardAppNodeName {
+            get {
+                return ResourceManager.GetString("ForwardAppNodeName", resourceCulture);
+            }
+        }
+        
+        public static string ForwardInstNodeInfo {
+            get {
+                return ResourceManager.GetString("ForwardInstNodeInfo", resourceCulture);
+            }
+        }
+        
+        public static string ForwardInstNodeName {
+            get {
+                return ResourceManager.GetString("ForwardInstNodeName", resourceCulture);
+            }
+        }
+        
+        public static string FwActionAllow {
+            get {
+                return ResourceManager.GetString("FwActionAllow", resourceCulture);
+            }
+        }
+        
+        public static string FwActionAsk {
+            get {
+                return ResourceManager.GetString("FwActionAsk", resourceCulture);
+            }
+        }
+        
+        public static string FwActionBlock {
+            get {
+                return ResourceManager.GetString("FwActionBlock", resourceCulture);
+            }
+        }
+        
+        public static string FwActionDeny {
+            get {
+                return ResourceManager.GetString("FwActionDeny", resourceCulture);
+            }
+        }
+        
+        public static string FwActionNone {
+            get {
+                return ResourceManager.GetString("FwActionNone", resourceCulture);
+            }
+        }
+        
+        public static string FwrForApp {
+            get {
+                return ResourceManager.GetString("FwrForApp", resourceCulture);
+            }
+        }
+        
+        public static string FwrForLAddr {
+            get {
+                return ResourceManager.GetString("FwrForLAddr", resourceCulture);
+            }
+        }
+        
+        public static string FwrForLPort {
+            get {
+                return ResourceManager.GetString("FwrForLPort", resourceCulture);
+            }
+        }
+        
+        public static string FwrForProcessId {
+            get {
+                return ResourceManager.GetString("FwrForProcessId", resourceCulture);
+            }
+        }
+        
+        public static string FwrForRAddr {
+            get {
+                return ResourceManager.GetString("FwrForRAddr", resourceCulture);
+            }
+        }
+        
+        public static string FwrForRPort {
+            get {
+                return ResourceManager.GetString("FwrForRPort", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowAllowOrDenyMessage {
+            get {
+                return ResourceManager.GetString("FwWindowAllowOrDenyMessage", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowApplicationColon {
+            get {
+                return ResourceManager.GetString("FwWindowApplicationColon", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowBtnAllow {
+            get {
+                return ResourceManager.GetString("FwWindowBtnAllow", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowBtnDeny {
+            get {
+                return ResourceManager.GetString("FwWindowBtnDeny", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowChkRemember {
+            get {
+                return ResourceManager.GetString("FwWindowChkRemember", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowChkRememberToolTip {
+            get {
+                return ResourceManager.GetString("FwWindowChkRememberToolTip", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowChkTemporarily {
+            get {
+                return ResourceManager.GetString("FwWindowChkTemporarily", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowChkTemporarilyToolTip {
+            get {
+                return ResourceManager.GetString("FwWindowChkTemporarilyToolTip", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowCreateRuleFor {
+            get {
+                return ResourceManager.GetString("FwWindowCreateRuleFor", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowDeleteRuleAfterColon {
+            get {
+                return ResourceManager.GetString("FwWindowDeleteRuleAfterColon", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowLocalAddressColon {
+            get {
+                return ResourceManager.GetString("FwWindowLocalAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowNetLimiterBlocker {
+            get {
+                return ResourceManager.GetString("FwWindowNetLimiterBlocker", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowPendingBlockerRequests {
+            get {
+                return ResourceManager.GetString("FwWindowPendingBlockerRequests", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowProcessIdColon {
+            get {
+                return ResourceManager.GetString("FwWindowProcessIdColon", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowRemoteAddressColon {
+            get {
+                return ResourceManager.GetString("FwWindowRemoteAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowReOpenToolTip {
+            get {
+                return ResourceManager.GetString("FwWindowReOpenToolTip", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowSourceFilter {
+            get {
+                return ResourceManager.GetString("FwWindowSourceFilter", resourceCulture);
+            }
+        }
+        
+        public static string FwWindowSourceRule {
+            get {
+                return ResourceManager.GetString("FwWindowSourceRule", resourceCulture);
+            }
+        }
+        
+        public static string GeneralPlaceholderSearch {
+            get {
+                return ResourceManager.GetString("GeneralPlaceholderSearch", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnAdd {
+            get {
+                return ResourceManager.GetString("GlobalBtnAdd", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnAddRule {
+            get {
+                return ResourceManager.GetString("GlobalBtnAddRule", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnApply {
+            get {
+                return ResourceManager.GetString("GlobalBtnApply", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnBuy {
+            get {
+                return ResourceManager.GetString("GlobalBtnBuy", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnCancel {
+            get {
+                return ResourceManager.GetString("GlobalBtnCancel", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnClear {
+            get {
+                return ResourceManager.GetString("GlobalBtnClear", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnClose {
+            get {
+                return ResourceManager.GetString("GlobalBtnClose", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnConnect {
+            get {
+                return ResourceManager.GetString("GlobalBtnConnect", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnCopy {
+            get {
+                return ResourceManager.GetString("GlobalBtnCopy", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnDelete {
+            get {
+                return ResourceManager.GetString("GlobalBtnDelete", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnDeleteRule {
+            get {
+                return ResourceManager.GetString("GlobalBtnDeleteRule", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnDisconnect {
+            get {
+                return ResourceManager.GetString("GlobalBtnDisconnect", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnDismiss {
+            get {
+                return ResourceManager.GetString("GlobalBtnDismiss", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnEdit {
+            get {
+                return ResourceManager.GetString("GlobalBtnEdit", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnEditHotKey {
+            get {
+                return ResourceManager.GetString("GlobalBtnEditHotKey", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnEditRule {
+            get {
+                return ResourceManager.GetString("GlobalBtnEditRule", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnEmail {
+            get {
+                return ResourceManager.GetString("GlobalBtnEmail", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnExport {
+            get {
+                return ResourceManager.GetString("GlobalBtnExport", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnHelp {
+            get {
+                return ResourceManager.GetString("GlobalBtnHelp", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnOK {
+            get {
+                return ResourceManager.GetString("GlobalBtnOK", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnRefresh {
+            get {
+                return ResourceManager.GetString("GlobalBtnRefresh", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnReload {
+            get {
+                return ResourceManager.GetString("GlobalBtnReload", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnRemove {
+            get {
+                return ResourceManager.GetString("GlobalBtnRemove", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnRename {
+            get {
+                return ResourceManager.GetString("GlobalBtnRename", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnReset {
+            get {
+                return ResourceManager.GetString("GlobalBtnReset", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnSave {
+            get {
+                return ResourceManager.GetString("GlobalBtnSave", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnSelect {
+            get {
+                return ResourceManager.GetString("GlobalBtnSelect", resourceCulture);
+            }
+        }
+        
+        public static string GlobalBtnUpdate {
+            get {
+                return ResourceManager.GetString("GlobalBtnUpdate", resourceCulture);
+            }
+        }
+        
+        public static string GlobalLnkResetToDefault {
+            get {
+                return ResourceManager.GetString("GlobalLnkResetToDefault", resourceCulture);
+            }
+        }
+        
+        public static string GlobalMsgTheListIsEmpty {
+            get {
+                return ResourceManager.GetString("GlobalMsgTheListIsEmpty", resourceCulture);
+            }
+        }
+        
+        public static string GlobalNA {
+            get {
+                return ResourceManager.GetString("GlobalNA", resourceCulture);
+            }
+        }
+        
+        public static string GlobalSearchPlaceholder {
+            get {
+                return ResourceManager.GetString("GlobalSearchPlaceholder", resourceCulture);
+            }
+        }
+        
+        public static string GreenAccent {
+            get {
+                return ResourceManager.GetString("GreenAccent", resourceCulture);
+            }
+        }
+        
+        public static string HKEditorAddHK {
+            get {
+                return ResourceManager.GetString("HKEditorAddHK", resourceCulture);
+            }
+        }
+        
+        public static string HKEditorBtnSet {
+            get {
+                return ResourceManager.GetString("HKEditorBtnSet", resourceCulture);
+            }
+        }
+        
+        public static string HKEditorPressKeyMsg {
+            get {
+                return ResourceManager.GetString("HKEditorPressKeyMsg", resourceCulture);
+            }
+        }
+        
+        public static string HKEditorTitle {
+            get {
+                return ResourceManager.GetString("HKEditorTitle", resourceCulture);
+            }
+        }
+        
+        public static string IndigoAccent {
+            get {
+                return ResourceManager.GetString("IndigoAccent", resourceCulture);
+            }
+        }
+        
+        public static string InfoApp {
+            get {
+                return ResourceManager.GetString("InfoApp", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppACInfoColon {
+            get {
+                return ResourceManager.GetString("InfoAppACInfoColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppCompanyColon {
+            get {
+                return ResourceManager.GetString("InfoAppCompanyColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppIsTrustedNo {
+            get {
+                return ResourceManager.GetString("InfoAppIsTrustedNo", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppIsTrustedYes {
+            get {
+                return ResourceManager.GetString("InfoAppIsTrustedYes", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppNameColon {
+            get {
+                return ResourceManager.GetString("InfoAppNameColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppNoFileNamePH {
+            get {
+                return ResourceManager.GetString("InfoAppNoFileNamePH", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppNotFoundMsg {
+            get {
+                return ResourceManager.GetString("InfoAppNotFoundMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppProductColon {
+            get {
+                return ResourceManager.GetString("InfoAppProductColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppProperties {
+            get {
+                return ResourceManager.GetString("InfoAppProperties", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppSvc {
+            get {
+                return ResourceManager.GetString("InfoAppSvc", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppSvcDesc {
+            get {
+                return ResourceManager.GetString("InfoAppSvcDesc", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppSvcName {
+            get {
+                return ResourceManager.GetString("InfoAppSvcName", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppTagsBtnAddNew {
+            get {
+                return ResourceManager.GetString("InfoAppTagsBtnAddNew", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppTagsBtnEditTags {
+            get {
+                return ResourceManager.GetString("InfoAppTagsBtnEditTags", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppTagsColon {
+            get {
+                return ResourceManager.GetString("InfoAppTagsColon", resourceCulture);
+            }
+        }
+
+        public static string InfoAppTrustedColon {
+            get {
+                return ResourceManager.GetString("InfoAppTrustedColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVersionColon {
+            get {
+                return ResourceManager.GetString("InfoAppVersionColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTQuotaReachedMsg {
+            get {
+                return ResourceManager.GetString("InfoAppVTQuotaReachedMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTReportColon {
+            get {
+                return ResourceManager.GetString("InfoAppVTReportColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTReportNoPositives {
+            get {
+                return ResourceManager.GetString("InfoAppVTReportNoPositives", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTReportNotReceivedMsg {
+            get {
+                return ResourceManager.GetString("InfoAppVTReportNotReceivedMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTReportPositivesList {
+            get {
+                return ResourceManager.GetString("InfoAppVTReportPositivesList", resourceCulture);
+            }
+        }
+        
+        public static string InfoAppVTSwitchedOffMsg {
+            get {
+                return ResourceManager.GetString("InfoAppVTSwitchedOffMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoAuthCodeFulInfoColon {
+            get {
+                return ResourceManager.GetString("InfoAuthCodeFulInfoColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoAuthCodeNoInfoMsg {
+            get {
+                return ResourceManager.GetString("InfoAuthCodeNoInfoMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnn {
+            get {
+                return ResourceManager.GetString("InfoCnn", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnCountryColon {
+            get {
+                return ResourceManager.GetString("InfoCnnCountryColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnDownloadLocationDB {
+            get {
+                return ResourceManager.GetString("InfoCnnDownloadLocationDB", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnDstAddressColon {
+            get {
+                return ResourceManager.GetString("InfoCnnDstAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnDstNameColon {
+            get {
+                return ResourceManager.GetString("InfoCnnDstNameColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnLocalAddressColon {
+            get {
+                return ResourceManager.GetString("InfoCnnLocalAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnPortColon {
+            get {
+                return ResourceManager.GetString("InfoCnnPortColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnProperties {
+            get {
+                return ResourceManager.GetString("InfoCnnProperties", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnProtocolColon {
+            get {
+                return ResourceManager.GetString("InfoCnnProtocolColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnRemoteAddressColon {
+            get {
+                return ResourceManager.GetString("InfoCnnRemoteAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnRemoteNameColon {
+            get {
+                return ResourceManager.GetString("InfoCnnRemoteNameColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnReverseDnsColon {
+            get {
+                return ResourceManager.GetString("InfoCnnReverseDnsColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnSrcAddressColon {
+            get {
+                return ResourceManager.GetString("InfoCnnSrcAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnTownColon {
+            get {
+                return ResourceManager.GetString("InfoCnnTownColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoCnnTypeColon {
+            get {
+                return ResourceManager.GetString("InfoCnnTypeColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltAnyTraffic {
+            get {
+                return ResourceManager.GetString("InfoFltAnyTraffic", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltBasedOnColon {
+            get {
+                return ResourceManager.GetString("InfoFltBasedOnColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltFilter {
+            get {
+                return ResourceManager.GetString("InfoFltFilter", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltFilterDefinition {
+            get {
+                return ResourceManager.GetString("InfoFltFilterDefinition", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltFilterProperties {
+            get {
+                return ResourceManager.GetString("InfoFltFilterProperties", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltNameColon {
+            get {
+                return ResourceManager.GetString("InfoFltNameColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltPerTypeColon {
+            get {
+                return ResourceManager.GetString("InfoFltPerTypeColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoFltTypeColon {
+            get {
+                return ResourceManager.GetString("InfoFltTypeColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoMsgRuleListEmpty {
+            get {
+                return ResourceManager.GetString("InfoMsgRuleListEmpty", resourceCulture);
+            }
+        }
+        
+        public static string InfoNotAvailableMsg {
+            get {
+                return ResourceManager.GetString("InfoNotAvailableMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwConnectedTo {
+            get {
+                return ResourceManager.GetString("InfoNtwConnectedTo", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwConnectionColon {
+            get {
+                return ResourceManager.GetString("InfoNtwConnectionColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwGatewayIPColon {
+            get {
+                return ResourceManager.GetString("InfoNtwGatewayIPColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwGatewayMACColon {
+            get {
+                return ResourceManager.GetString("InfoNtwGatewayMACColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwIdColon {
+            get {
+                return ResourceManager.GetString("InfoNtwIdColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwInterfaceColon {
+            get {
+                return ResourceManager.GetString("InfoNtwInterfaceColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwNetwork {
+            get {
+                return ResourceManager.GetString("InfoNtwNetwork", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwNetworkInterface {
+            get {
+                return ResourceManager.GetString("InfoNtwNetworkInterface", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettings {
+            get {
+                return ResourceManager.GetString("InfoNtwSettings", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareBssid {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareBssid", resourceCulture);
+            }
+        }
+
+        public static string InfoNtwSettingsChkCompareBssidToolTip {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareBssidToolTip", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareIfcName {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareIfcName", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareIfcNameToolTip {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareIfcNameToolTip", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareMac {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareMac", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareMacToolTip {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareMacToolTip", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareRouterMac {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareRouterMac", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareRouterMacToolTip {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareRouterMacToolTip", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareSsid {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareSsid", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwSettingsChkCompareSsidToolTip {
+            get {
+                return ResourceManager.GetString("InfoNtwSettingsChkCompareSsidToolTip", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwWiFiBSSIDColon {
+            get {
+                return ResourceManager.GetString("InfoNtwWiFiBSSIDColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoNtwWifiSSIDColon {
+            get {
+                return ResourceManager.GetString("InfoNtwWifiSSIDColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoProcessIdColon {
+            get {
+                return ResourceManager.GetString("InfoProcessIdColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoProcessProperties {
+            get {
+                return ResourceManager.GetString("InfoProcessProperties", resourceCulture);
+            }
+        }
+        
+        public static string InfoQuotaRules {
+            get {
+                return ResourceManager.GetString("InfoQuotaRules", resourceCulture);
+            }
+        }
+        
+        public static string InfoRemoteHostResolvingMsg {
+            get {
+                return ResourceManager.GetString("InfoRemoteHostResolvingMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoRemoteHostUnresolvedMsg {
+            get {
+                return ResourceManager.GetString("InfoRemoteHostUnresolvedMsg", resourceCulture);
+            }
+        }
+        
+        public static string InfoRule {
+            get {
+                return ResourceManager.GetString("InfoRule", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleDirectionColon {
+            get {
+                return ResourceManager.GetString("InfoRuleDirectionColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleFor {
+            get {
+                return ResourceManager.GetString("InfoRuleFor", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleForFilterNameColon {
+            get {
+                return ResourceManager.GetString("InfoRuleForFilterNameColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleProperties {
+            get {
+                return ResourceManager.GetString("InfoRuleProperties", resourceCulture);
+            }
+        }
+        
+        public static string InfoRules {
+            get {
+                return ResourceManager.GetString("InfoRules", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrDir {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrDir", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrFor {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrFor", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrNotes {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrNotes", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrState {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrState", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrType {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrType", resourceCulture);
+            }
+        }
+        
+        public static string InfoRulesHdrValue {
+            get {
+                return ResourceManager.GetString("InfoRulesHdrValue", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleStateColon {
+            get {
+                return ResourceManager.GetString("InfoRuleStateColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleTypeColon {
+            get {
+                return ResourceManager.GetString("InfoRuleTypeColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoRuleValueColon {
+            get {
+                return ResourceManager.GetString("InfoRuleValueColon", resourceCulture);
+            }
+        }
+        
+        public static string InfoStoreApp {
+            get {
+                return ResourceManager.GetString("InfoStoreApp", resourceCulture);
+            }
+        }
+        
+        public static string InfoStorePackageFolder {
+            get {
+                return ResourceManager.GetString("InfoStorePackageFolder", resourceCulture);
+            }
+        }
+        
+        public static string InfoStorePackageId {
+            get {
+                return ResourceManager.GetString("InfoStorePackageId", resourceCulture);
+            }
+        }
+        
+        public static string InfoStorePackageName {
+            get {
+                return ResourceManager.GetString("InfoStorePackageName", resourceCulture);
+            }
+        }
+        
+        public static string InfoStorePackageSid {
+            get {
+                return ResourceManager.GetString("InfoStorePackageSid", resourceCulture);
+            }
+        }
+        
+        public static string InfoSvcPackageDisplayName {
+            get {
+                return ResourceManager.GetString("InfoSvcPackageDisplayName", resourceCulture);
+            }
+        }
+        
+        public static string InfoSvcPackageName {
+            get {
+                return ResourceManager.GetString("InfoSvcPackageName", resourceCulture);
+            }
+        }
+        
+        public static string InfoSvcPackageSid {
+            get {
+                return ResourceManager.GetString("InfoSvcPackageSid", resourceCulture);
+            }
+        }
+        
+        public static string InfoTagsNoTags {
+            get {
+                return ResourceManager.GetString("InfoTagsNoTags", resourceCulture);
+            }
+        }
+        
+        public static string InfoTools {
+            get {
+                return ResourceManager.GetString("InfoTools", resourceCulture);
+            }
+        }
+        
+        public static string InfoTownProvinceListing {
+            get {
+                return ResourceManager.GetString("InfoTownProvinceListing", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleAccent1 {
+            get {
+                return ResourceManager.GetString("InOutColStyleAccent1", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleAccent2 {
+            get {
+                return ResourceManager.GetString("InOutColStyleAccent2", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleGray {
+            get {
+                return ResourceManager.GetString("InOutColStyleGray", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleGrayHigh {
+            get {
+                return ResourceManager.GetString("InOutColStyleGrayHigh", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleGrayLow {
+            get {
+                return ResourceManager.GetString("InOutColStyleGrayLow", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleGreen {
+            get {
+                return ResourceManager.GetString("InOutColStyleGreen", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleRed {
+            get {
+                return ResourceManager.GetString("InOutColStyleRed", resourceCulture);
+            }
+        }
+        
+        public static string InOutColStyleTransparent {
+            get {
+                return ResourceManager.GetString("InOutColStyleTransparent", resourceCulture);
+            }
+        }
+        
+        public static string LabelRenewalType {
+            get {
+                return ResourceManager.GetString("LabelRenewalType", resourceCulture);
+            }
+        }
+        
+        public static string LabelSubscriptionPlan {
+            get {
+                return ResourceManager.GetString("LabelSubscriptionPlan", resourceCulture);
+            }
+        }
+        
+        public static string LblCreatedTime {
+            get {
+                return ResourceManager.GetString("LblCreatedTime", resourceCulture);
+            }
+        }
+        
+        public static string LblHotKey {
+            get {
+                return ResourceManager.GetString("LblHotKey", resourceCulture);
+            }
+        }
+        
+        public static string LblUpdatedTime {
+            get {
+                return ResourceManager.GetString("LblUpdatedTime", resourceCulture);
+            }
+        }
+        
+        public static string LicTypeStandard {
+            get {
+                return ResourceManager.GetString("LicTypeStandard", resourceCulture);
+            }
+        }
+        
+        public static string LicTypeUnlimited {
+            get {
+                return ResourceManager.GetString("LicTypeUnlimited", resourceCulture);
+            }
+        }
+        
+        public static string LightBlueAccent {
+            get {
+                return ResourceManager.GetString("LightBlueAccent", resourceCulture);
+            }
+        }
+        
+        public static string LightGreenAccent {
+            get {
+                return ResourceManager.GetString("LightGreenAccent", resourceCulture);
+            }
+        }
+        
+        public static string LimeAccent {
+            get {
+                return ResourceManager.GetString("LimeAccent", resourceCulture);
+            }
+        }
+        
+        public static string MainWndBFEStoppedMessage {
+            get {
+                return ResourceManager.GetString("MainWndBFEStoppedMessage", resourceCulture);
+            }
+        }
+        
+        public static string MainWndChkBlockerOn {
+            get {
+                return ResourceManager.GetString("MainWndChkBlockerOn", resourceCulture);
+            }
+        }
+        
+        public static string MainWndChkLimiterOn {
+            get {
+                return ResourceManager.GetString("MainWndChkLimiterOn", resourceCulture);
+            }
+        }
+        
+        public static string MainWndChkPrioritiesOn {
+            get {
+                return ResourceManager.GetString("MainWndChkPrioritiesOn", resourceCulture);
+            }
+        }
+        
+        public static string MainWndClickMoreInfoMessage {
+            get {
+                return ResourceManager.GetString("MainWndClickMoreInfoMessage", resourceCulture);
+            }
+        }
+        
+        public static string MainWndDockMenuClose {
+            get {
+                return ResourceManager.GetString("MainWndDockMenuClose", resourceCulture);
+            }
+        }
+        
+        public static string MainWndDockMenuDock {
+            get {
+                return ResourceManager.GetString("MainWndDockMenuDock", resourceCulture);
+            }
+        }
+
+        public static string MainWndDockMenuUndock {
+            get {
+                return ResourceManager.GetString("MainWndDockMenuUndock", resourceCulture);
+            }
+        }
+        
+        public static string MainWndLayoutNameDefault {
+            get {
+                return ResourceManager.GetString("MainWndLayoutNameDefault", resourceCulture);
+            }
+        }
+        
+        public static string MainWndLayoutNameDefaultNew {
+            get {
+                return ResourceManager.GetString("MainWndLayoutNameDefaultNew", resourceCulture);
+            }
+        }
+        
+        public static string MainWndLayoutNameDefaultWithChart {
+            get {
+                return ResourceManager.GetString("MainWndLayoutNameDefaultWithChart", resourceCulture);
+            }
+        }
+
+        public static string MainWndLayoutProfilesTT {
+            get {
+                return ResourceManager.GetString("MainWndLayoutProfilesTT", resourceCulture);
+            }
+        }
+        
+        public static string MainWndLayoutResetConfirmation {
+            get {
+                return ResourceManager.GetString("MainWndLayoutResetConfirmation", resourceCulture);
+            }
+        }
+        
+        public static string MainWndUnits {
+            get {
+                return ResourceManager.GetString("MainWndUnits", resourceCulture);
+            }
+        }
+        
+        public static string MainWndWarningColon {
+            get {
+                return ResourceManager.GetString("MainWndWarningColon", resourceCulture);
+            }
+        }
+        
+        public static string MainWndWindowResetConfirmation {
+            get {
+                return ResourceManager.GetString("MainWndWindowResetConfirmation", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemAboutAndRegistration {
+            get {
+                return ResourceManager.GetString("MenuItemAboutAndRegistration", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemCheckForNewVersion {
+            get {
+                return ResourceManager.GetString("MenuItemCheckForNewVersion", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemConnectLocally {
+            get {
+                return ResourceManager.GetString("MenuItemConnectLocally", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemConnectRemotely {
+            get {
+                return ResourceManager.GetString("MenuItemConnectRemotely", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemContact {
+            get {
+                return ResourceManager.GetString("MenuItemContact", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDiag {
+            get {
+                return ResourceManager.GetString("MenuItemDiag", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDiagLogFiles {
+            get {
+                return ResourceManager.GetString("MenuItemDiagLogFiles", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDiagResetCliSettings {
+            get {
+                return ResourceManager.GetString("MenuItemDiagResetCliSettings", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDiagTool {
+            get {
+                return ResourceManager.GetString("MenuItemDiagTool", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDisconnect {
+            get {
+                return ResourceManager.GetString("MenuItemDisconnect", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemDock {
+            get {
+                return ResourceManager.GetString("MenuItemDock", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemFile {
+            get {
+                return ResourceManager.GetString("MenuItemFile", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemFileExit {
+            get {
+                return ResourceManager.GetString("MenuItemFileExit", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemHelp {
+            get {
+                return ResourceManager.GetString("MenuItemHelp", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemHelpSub {
+            get {
+                return ResourceManager.GetString("MenuItemHelpSub", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemLanguage {
+            get {
+                return ResourceManager.GetString("MenuItemLanguage", resourceCulture);
+            }
+        }
+        
+        public static string MenuItemOptions {
+            get {
+                return ResourceManager.GetString("MenuItemOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        public static string MenuItemPaneClose {
+            get {
+                return ResourceManager.GetString("MenuItemPaneClose", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Undock.
+        /// </summary>
+        public static string MenuItemPaneUndock {
+            get {
+                return ResourceManager.GetString("MenuItemPaneUndock", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permissions....
+        /// </summary>
+        public static string MenuItemPermissions {
+            get {
+                return ResourceManager.GetString("MenuItemPermissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Appearance&quot;.
+        /// </summary>
+        public static string MenuItemSkin {
+            get {
+                return ResourceManager.GetString("MenuItemSkin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stats Manager....
+        /// </summary>
+        public static string MenuItemStatsManager {
+            get {
+                return ResourceManager.GetString("MenuItemStatsManager", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to NetLimiter Tools&quot;.
+        /// </summary>
+        public static string MenuItemTools {
+            get {
+                return ResourceManager.GetString("MenuItemTools", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Visit the NetLimiter Website.
+        /// </summary>
+        public static string MenuItemWebsite {
+            get {
+                return ResourceManager.GetString("MenuItemWebsite", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Window&quot;.
+        /// </summary>
+        public static string MenuItemWindow {
+            get {
+                return ResourceManager.GetString("MenuItemWindow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open &quot;{0}&quot;.
+        /// </summary>
+        public static string MenuItemWindowOpen {
+            get {
+                return ResourceManager.GetString("MenuItemWindowOpen", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Restart needed.
+        /// </summary>
+        public static string MsgCommRestart {
+            get {
+                return ResourceManager.GetString("MsgCommRestart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Days left.
+        /// </summary>
+        public static string MsgDaysLeft {
+            get {
+                return ResourceManager.GetString("MsgDaysLeft", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to never.
+        /// </summary>
+        public static string MsgNoExpiration {
+            get {
+                return ResourceManager.GetString("MsgNoExpiration", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Subscription cancelled. You already deleted your subscription on PayPal.
+        /// </summary>
+        public static string MsgSubscriptionCancelled {
+            get {
+                return ResourceManager.GetString("MsgSubscriptionCancelled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Active networks.
+        /// </summary>
+        public static string NetworksActive {
+            get {
+                return ResourceManager.GetString("NetworksActive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete network.
+        /// </summary>
+        public static string NetworksBtnDeleteNetwork {
+            get {
+                return ResourceManager.GetString("NetworksBtnDeleteNetwork", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show active networks only.
+        /// </summary>
+        public static string NetworksChkShowActiveOnly {
+            get {
+                return ResourceManager.GetString("NetworksChkShowActiveOnly", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Active.
+        /// </summary>
+        public static string NetworksDataFltActive {
+            get {
+                return ResourceManager.GetString("NetworksDataFltActive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to True.
+        /// </summary>
+        public static string NetworksDataFltActive0 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltActive0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to False.
+        /// </summary>
+        public static string NetworksDataFltActive1 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltActive1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to True.
+        /// </summary>
+        public static string NetworksDataFltExists0 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltExists0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to False.
+        /// </summary>
+        public static string NetworksDataFltExists1 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltExists1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to WiFi.
+        /// </summary>
+        public static string NetworksDataFltWifi {
+            get {
+                return ResourceManager.GetString("NetworksDataFltWifi", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to True.
+        /// </summary>
+        public static string NetworksDataFltWifi0 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltWifi0", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to False.
+        /// </summary>
+        public static string NetworksDataFltWifi1 {
+            get {
+                return ResourceManager.GetString("NetworksDataFltWifi1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do you really want to delete the selected network?.
+        /// </summary>
+        public static string NetworksDeleteNetworkMsg {
+            get {
+                return ResourceManager.GetString("NetworksDeleteNetworkMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Inactive networks.
+        /// </summary>
+        public static string NetworksInactive {
+            get {
+                return ResourceManager.GetString("NetworksInactive", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connected.
+        /// </summary>
+        public static string NLServiceStateConnected {
+            get {
+                return ResourceManager.GetString("NLServiceStateConnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connecting....
+        /// </summary>
+        public static string NLServiceStateConnecting {
+            get {
+                return ResourceManager.GetString("NLServiceStateConnecting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disconnecting....
+        /// </summary>
+        public static string NLServiceStateDisconnecting {
+            get {
+                return ResourceManager.GetString("NLServiceStateDisconnecting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Initial.
+        /// </summary>
+        public static string NLServiceStateInitial {
+            get {
+                return ResourceManager.GetString("NLServiceStateInitial", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to InitialDisconnected.
+        /// </summary>
+        public static string NLServiceStateInitialDisconnected {
+            get {
+                return ResourceManager.GetString("NLServiceStateInitialDisconnected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A desktop application.
+        /// </summary>
+        public static string NodeTypeDesktopApp {
+            get {
+                return ResourceManager.GetString("NodeTypeDesktopApp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A network filter.
+        /// </summary>
+        public static string NodeTypeFilter {
+            get {
+                return ResourceManager.GetString("NodeTypeFilter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Other.
+        /// </summary>
+        public static string NodeTypeOther {
+            get {
+                return ResourceManager.GetString("NodeTypeOther", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A service.
+        /// </summary>
+        public static string NodeTypeService {
+            get {
+                return ResourceManager.GetString("NodeTypeService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A store application.
+        /// </summary>
+        public static string NodeTypeStoreApp {
+            get {
+                return ResourceManager.GetString("NodeTypeStoreApp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A store package.
+        /// </summary>
+        public static string NodeTypeStorePkg {
+            get {
+                return ResourceManager.GetString("NodeTypeStorePkg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Open Stats Manager.
+        /// </summary>
+        public static string NotifActionOpenStatsManager {
+            get {
+                return ResourceManager.GetString("NotifActionOpenStatsManager", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This notification does not require any action and will close after the stats manager has been opened in the background.&lt;br/&gt;&lt;br/&gt;Do you really want to close this notification?.
+        /// </summary>
+        public static string NotifDismissConfirmation {
+            get {
+                return ResourceManager.GetString("NotifDismissConfirmation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to It is recommended to compress your statistics data. This will free up space and prevent your database from growing to a larger size.&lt;br/&gt;&lt;br/&gt;Go to the Stats Manager window and click the button &quot;Smart Compress Database&quot;. That operation should not take longer than a minute to perform..
+        /// </summary>
+        public static string NotifStatsdbLargeDesc {
+            get {
+                return ResourceManager.GetString("NotifStatsdbLargeDesc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Consider compressing statistics database. Current database size is {0:F1} MiB..
+        /// </summary>
+        public static string NotifStatsdbLargeMsg {
+            get {
+                return ResourceManager.GetString("NotifStatsdbLargeMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to It is recommended to compress your statistics data, because statistics writer has stopped writing data.&lt;br/&gt;&lt;br/&gt;Another thing you can do is free up space on your disk. But it is still advisable to open the stats manager and compress the database..
+        /// </summary>
+        public static string NotifStatsDbNotEnoughSpaceDesc {
+            get {
+                return ResourceManager.GetString("NotifStatsDbNotEnoughSpaceDesc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics writer don&apos;t have enough space to write data. Currently, there is only {0:F2} MiB available. Please free up some space for statistics writer and restart this client. Another possible solution is to compress the statistics database..
+        /// </summary>
+        public static string NotifStatsDbNotEnoughSpaceMsg {
+            get {
+                return ResourceManager.GetString("NotifStatsDbNotEnoughSpaceMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Accents.
+        /// </summary>
+        public static string OptionsAccentsGroup {
+            get {
+                return ResourceManager.GetString("OptionsAccentsGroup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The default view:.
+        /// </summary>
+        public static string OptionsActivityActivityView {
+            get {
+                return ResourceManager.GetString("OptionsActivityActivityView", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto refresh (experimental).
+        /// </summary>
+        public static string OptionsActivityAutoRefresh {
+            get {
+                return ResourceManager.GetString("OptionsActivityAutoRefresh", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto refresh enabled.
+        /// </summary>
+        public static string OptionsActivityAutoRefreshEnabled {
+            get {
+                return ResourceManager.GetString("OptionsActivityAutoRefreshEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Columns to show:.
+        /// </summary>
+        public static string OptionsActivityColumnsToShow {
+            get {
+                return ResourceManager.GetString("OptionsActivityColumnsToShow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Incoming:.
+        /// </summary>
+        public static string OptionsActivityHighlighterInVal {
+            get {
+                return ResourceManager.GetString("OptionsActivityHighlighterInVal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Outgoing:.
+        /// </summary>
+        public static string OptionsActivityHighlighterOutVal {
+            get {
+                return ResourceManager.GetString("OptionsActivityHighlighterOutVal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rate highlighters.
+        /// </summary>
+        public static string OptionsActivityHighlighters {
+            get {
+                return ResourceManager.GetString("OptionsActivityHighlighters", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General.
+        /// </summary>
+        public static string OptionsChartOptionsGeneral {
+            get {
+                return ResourceManager.GetString("OptionsChartOptionsGeneral", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Chart Options.
+        /// </summary>
+        public static string OptionsChartOptionsTitle {
+            get {
+                return ResourceManager.GetString("OptionsChartOptionsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Client&quot;.
+        /// </summary>
+        public static string OptionsClient {
+            get {
+                return ResourceManager.GetString("OptionsClient", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Columns to show:.
+        /// </summary>
+        public static string OptionsCnnHistoryColSelection {
+            get {
+                return ResourceManager.GetString("OptionsCnnHistoryColSelection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Misc Options.
+        /// </summary>
+        public static string OptionsCnnHistoryMiscOptions {
+            get {
+                return ResourceManager.GetString("OptionsCnnHistoryMiscOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Options related to &quot;Connection History&quot;.
+        /// </summary>
+        public static string OptionsCnnHistoryTitle {
+            get {
+                return ResourceManager.GetString("OptionsCnnHistoryTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Default language:.
+        /// </summary>
+        public static string OptionsDefLang {
+            get {
+                return ResourceManager.GetString("OptionsDefLang", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General.
+        /// </summary>
+        public static string OptionsGeneralClientGeneralOptions {
+            get {
+                return ResourceManager.GetString("OptionsGeneralClientGeneralOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The first day of a month&apos;s subscription anniversary will always be:.
+        /// </summary>
+        public static string OptionsGeneralFirstDayOfMonth {
+            get {
+                return ResourceManager.GetString("OptionsGeneralFirstDayOfMonth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General Options.
+        /// </summary>
+        public static string OptionsGeneralGeneralOptions {
+            get {
+                return ResourceManager.GetString("OptionsGeneralGeneralOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Defines if the Command-Line (CLI) should be run on client startup..
+        /// </summary>
+        public static string OptionsGeneralRunCliOnStartUp {
+            get {
+                return ResourceManager.GetString("OptionsGeneralRunCliOnStartUp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unit System:.
+        /// </summary>
+        public static string OptionsGeneralUnitSystem {
+            get {
+                return ResourceManager.GetString("OptionsGeneralUnitSystem", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Switch to debug mode.
+        /// </summary>
+        public static string OptionsLangsBtnDbgMode {
+            get {
+                return ResourceManager.GetString("OptionsLangsBtnDbgMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Translate strings in debug mode.
+        /// </summary>
+        public static string OptionsLangsBtnDbgModeTT {
+            get {
+                return ResourceManager.GetString("OptionsLangsBtnDbgModeTT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select a Language.
+        /// </summary>
+        public static string OptionsLangsSelect {
+            get {
+                return ResourceManager.GetString("OptionsLangsSelect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Language.
+        /// </summary>
+        public static string OptionsLanguage {
+            get {
+                return ResourceManager.GetString("OptionsLanguage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Language settings.
+        /// </summary>
+        public static string OptionsLanguageSettings {
+            get {
+                return ResourceManager.GetString("OptionsLanguageSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Feature not available in your plan..
+        /// </summary>
+        public static string OptionsNotAvailableMessage {
+            get {
+                return ResourceManager.GetString("OptionsNotAvailableMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activity.
+        /// </summary>
+        public static string OptionsPageActivity {
+            get {
+                return ResourceManager.GetString("OptionsPageActivity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Blocker.
+        /// </summary>
+        public static string OptionsPageBlocker {
+            get {
+                return ResourceManager.GetString("OptionsPageBlocker", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Chart.
+        /// </summary>
+        public static string OptionsPageChart {
+            get {
+                return ResourceManager.GetString("OptionsPageChart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connection History.
+        /// </summary>
+        public static string OptionsPageCnnHistory {
+            get {
+                return ResourceManager.GetString("OptionsPageCnnHistory", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General.
+        /// </summary>
+        public static string OptionsPageGeneral {
+            get {
+                return ResourceManager.GetString("OptionsPageGeneral", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Languages.
+        /// </summary>
+        public static string OptionsPageLanguages {
+            get {
+                return ResourceManager.GetString("OptionsPageLanguages", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics.
+        /// </summary>
+        public static string OptionsPageStats {
+            get {
+                return ResourceManager.GetString("OptionsPageStats", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Theme.
+        /// </summary>
+        public static string OptionsPageTheme {
+            get {
+                return ResourceManager.GetString("OptionsPageTheme", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Options&quot;.
+        /// </summary>
+        public static string OptionsPageTitle {
+            get {
+                return ResourceManager.GetString("OptionsPageTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tray Icon.
+        /// </summary>
+        public static string OptionsPageTrayIcon {
+            get {
+                return ResourceManager.GetString("OptionsPageTrayIcon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Checker.
+        /// </summary>
+        public static string OptionsPageVersionChecker {
+            get {
+                return ResourceManager.GetString("OptionsPageVersionChecker", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Service&quot;.
+        /// </summary>
+        public static string OptionsService {
+            get {
+                return ResourceManager.GetString("OptionsService", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Firewall Notification - Default Action.
+        /// </summary>
+        public static string OptionsSvcFwDefaultFwAction {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwDefaultFwAction", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The default action to perform if &quot;Open NetLimiter Client&quot; firewall notification is shown, but no action is detected..
+        /// </summary>
+        public static string OptionsSvcFwDefaultFwActionIn {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwDefaultFwActionIn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The default action to perform if &quot;Run NetLimiter Client with option FirstStart&quot; firewall notification is shown, but no action is detected..
+        /// </summary>
+        public static string OptionsSvcFwDefaultFwActionOut {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwDefaultFwActionOut", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General Options.
+        /// </summary>
+        public static string OptionsSvcFwGeneralGroup {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwGeneralGroup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Run NetLimiter Client when firewall event arrives from NetLimiter Service (used for automatic unlocking of the NetLimiter Client)..
+        /// </summary>
+        public static string OptionsSvcFwRunClientOnFwRequest {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwRunClientOnFwRequest", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Firewall&quot;.
+        /// </summary>
+        public static string OptionsSvcFwTitle {
+            get {
+                return ResourceManager.GetString("OptionsSvcFwTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connection blocker is enabled.
+        /// </summary>
+        public static string OptionsSvcGeneralChkBlockerEnabled {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkBlockerEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Speed limiter is enabled.
+        /// </summary>
+        public static string OptionsSvcGeneralChkLimiterEnabled {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkLimiterEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Allow connections from remote PCs (external).
+        /// </summary>
+        public static string OptionsSvcGeneralChkListenForRemoteCnns {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkListenForRemoteCnns", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Process priorities is enabled.
+        /// </summary>
+        public static string OptionsSvcGeneralChkPrioritiesEnabled {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkPrioritiesEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save statistics.
+        /// </summary>
+        public static string OptionsSvcGeneralChkStatsEnabled {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkStatsEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check with Virus Total when a file in a filter is executed.
+        /// </summary>
+        public static string OptionsSvcGeneralChkUseVTFileCheck {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralChkUseVTFileCheck", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Features.
+        /// </summary>
+        public static string OptionsSvcGeneralFeatures {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralFeatures", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remote Connection.
+        /// </summary>
+        public static string OptionsSvcGeneralRemoteConnect {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralRemoteConnect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TCP port:.
+        /// </summary>
+        public static string OptionsSvcGeneralTcpPortColon {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralTcpPortColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General&quot;.
+        /// </summary>
+        public static string OptionsSvcGeneralTitle {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to VirusTotal API Key:.
+        /// </summary>
+        public static string OptionsSvcGeneralVTAPIKeyColon {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralVTAPIKeyColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to VirusTotal Settings.
+        /// </summary>
+        public static string OptionsSvcGeneralVTSettings {
+            get {
+                return ResourceManager.GetString("OptionsSvcGeneralVTSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save loopback statistics.
+        /// </summary>
+        public static string OptionsSvcSaveLoopback {
+            get {
+                return ResourceManager.GetString("OptionsSvcSaveLoopback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save &quot;Internet&quot; statistics.
+        /// </summary>
+        public static string OptionsSvcStatsSaveInternet {
+            get {
+                return ResourceManager.GetString("OptionsSvcStatsSaveInternet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Save &quot;Local&quot; statistics.
+        /// </summary>
+        public static string OptionsSvcStatsSaveLocal {
+            get {
+                return ResourceManager.GetString("OptionsSvcStatsSaveLocal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Statistics&quot;.
+        /// </summary>
+        public static string OptionsSvcStatsTitle {
+            get {
+                return ResourceManager.GetString("OptionsSvcStatsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Accent 1.
+        /// </summary>
+        public static string OptionsThemeAccent1Select {
+            get {
+                return ResourceManager.GetString("OptionsThemeAccent1Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Accent 2.
+        /// </summary>
+        public static string OptionsThemeAccent2Select {
+            get {
+                return ResourceManager.GetString("OptionsThemeAccent2Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select Accent 3.
+        /// </summary>
+        public static string OptionsThemeAccent3Select {
+            get {
+                return ResourceManager.GetString("OptionsThemeAccent3Select", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable custom title bar (use app&apos;s main menu as window title bar).
+        /// </summary>
+        public static string OptionsThemeEnableCustomTitleBar {
+            get {
+                return ResourceManager.GetString("OptionsThemeEnableCustomTitleBar", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Font:.
+        /// </summary>
+        public static string OptionsThemeFont {
+            get {
+                return ResourceManager.GetString("OptionsThemeFont", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Font size:.
+        /// </summary>
+        public static string OptionsThemeFontSize {
+            get {
+                return ResourceManager.GetString("OptionsThemeFontSize", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Other.
+        /// </summary>
+        public static string OptionsThemeOtherGroup {
+            get {
+                return ResourceManager.GetString("OptionsThemeOtherGroup", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Options&quot;.
+        /// </summary>
+        public static string OptionsTitle {
+            get {
+                return ResourceManager.GetString("OptionsTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable closing this app to tray (the main window faster).
+        /// </summary>
+        public static string OptionsTrayIconChkCloseToTray {
+            get {
+                return ResourceManager.GetString("OptionsTrayIconChkCloseToTray", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable minimizing this app to tray.
+        /// </summary>
+        public static string OptionsTrayIconChkMinToTray {
+            get {
+                return ResourceManager.GetString("OptionsTrayIconChkMinToTray", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable tray icon.
+        /// </summary>
+        public static string OptionsTrayIconChkShowTrayIcon {
+            get {
+                return ResourceManager.GetString("OptionsTrayIconChkShowTrayIcon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tray Icon and Closing&quot;.
+        /// </summary>
+        public static string OptionsTrayIconTitle {
+            get {
+                return ResourceManager.GetString("OptionsTrayIconTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tray Icon.
+        /// </summary>
+        public static string OptionsTrayIconTrayIcon {
+            get {
+                return ResourceManager.GetString("OptionsTrayIconTrayIcon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Clean ignored versions.
+        /// </summary>
+        public static string OptionsVerCheckerBtnClean {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerBtnClean", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check for locations database updates.
+        /// </summary>
+        public static string OptionsVerCheckerCheckForLocDb {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerCheckForLocDb", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check for new version.
+        /// </summary>
+        public static string OptionsVerCheckerCheckForNewVer {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerCheckForNewVer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignored location database version:.
+        /// </summary>
+        public static string OptionsVerCheckerIgnoredLocDbVersionColon {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerIgnoredLocDbVersionColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignored version.
+        /// </summary>
+        public static string OptionsVerCheckerIgnoredVersion {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerIgnoredVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignored version:.
+        /// </summary>
+        public static string OptionsVerCheckerIgnoredVersionColon {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerIgnoredVersionColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignored version (testing):.
+        /// </summary>
+        public static string OptionsVerCheckerIgnoredVersionTestingColon {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerIgnoredVersionTestingColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notify about testing versions.
+        /// </summary>
+        public static string OptionsVerCheckerNotifyAboutTestingVersions {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerNotifyAboutTestingVersions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Checker&quot;.
+        /// </summary>
+        public static string OptionsVerCheckerTitle {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Version Checker.
+        /// </summary>
+        public static string OptionsVerCheckerVersionChecker {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerVersionChecker", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Check for versions is enabled.
+        /// </summary>
+        public static string OptionsVerCheckerVersionCheckerEnabled {
+            get {
+                return ResourceManager.GetString("OptionsVerCheckerVersionCheckerEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Orange.
+        /// </summary>
+        public static string OrangeAccent {
+            get {
+                return ResourceManager.GetString("OrangeAccent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New list is empty.
+        /// </summary>
+        public static string PermissionsAddUserEmptyMsg {
+            get {
+                return ResourceManager.GetString("PermissionsAddUserEmptyMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add User.
+        /// </summary>
+        public static string PermissionsAddUserWndTitle {
+            get {
+                return ResourceManager.GetString("PermissionsAddUserWndTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Allow.
+        /// </summary>
+        public static string PermissionsAllow {
+            get {
+                return ResourceManager.GetString("PermissionsAllow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deny.
+        /// </summary>
+        public static string PermissionsDeny {
+            get {
+                return ResourceManager.GetString("PermissionsDeny", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hostname.
+        /// </summary>
+        public static string PermissionsHostname {
+            get {
+                return ResourceManager.GetString("PermissionsHostname", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string PermissionsName {
+            get {
+                return ResourceManager.GetString("PermissionsName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Permissions&quot;.
+        /// </summary>
+        public static string PermissionsPermissions {
+            get {
+                return ResourceManager.GetString("PermissionsPermissions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User and group list:.
+        /// </summary>
+        public static string PermissionsUserAndGroupList {
+            get {
+                return ResourceManager.GetString("PermissionsUserAndGroupList", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User or group name:.
+        /// </summary>
+        public static string PermissionsUserOrGroupNameColon {
+            get {
+                return ResourceManager.GetString("PermissionsUserOrGroupNameColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Pink.
+        /// </summary>
+        public static string PinkAccent {
+            get {
+                return ResourceManager.GetString("PinkAccent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IP or DNS.
+        /// </summary>
+        public static string PlaceholderIpOrDns {
+            get {
+                return ResourceManager.GetString("PlaceholderIpOrDns", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to One Year.
+        /// </summary>
+        public static string PlanNameOneYear {
+            get {
+                return ResourceManager.GetString("PlanNameOneYear", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Two Years.
+        /// </summary>
+        public static string PlanNameTwoYears {
+            get {
+                return ResourceManager.GetString("PlanNameTwoYears", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable monitoring of active and closed connections in real time.&lt;br/&gt;&lt;br/&gt;Useful for debugging..
+        /// </summary>
+        public static string PluginsActivityLong {
+            get {
+                return ResourceManager.GetString("PluginsActivityLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to List of all applications on your computer which can work with internet.&lt;br/&gt;&lt;br/&gt;You can see, which application can potentially consume internet, even if it is currently not active. Great for creating new filters..
+        /// </summary>
+        public static string PluginsApplicationListLong {
+            get {
+                return ResourceManager.GetString("PluginsApplicationListLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show list of potential applications that can connect to the internet.
+        /// </summary>
+        public static string PluginsApplicationListShort {
+            get {
+                return ResourceManager.GetString("PluginsApplicationListShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable blocking of newly openend connections with automatic block capability.&lt;br/&gt;&lt;br/&gt;You can redirect them to a proxy..
+        /// </summary>
+        public static string PluginsBlockerLong {
+            get {
+                return ResourceManager.GetString("PluginsBlockerLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable visualisation of network statistics as graphs.&lt;br/&gt;&lt;br/&gt;Useful for profiling applications and generally understanding what happens on your computer and network..
+        /// </summary>
+        public static string PluginsChartLong {
+            get {
+                return ResourceManager.GetString("PluginsChartLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Display network statistics in graph view.
+        /// </summary>
+        public static string PluginsChartShort {
+            get {
+                return ResourceManager.GetString("PluginsChartShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log network connections and show history of connections. You can filter the connections based on specified columns..
+        /// </summary>
+        public static string PluginsCnnHistLong {
+            get {
+                return ResourceManager.GetString("PluginsCnnHistLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Display information about a block notification..
+        /// </summary>
+        public static string PluginsCnnInfoLong {
+            get {
+                return ResourceManager.GetString("PluginsCnnInfoLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Display block notification.
+        /// </summary>
+        public static string PluginsCnnInfoShort {
+            get {
+                return ResourceManager.GetString("PluginsCnnInfoShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log activity of all applications that have tried to open internet connections..
+        /// </summary>
+        public static string PluginsCnnLogLong {
+            get {
+                return ResourceManager.GetString("PluginsCnnLogLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Log blocked connections.
+        /// </summary>
+        public static string PluginsCnnLogShort {
+            get {
+                return ResourceManager.GetString("PluginsCnnLogShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All of the applications and network services that are identified by their path and other criteria. Each application or service from the list can be attached to filters, or can be directly configured to have priority level and/or bandwidth..
+        /// </summary>
+        public static string PluginsFilterListLong {
+            get {
+                return ResourceManager.GetString("PluginsFilterListLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lists identified filters and their preferences..
+        /// </summary>
+        public static string PluginsFilterListShort {
+            get {
+                return ResourceManager.GetString("PluginsFilterListShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Displays an &quot;Information&quot; tab, where you can get some basic information about your computer and network..
+        /// </summary>
+        public static string PluginsInfoLong {
+            get {
+                return ResourceManager.GetString("PluginsInfoLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Display general information.
+        /// </summary>
+        public static string PluginsInfoShort {
+            get {
+                return ResourceManager.GetString("PluginsInfoShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All of the network interfaces and networks on your computer. Each network can have new filters, and you may choose a different limit for each network..
+        /// </summary>
+        public static string PluginsNetworkListLong {
+            get {
+                return ResourceManager.GetString("PluginsNetworkListLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Lists identified network interfaces and networks available on your computer..
+        /// </summary>
+        public static string PluginsNetworkListShort {
+            get {
+                return ResourceManager.GetString("PluginsNetworkListShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable manipulation of &quot;process priority&quot; or in other words &quot;dynamic placement of applications&quot; in 6 levels.&lt;br/&gt;&lt;br/&gt;This functionality should work well together with traffic limiting.&lt;br/&gt;&lt;br/&gt;You will maybe suffer slower downloading or uploading speeds, but with every application communicating smoothly (until your internet get full).&lt;br/&gt;&lt;br/&gt;Internet speed is solely dependent on your ISP. Traffic limiting or process priorities may optimize and maybe help you get maximum speed. Read help for more info..
+        /// </summary>
+        public static string PluginsPrioritiesLong {
+            get {
+                return ResourceManager.GetString("PluginsPrioritiesLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add a quota for limiting bandwidth of a process..
+        /// </summary>
+        public static string PluginsQuotasLong {
+            get {
+                return ResourceManager.GetString("PluginsQuotasLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Main filter window with the list of filters. This is a GUI representation of &quot;filters.slv&quot; file. You can customize columns, and sort the list..
+        /// </summary>
+        public static string PluginsRuleListLong {
+            get {
+                return ResourceManager.GetString("PluginsRuleListLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Contains a list of network traffic filters.
+        /// </summary>
+        public static string PluginsRuleListShort {
+            get {
+                return ResourceManager.GetString("PluginsRuleListShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Displays &quot;Statistics&quot; tab. There you can access statistics services available.
+        /// </summary>
+        public static string PluginsStatsListLong {
+            get {
+                return ResourceManager.GetString("PluginsStatsListLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Displays list of available statistics services..
+        /// </summary>
+        public static string PluginsStatsListShort {
+            get {
+                return ResourceManager.GetString("PluginsStatsListShort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Displays a tab control..
+        /// </summary>
+        public static string PluginsTabsLong {
+            get {
+                return ResourceManager.GetString("PluginsTabsLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Improve responsiveness of normal and low priority.
+        /// </summary>
+        public static string PriAdaptiveChkBoxLbl {
+            get {
+                return ResourceManager.GetString("PriAdaptiveChkBoxLbl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Critical.
+        /// </summary>
+        public static string PriCriticalGrpHdr {
+            get {
+                return ResourceManager.GetString("PriCriticalGrpHdr", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to High.
+        /// </summary>
+        public static string PriHighGrpHdr {
+            get {
+                return ResourceManager.GetString("PriHighGrpHdr", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to max.
+        /// </summary>
+        public static string PriMaxBw {
+            get {
+                return ResourceManager.GetString("PriMaxBw", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to min.
+        /// </summary>
+        public static string PriMinBw {
+            get {
+                return ResourceManager.GetString("PriMinBw", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Normal.
+        /// </summary>
+        public static string PriNormalGrpHdr {
+            get {
+                return ResourceManager.GetString("PriNormalGrpHdr", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disabled.
+        /// </summary>
+        public static string PrioritiesDisabled {
+            get {
+                return ResourceManager.GetString("PrioritiesDisabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enabled.
+        /// </summary>
+        public static string PrioritiesEnabled {
+            get {
+                return ResourceManager.GetString("PrioritiesEnabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Fast.
+        /// </summary>
+        public static string PriReactionSpeedFast {
+            get {
+                return ResourceManager.GetString("PriReactionSpeedFast", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reaction speed:.
+        /// </summary>
+        public static string PriReactionSpeedLabel {
+            get {
+                return ResourceManager.GetString("PriReactionSpeedLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Low.
+        /// </summary>
+        public static string PriReactionSpeedLow {
+            get {
+                return ResourceManager.GetString("PriReactionSpeedLow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Normal.
+        /// </summary>
+        public static string PriReactionSpeedNormal {
+            get {
+                return ResourceManager.GetString("PriReactionSpeedNormal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Use min priority when idle.
+        /// </summary>
+        public static string PriUseMinWhenIdle {
+            get {
+                return ResourceManager.GetString("PriUseMinWhenIdle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Don&apos;t use the old method of prioritization.
+        /// </summary>
+        public static string PriUseNewMethodChkBoxLbl {
+            get {
+                return ResourceManager.GetString("PriUseNewMethodChkBoxLbl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Critical.
+        /// </summary>
+        public static string PriValCritical {
+            get {
+                return ResourceManager.GetString("PriValCritical", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to High.
+        /// </summary>
+        public static string PriValHigh {
+            get {
+                return ResourceManager.GetString("PriValHigh", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Low.
+        /// </summary>
+        public static string PriValLow {
+            get {
+                return ResourceManager.GetString("PriValLow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string PriValNone {
+            get {
+                return ResourceManager.GetString("PriValNone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Normal.
+        /// </summary>
+        public static string PriValNormal {
+            get {
+                return ResourceManager.GetString("PriValNormal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Purple.
+        /// </summary>
+        public static string PurpleAccent {
+            get {
+                return ResourceManager.GetString("PurpleAccent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Actions.
+        /// </summary>
+        public static string QuotaWndActions {
+            get {
+                return ResourceManager.GetString("QuotaWndActions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Add quota.
+        /// </summary>
+        public static string QuotaWndBtnCreateQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnCreateQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Disable.
+        /// </summary>
+        public static string QuotaWndBtnDisableQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnDisableQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Edit.
+        /// </summary>
+        public static string QuotaWndBtnEditQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnEditQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable.
+        /// </summary>
+        public static string QuotaWndBtnEnableQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnEnableQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignore.
+        /// </summary>
+        public static string QuotaWndBtnIgnoreQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnIgnoreQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Kill Connections.
+        /// </summary>
+        public static string QuotaWndBtnKillConnections {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnKillConnections", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Reset.
+        /// </summary>
+        public static string QuotaWndBtnResetQuota {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnResetQuota", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do you really want to reset the selected quota?.
+        /// </summary>
+        public static string QuotaWndBtnResetQuotaMessage {
+            get {
+                return ResourceManager.GetString("QuotaWndBtnResetQuotaMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Apply to all selected quotas.
+        /// </summary>
+        public static string QuotaWndChkApplyToAll {
+            get {
+                return ResourceManager.GetString("QuotaWndChkApplyToAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to If checked, all selected quotas will be changed to &quot;Enabled&quot; or &quot;Disabled&quot;..
+        /// </summary>
+        public static string QuotaWndChkApplyToAllToolTip {
+            get {
+                return ResourceManager.GetString("QuotaWndChkApplyToAllToolTip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Note that all selected connections will be re-enabled when changed back..
+        /// </summary>
+        public static string QuotaWndDisableQuotaMsg {
+            get {
+                return ResourceManager.GetString("QuotaWndDisableQuotaMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to File name.
+        /// </summary>
+        public static string QuotaWndFileName {
+            get {
+                return ResourceManager.GetString("QuotaWndFileName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Note that all selected connections will be ignored..
+        /// </summary>
+        public static string QuotaWndIgnoreQuotaMsg {
+            get {
+                return ResourceManager.GetString("QuotaWndIgnoreQuotaMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Kill selected connections.
+        /// </summary>
+        public static string QuotaWndKillCnnsMsg {
+            get {
+                return ResourceManager.GetString("QuotaWndKillCnnsMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Do you really want to kill the selected connections?.
+        /// </summary>
+        public static string QuotaWndKillConnectionsMessage {
+            get {
+                return ResourceManager.GetString("QuotaWndKillConnectionsMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Local Address:.
+        /// </summary>
+        public static string QuotaWndLocalAddressColon {
+            get {
+                return ResourceManager.GetString("QuotaWndLocalAddressColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to (overflow).
+        /// </summary>
+        public static string QuotaWndOverflow {
+            get {
+                return ResourceManager.GetString("QuotaWndOverflow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to PID:.
+        /// </summary>
+        public static string QuotaWndProcessIdColon {
+            get {
+                return ResourceManager.GetString("QuotaWndProcessIdColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to &lt;quota is disabled&gt;.
+        /// </summary>
+        public static string QuotaWndQuotaIsDisabled {
+            get {
+                return ResourceManager.GetString("QuotaWndQuotaIsDisabled", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to List of quotas is empty.
+        /// </summary>
+        public static string QuotaWndQuotaListEmptyMsg {
+            get {
+                return ResourceManager.GetString("QuotaWndQuotaListEmptyMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remote Address:.
+        /// </summary>
+        public static string QuotaWndRemoteAddressColon {
+            get {
+                return ResourceManager.GetString("QuotaWndRemoteAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string QuotaWndResetQuotaMsg {
+            get {
+                return ResourceManager.GetString("QuotaWndResetQuotaMsg", resourceCulture);
+            }
+        }
+        
+        public static string QuotaWndStatus {
+            get {
+                return ResourceManager.GetString("QuotaWndStatus", resourceCulture);
+            }
+        }
+        
+        public static string QuotaWndTitle {
+            get {
+                return ResourceManager.GetString("QuotaWndTitle", resourceCulture);
+            }
+        }
+        
+        public static string RedAccent {
+            get {
+                return ResourceManager.GetString("RedAccent", resourceCulture);
+            }
+        }
+        
+        public static string RegWndRegCodeColon {
+            get {
+                return ResourceManager.GetString("RegWndRegCodeColon", resourceCulture);
+            }
+        }
+        
+        public static string RegWndRegData {
+            get {
+                return ResourceManager.GetString("RegWndRegData", resourceCulture);
+            }
+        }
+        
+        public static string RegWndRegNameColon {
+            get {
+                return ResourceManager.GetString("RegWndRegNameColon", resourceCulture);
+            }
+        }
+        
+        public static string RegWndTitle {
+            get {
+                return ResourceManager.GetString("RegWndTitle", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHdrHostName {
+            get {
+                return ResourceManager.GetString("RemCnnHdrHostName", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHdrStateString {
+            get {
+                return ResourceManager.GetString("RemCnnHdrStateString", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHdrUserName {
+            get {
+                return ResourceManager.GetString("RemCnnHdrUserName", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHostForm {
+            get {
+                return ResourceManager.GetString("RemCnnHostForm", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHostList {
+            get {
+                return ResourceManager.GetString("RemCnnHostList", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnHostNameOrAddressColon {
+            get {
+                return ResourceManager.GetString("RemCnnHostNameOrAddressColon", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnKeepUserNameBlankMessage {
+            get {
+                return ResourceManager.GetString("RemCnnKeepUserNameBlankMessage", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnTitle {
+            get {
+                return ResourceManager.GetString("RemCnnTitle", resourceCulture);
+            }
+        }
+        
+        public static string RemCnnUserNameColon {
+            get {
+                return ResourceManager.GetString("RemCnnUserNameColon", resourceCulture);
+            }
+        }
+        
+        public static string RenewalTypeAuto {
+            get {
+                return ResourceManager.GetString("RenewalTypeAuto", resourceCulture);
+            }
+        }
+        
+        public static string RenewalTypeManual {
+            get {
+                return ResourceManager.GetString("RenewalTypeManual", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionActionDelete {
+            get {
+                return ResourceManager.GetString("RuleConditionActionDelete", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionActionReset {
+            get {
+                return ResourceManager.GetString("RuleConditionActionReset", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionActionStart {
+            get {
+                return ResourceManager.GetString("RuleConditionActionStart", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionActionStop {
+            get {
+                return ResourceManager.GetString("RuleConditionActionStop", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeDayOfMonth {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeDayOfMonth", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeDayOfMonthText {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeDayOfMonthText", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeDays {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeDays", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeEveryDay {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeEveryDay", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeOnce {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeOnce", resourceCulture);
+            }
+        }
+        
+        public static string RuleConditionTimeTypeOnceText {
+            get {
+                return ResourceManager.GetString("RuleConditionTimeTypeOnceText", resourceCulture);
+            }
+        }
+        
+        public static string RuleDirBoth {
+            get {
+                return ResourceManager.GetString("RuleDirBoth", resourceCulture);
+            }
+        }
+        
+        public static string RuleDirIn {
+            get {
+                return ResourceManager.GetString("RuleDirIn", resourceCulture);
+            }
+        }
+        
+        public static string RuleDirOut {
+            get {
+                return ResourceManager.GetString("RuleDirOut", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdActions {
+            get {
+                return ResourceManager.GetString("RuleEdActions", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdActionsChkEnableAllRules {
+            get {
+                return ResourceManager.GetString("RuleEdActionsChkEnableAllRules", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdActionsChkShowAlert {
+            get {
+                return ResourceManager.GetString("RuleEdActionsChkShowAlert", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdActionsRunActionsMessage {
+            get {
+                return ResourceManager.GetString("RuleEdActionsRunActionsMessage", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdBlocker {
+            get {
+                return ResourceManager.GetString("RuleEdBlocker", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdBtnAdv {
+            get {
+                return ResourceManager.GetString("RuleEdBtnAdv", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdBtnQuotaStatus {
+            get {
+                return ResourceManager.GetString("RuleEdBtnQuotaStatus", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdChkEnabled {
+            get {
+                return ResourceManager.GetString("RuleEdChkEnabled", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdChooseFilter {
+            get {
+                return ResourceManager.GetString("RuleEdChooseFilter", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdChooseRuleTypeMessage {
+            get {
+                return ResourceManager.GetString("RuleEdChooseRuleTypeMessage", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltEnabled {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltEnabled", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltEnabled0 {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltEnabled0", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltEnabled1 {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltEnabled1", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltFor {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltFor", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltOther {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltOther", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltOtherIsNotScheduled {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltOtherIsNotScheduled", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDataFltOtherIsScheduled {
+            get {
+                return ResourceManager.GetString("RuleEdDataFltOtherIsScheduled", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDeleteSelectedCondition {
+            get {
+                return ResourceManager.GetString("RuleEdDeleteSelectedCondition", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDeleteSelectedConditions {
+            get {
+                return ResourceManager.GetString("RuleEdDeleteSelectedConditions", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDirection {
+            get {
+                return ResourceManager.GetString("RuleEdDirection", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdDirectionShort {
+            get {
+                return ResourceManager.GetString("RuleEdDirectionShort", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdFilter {
+            get {
+                return ResourceManager.GetString("RuleEdFilter", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdFor {
+            get {
+                return ResourceManager.GetString("RuleEdFor", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdFwFirewallAction {
+            get {
+                return ResourceManager.GetString("RuleEdFwFirewallAction", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdHotKey {
+            get {
+                return ResourceManager.GetString("RuleEdHotKey", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdIgnore {
+            get {
+                return ResourceManager.GetString("RuleEdIgnore", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdLimit {
+            get {
+                return ResourceManager.GetString("RuleEdLimit", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdNotes {
+            get {
+                return ResourceManager.GetString("RuleEdNotes", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdPriority {
+            get {
+                return ResourceManager.GetString("RuleEdPriority", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdQuota {
+            get {
+                return ResourceManager.GetString("RuleEdQuota", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdQuotaResetTimeBoxLabel {
+            get {
+                return ResourceManager.GetString("RuleEdQuotaResetTimeBoxLabel", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdQuotaResetTimeCondNever {
+            get {
+                return ResourceManager.GetString("RuleEdQuotaResetTimeCondNever", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdQuotaResetTimeLabel {
+            get {
+                return ResourceManager.GetString("RuleEdQuotaResetTimeLabel", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdRule {
+            get {
+                return ResourceManager.GetString("RuleEdRule", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdRuleType {
+            get {
+                return ResourceManager.GetString("RuleEdRuleType", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerHdrAction {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerHdrAction", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerHdrDate {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerHdrDate", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerHdrEnabled {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerHdrEnabled", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerHdrTime {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerHdrTime", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerLeftBracket {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerLeftBracket", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerRightBracket {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerRightBracket", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerTabHdr {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerTabHdr", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerTimeConditions {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerTimeConditions", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdSchedulerTimeConditionsMessage {
+            get {
+                return ResourceManager.GetString("RuleEdSchedulerTimeConditionsMessage", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdState {
+            get {
+                return ResourceManager.GetString("RuleEdState", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTimeCndEdCondition {
+            get {
+                return ResourceManager.GetString("RuleEdTimeCndEdCondition", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTimeCndEdDayOfMonth {
+            get {
+                return ResourceManager.GetString("RuleEdTimeCndEdDayOfMonth", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTimeCndEdDays {
+            get {
+                return ResourceManager.GetString("RuleEdTimeCndEdDays", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTimeCndEdTitle {
+            get {
+                return ResourceManager.GetString("RuleEdTimeCndEdTitle", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTimeCndEdType {
+            get {
+                return ResourceManager.GetString("RuleEdTimeCndEdType", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdTitle {
+            get {
+                return ResourceManager.GetString("RuleEdTitle", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdValue {
+            get {
+                return ResourceManager.GetString("RuleEdValue", resourceCulture);
+            }
+        }
+        
+        public static string RuleEdZone {
+            get {
+                return ResourceManager.GetString("RuleEdZone", resourceCulture);
+            }
+        }
+        
+        public static string RuleSelectSelectOrCreateMessage {
+            get {
+                return ResourceManager.GetString("RuleSelectSelectOrCreateMessage", resourceCulture);
+            }
+        }
+        
+        public static string RuleSelectTitle {
+            get {
+                return ResourceManager.GetString("RuleSelectTitle", resourceCulture);
+            }
+        }
+        
+        public static string RuleStateActive {
+            get {
+                return ResourceManager.GetString("RuleStateActive", resourceCulture);
+            }
+        }
+        
+        public static string RuleStateDisabled {
+            get {
+                return ResourceManager.GetString("RuleStateDisabled", resourceCulture);
+            }
+        }
+        
+        public static string RuleStateInactive {
+            get {
+                return ResourceManager.GetString("RuleStateInactive", resourceCulture);
+            }
+        }
+        
+        public static string RuleStateQuotaOverflow {
+            get {
+                return ResourceManager.GetString("RuleStateQuotaOverflow", resourceCulture);
+            }
+        }
+        
+        public static string RuleStateQuotaOverflowed {
+            get {
+                return ResourceManager.GetString("RuleStateQuotaOverflowed", resourceCulture);
+            }
+        }
+        
+        public static string RuleValueIgnoreData {
+            get {
+                return ResourceManager.GetString("RuleValueIgnoreData", resourceCulture);
+            }
+        }
+        
+        public static string RuleValueIgnoreLimit {
+            get {
+                return ResourceManager.GetString("RuleValueIgnoreLimit", resourceCulture);
+            }
+        }
+        
+        public static string RuleValueNone {
+            get {
+                return ResourceManager.GetString("RuleValueNone", resourceCulture);
+            }
+        }
+        
+        public static string RuleValueNotSet {
+            get {
+                return ResourceManager.GetString("RuleValueNotSet", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightDesc {
+            get {
+                return ResourceManager.GetString("RuleWeightDesc", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightDesc0 {
+            get {
+                return ResourceManager.GetString("RuleWeightDesc0", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightDesc1 {
+            get {
+                return ResourceManager.GetString("RuleWeightDesc1", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightDesc2 {
+            get {
+                return ResourceManager.GetString("RuleWeightDesc2", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightDesc3 {
+            get {
+                return ResourceManager.GetString("RuleWeightDesc3", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightShort {
+            get {
+                return ResourceManager.GetString("RuleWeightShort", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightValue0 {
+            get {
+                return ResourceManager.GetString("RuleWeightValue0", resourceCulture);
+            }
+        }
+        
+        public static string RuleWeightValueMax {
+            get {
+                return ResourceManager.GetString("RuleWeightValueMax", resourceCulture);
+            }
+        }
+        
+        public static string SortByTT {
+            get {
+                return ResourceManager.GetString("SortByTT", resourceCulture);
+            }
+        }
+        
+        public static string SortDirectionTT {
+            get {
+                return ResourceManager.GetString("SortDirectionTT", resourceCulture);
+            }
+        }
+        
+        public static string StatsBarAvgCnnTimeColon {
+            get {
+                return ResourceManager.GetString("StatsBarAvgCnnTimeColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsBarAvgDataInPerCnnColon {
+            get {
+                return ResourceManager.GetString("StatsBarAvgDataInPerCnnColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsBarAvgDataOutPerCnnColon {
+            get {
+                return ResourceManager.GetString("StatsBarAvgDataOutPerCnnColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsBarCnnNumColon {
+            get {
+                return ResourceManager.GetString("StatsBarCnnNumColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsBtnExport {
+            get {
+                return ResourceManager.GetString("StatsBtnExport", resourceCulture);
+            }
+        }
+        
+        public static string StatsBtnExportTT {
+            get {
+                return ResourceManager.GetString("StatsBtnExportTT", resourceCulture);
+            }
+        }
+        
+        public static string StatsBtnGetChart {
+            get {
+                return ResourceManager.GetString("StatsBtnGetChart", resourceCulture);
+            }
+        }
+        
+        public static string StatsBtnRefreshTT {
+            get {
+                return ResourceManager.GetString("StatsBtnRefreshTT", resourceCulture);
+            }
+        }
+        
+        public static string StatsBtnWhois {
+            get {
+                return ResourceManager.GetString("StatsBtnWhois", resourceCulture);
+            }
+        }
+        
+        public static string StatsDataViewTypeAll {
+            get {
+                return ResourceManager.GetString("StatsDataViewTypeAll", resourceCulture);
+            }
+        }
+        
+        public static string StatsDataViewTypeOverhead {
+            get {
+                return ResourceManager.GetString("StatsDataViewTypeOverhead", resourceCulture);
+            }
+        }
+        
+        public static string StatsDataViewTypePayload {
+            get {
+                return ResourceManager.GetString("StatsDataViewTypePayload", resourceCulture);
+            }
+        }
+        
+        public static string StatsDeleteSelectedAppsMsg {
+            get {
+                return ResourceManager.GetString("StatsDeleteSelectedAppsMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsDisplayByTypeApps {
+            get {
+                return ResourceManager.GetString("StatsDisplayByTypeApps", resourceCulture);
+            }
+        }
+        
+        public static string StatsDisplayByTypeCountries {
+            get {
+                return ResourceManager.GetString("StatsDisplayByTypeCountries", resourceCulture);
+            }
+        }
+        
+        public static string StatsDisplayByTypeUsers {
+            get {
+                return ResourceManager.GetString("StatsDisplayByTypeUsers", resourceCulture);
+            }
+        }
+        
+        public static string StatsDisplayTimeByType24HHist {
+            get {
+                return ResourceManager.GetString("StatsDisplayTimeByType24HHist", resourceCulture);
+            }
+        }
+        
+        public static string StatsDisplayTimeByTypeAllTime {
+            get {
+                return ResourceManager.GetString("StatsDisplayTimeByTypeAllTime", resourceCulture);
+            }
+        }
+        
+        public static string StatsDownloadChart {
+            get {
+                return ResourceManager.GetString("StatsDownloadChart", resourceCulture);
+            }
+        }
+        
+        public static string StatsDownloadLabel {
+            get {
+                return ResourceManager.GetString("StatsDownloadLabel", resourceCulture);
+            }
+        }
+        
+        public static string StatsErrMsgNoSrvCnn {
+            get {
+                return ResourceManager.GetString("StatsErrMsgNoSrvCnn", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportAppDataName {
+            get {
+                return ResourceManager.GetString("StatsExportAppDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportCountriesDataName {
+            get {
+                return ResourceManager.GetString("StatsExportCountriesDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportDomain {
+            get {
+                return ResourceManager.GetString("StatsExportDomain", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportFolder {
+            get {
+                return ResourceManager.GetString("StatsExportFolder", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportIpsDataName {
+            get {
+                return ResourceManager.GetString("StatsExportIpsDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportPortsDataName {
+            get {
+                return ResourceManager.GetString("StatsExportPortsDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportSuccessMessage {
+            get {
+                return ResourceManager.GetString("StatsExportSuccessMessage", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportTimeDataName {
+            get {
+                return ResourceManager.GetString("StatsExportTimeDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportTitle {
+            get {
+                return ResourceManager.GetString("StatsExportTitle", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportUsersDataName {
+            get {
+                return ResourceManager.GetString("StatsExportUsersDataName", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportWndBtnChangeLocation {
+            get {
+                return ResourceManager.GetString("StatsExportWndBtnChangeLocation", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportWndBtnExport {
+            get {
+                return ResourceManager.GetString("StatsExportWndBtnExport", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportWndSaveLocationColon {
+            get {
+                return ResourceManager.GetString("StatsExportWndSaveLocationColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsExportWndTitle {
+            get {
+                return ResourceManager.GetString("StatsExportWndTitle", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersAll {
+            get {
+                return ResourceManager.GetString("StatsFiltersAll", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersAllTT {
+            get {
+                return ResourceManager.GetString("StatsFiltersAllTT", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersApplications {
+            get {
+                return ResourceManager.GetString("StatsFiltersApplications", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersFilters {
+            get {
+                return ResourceManager.GetString("StatsFiltersFilters", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersNetworks {
+            get {
+                return ResourceManager.GetString("StatsFiltersNetworks", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersProtocols {
+            get {
+                return ResourceManager.GetString("StatsFiltersProtocols", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersProtocolsTT {
+            get {
+                return ResourceManager.GetString("StatsFiltersProtocolsTT", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersUsers {
+            get {
+                return ResourceManager.GetString("StatsFiltersUsers", resourceCulture);
+            }
+        }
+        
+        public static string StatsFiltersZones {
+            get {
+                return ResourceManager.GetString("StatsFiltersZones", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestAppsLong {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestAppsLong", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestAppsShort {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestAppsShort", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestCountriesLong {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestCountriesLong", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestCountriesShort {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestCountriesShort", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestUsersLong {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestUsersLong", resourceCulture);
+            }
+        }
+        
+        public static string StatsGrpByRestUsersShort {
+            get {
+                return ResourceManager.GetString("StatsGrpByRestUsersShort", resourceCulture);
+            }
+        }
+        
+        public static string StatsInspectBtn {
+            get {
+                return ResourceManager.GetString("StatsInspectBtn", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngApplicationList {
+            get {
+                return ResourceManager.GetString("StatsMngApplicationList", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnChange {
+            get {
+                return ResourceManager.GetString("StatsMngBtnChange", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnCheckIntegrity {
+            get {
+                return ResourceManager.GetString("StatsMngBtnCheckIntegrity", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnClose {
+            get {
+                return ResourceManager.GetString("StatsMngBtnClose", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnDeleteAllStats {
+            get {
+                return ResourceManager.GetString("StatsMngBtnDeleteAllStats", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnDeleteByTime {
+            get {
+                return ResourceManager.GetString("StatsMngBtnDeleteByTime", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnImportNL4DB {
+            get {
+                return ResourceManager.GetString("StatsMngBtnImportNL4DB", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnMerge {
+            get {
+                return ResourceManager.GetString("StatsMngBtnMerge", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnOpenDBFolder {
+            get {
+                return ResourceManager.GetString("StatsMngBtnOpenDBFolder", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnRefreshList {
+            get {
+                return ResourceManager.GetString("StatsMngBtnRefreshList", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnRepair {
+            get {
+                return ResourceManager.GetString("StatsMngBtnRepair", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnSelectNL4Location {
+            get {
+                return ResourceManager.GetString("StatsMngBtnSelectNL4Location", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnSet {
+            get {
+                return ResourceManager.GetString("StatsMngBtnSet", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnSetAndCompact {
+            get {
+                return ResourceManager.GetString("StatsMngBtnSetAndCompact", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnUnselectAll {
+            get {
+                return ResourceManager.GetString("StatsMngBtnUnselectAll", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngBtnUpdateTimeColon {
+            get {
+                return ResourceManager.GetString("StatsMngBtnUpdateTimeColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngChangingDBLocationFailedMsg {
+            get {
+                return ResourceManager.GetString("StatsMngChangingDBLocationFailedMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngChkCopyDbFiles {
+            get {
+                return ResourceManager.GetString("StatsMngChkCopyDbFiles", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngChkEnabled {
+            get {
+                return ResourceManager.GetString("StatsMngChkEnabled", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDBFileLocationColon {
+            get {
+                return ResourceManager.GetString("StatsMngDBFileLocationColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDBFileSizeColon {
+            get {
+                return ResourceManager.GetString("StatsMngDBFileSizeColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDbInfo {
+            get {
+                return ResourceManager.GetString("StatsMngDbInfo", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDBSizeNotifMsg {
+            get {
+                return ResourceManager.GetString("StatsMngDBSizeNotifMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDeleteAllDataMsg {
+            get {
+                return ResourceManager.GetString("StatsMngDeleteAllDataMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDeleteSelectedAppsDataMsg {
+            get {
+                return ResourceManager.GetString("StatsMngDeleteSelectedAppsDataMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDeleteTimeErrorNoDataSelected {
+            get {
+                return ResourceManager.GetString("StatsMngDeleteTimeErrorNoDataSelected", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngDeleteTimeErrorStartEnd {
+            get {
+                return ResourceManager.GetString("StatsMngDeleteTimeErrorStartEnd", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngFileToMerge {
+            get {
+                return ResourceManager.GetString("StatsMngFileToMerge", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngFirstTransferDateColon {
+            get {
+                return ResourceManager.GetString("StatsMngFirstTransferDateColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDataIn {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDataIn", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDataInToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDataInToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDataOut {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDataOut", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDataOutToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDataOutToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDiskSpace {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDiskSpace", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrDiskSpaceToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrDiskSpaceToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrExists {
+            get {
+                return ResourceManager.GetString("StatsMngHdrExists", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrExistsToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrExistsToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrFile {
+            get {
+                return ResourceManager.GetString("StatsMngHdrFile", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrFileToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrFileToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrFolder {
+            get {
+                return ResourceManager.GetString("StatsMngHdrFolder", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngHdrFolderToolTip {
+            get {
+                return ResourceManager.GetString("StatsMngHdrFolderToolTip", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngInvalidTimeValueMsg {
+            get {
+                return ResourceManager.GetString("StatsMngInvalidTimeValueMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngLastTransferDateColon {
+            get {
+                return ResourceManager.GetString("StatsMngLastTransferDateColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngLocation {
+            get {
+                return ResourceManager.GetString("StatsMngLocation", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngLocationColon {
+            get {
+                return ResourceManager.GetString("StatsMngLocationColon", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMergeDataForAppMsg {
+            get {
+                return ResourceManager.GetString("StatsMngMergeDataForAppMsg", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMsgBadSegments {
+            get {
+                return ResourceManager.GetString("StatsMngMsgBadSegments", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMsgCantDeleteTempFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantDeleteTempFile", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMsgCantMoveDBFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantMoveDBFile", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMsgCantOpenDBFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantOpenDBFile", resourceCulture);
+            }
+        }
+        
+        public static string StatsMngMsgCantReadDBFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantReadDBFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Can&apos;t read or write to Application List file: &quot;{0}&quot;.
+        /// </summary>
+        public static string StatsMngMsgCantRWAppListFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantRWAppListFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Can&apos;t set file pointer.
+        /// </summary>
+        public static string StatsMngMsgCantSetFilePos {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantSetFilePos", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Can&apos;t write to the DB file.
+        /// </summary>
+        public static string StatsMngMsgCantWriteDBFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCantWriteDBFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Click &quot;Done&quot; to change the database location.
+        /// </summary>
+        public static string StatsMngMsgChangeLocation {
+            get {
+                return ResourceManager.GetString("StatsMngMsgChangeLocation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Checking database integrity. Please wait...
+        /// </summary>
+        public static string StatsMngMsgChkIntegrity {
+            get {
+                return ResourceManager.GetString("StatsMngMsgChkIntegrity", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Compacting LiteDB database..
+        /// </summary>
+        public static string StatsMngMsgCompacting {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCompacting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Compressing the database. It may take a while.
+        /// </summary>
+        public static string StatsMngMsgCompressing {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCompressing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cryptographic error
+        ///SD: {0}
+        ///File Name: {1}.
+        /// </summary>
+        public static string StatsMngMsgCrptSgms {
+            get {
+                return ResourceManager.GetString("StatsMngMsgCrptSgms", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Database repair finished.
+        /// </summary>
+        public static string StatsMngMsgDBRepairFinished {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDBRepairFinished", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Database was compressed.
+        /// </summary>
+        public static string StatsMngMsgDBWasCompressed {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDBWasCompressed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Database was deleted.
+        /// </summary>
+        public static string StatsMngMsgDBWasDeleted {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDBWasDeleted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The Database was successfully imported.
+        /// </summary>
+        public static string StatsMngMsgDBWasSuccess {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDBWasSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Database was uncompressed.
+        /// </summary>
+        public static string StatsMngMsgDBWasUncompressed {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDBWasUncompressed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deleting rows by time.
+        /// </summary>
+        public static string StatsMngMsgDeleteByTime {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDeleteByTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deleting rows... This operation may take a while.
+        /// </summary>
+        public static string StatsMngMsgDeleting {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDeleting", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Deleting the collected data. Please wait...
+        /// </summary>
+        public static string StatsMngMsgDeletingDB {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDeletingDB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Done.
+        /// </summary>
+        public static string StatsMngMsgDone {
+            get {
+                return ResourceManager.GetString("StatsMngMsgDone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        public static string StatsMngMsgError {
+            get {
+                return ResourceManager.GetString("StatsMngMsgError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error in the selected database file format!.
+        /// </summary>
+        public static string StatsMngMsgErrorInDBFile {
+            get {
+                return ResourceManager.GetString("StatsMngMsgErrorInDBFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error:
+        ///{0}.
+        /// </summary>
+        public static string StatsMngMsgErrorMsg {
+            get {
+                return ResourceManager.GetString("StatsMngMsgErrorMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed.
+        /// </summary>
+        public static string StatsMngMsgFailed {
+            get {
+                return ResourceManager.GetString("StatsMngMsgFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Getting DB info. Please wait..
+        /// </summary>
+        public static string StatsMngMsgGetDBInfo {
+            get {
+                return ResourceManager.GetString("StatsMngMsgGetDBInfo", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Importing {0}.
+        /// </summary>
+        public static string StatsMngMsgImportDB {
+            get {
+                return ResourceManager.GetString("StatsMngMsgImportDB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Importing {0} to NetLimiter 5 DB...
+        /// </summary>
+        public static string StatsMngMsgImportNL4 {
+            get {
+                return ResourceManager.GetString("StatsMngMsgImportNL4", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invalid Application FilePath ID for {0}.
+        /// </summary>
+        public static string StatsMngMsgInvalidAppID {
+            get {
+                return ResourceManager.GetString("StatsMngMsgInvalidAppID", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The DB file is too big or too small. DB file must be greater than 512 byte and less than 2 GB.
+        /// </summary>
+        public static string StatsMngMsgInvalidDBFileSize {
+            get {
+                return ResourceManager.GetString("StatsMngMsgInvalidDBFileSize", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Invaid date or time values found in the database file.
+        ///Compress or repair that database file before expoting.
+        ///You can still get data from this file. Just merge it with an existing database file.
+        ///Attempting to import this database might lead to loss of information connections and transfers.
+        ///Continue anyway?.
+        /// </summary>
+        public static string StatsMngMsgInvalidTimeValueFound {
+            get {
+                return ResourceManager.GetString("StatsMngMsgInvalidTimeValueFound", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Merging DB file.
+        /// </summary>
+        public static string StatsMngMsgMerging {
+            get {
+                return ResourceManager.GetString("StatsMngMsgMerging", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Operation successful.
+        /// </summary>
+        public static string StatsMngMsgOpSuccess {
+            get {
+                return ResourceManager.GetString("StatsMngMsgOpSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Done! Please wait, this operation can take a while.
+        /// </summary>
+        public static string StatsMngMsgPleaseWait {
+            get {
+                return ResourceManager.GetString("StatsMngMsgPleaseWait", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to You can fix this error by pressing Repair or compress the db file before importing.
+        ///After performing the operation, try to import again..
+        /// </summary>
+        public static string StatsMngMsgPressRepair {
+            get {
+                return ResourceManager.GetString("StatsMngMsgPressRepair", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rebuilding DB. Please wait...
+        /// </summary>
+        public static string StatsMngMsgRepairing {
+            get {
+                return ResourceManager.GetString("StatsMngMsgRepairing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total DL data:.
+        /// </summary>
+        public static string StatsMngMsgTotalDLData {
+            get {
+                return ResourceManager.GetString("StatsMngMsgTotalDLData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total {0}:.
+        /// </summary>
+        public static string StatsMngMsgTotalRows {
+            get {
+                return ResourceManager.GetString("StatsMngMsgTotalRows", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Total UL data:.
+        /// </summary>
+        public static string StatsMngMsgTotalULData {
+            get {
+                return ResourceManager.GetString("StatsMngMsgTotalULData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uncompressing the database. It may take a while.
+        /// </summary>
+        public static string StatsMngMsgUncompressing {
+            get {
+                return ResourceManager.GetString("StatsMngMsgUncompressing", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Unknown error.
+        /// </summary>
+        public static string StatsMngMsgUnknownError {
+            get {
+                return ResourceManager.GetString("StatsMngMsgUnknownError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error code: {0}
+        ///{1}.
+        /// </summary>
+        public static string StatsMngMsgWinError {
+            get {
+                return ResourceManager.GetString("StatsMngMsgWinError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to NetLimiter 4 Database Location:.
+        /// </summary>
+        public static string StatsMngNL4LocationColon {
+            get {
+                return ResourceManager.GetString("StatsMngNL4LocationColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to NetLimiter 4 Databse location:
+        ///{0}.
+        /// </summary>
+        public static string StatsMngNL4LocationMsg {
+            get {
+                return ResourceManager.GetString("StatsMngNL4LocationMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Select An Application to View Stats....
+        /// </summary>
+        public static string StatsMngNoAppSelected {
+            get {
+                return ResourceManager.GetString("StatsMngNoAppSelected", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Compressed:.
+        /// </summary>
+        public static string StatsMngNTFSCompColon {
+            get {
+                return ResourceManager.GetString("StatsMngNTFSCompColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ... Please wait.
+        /// </summary>
+        public static string StatsMngProgressWndTitle {
+            get {
+                return ResourceManager.GetString("StatsMngProgressWndTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} Application(s) Selected.
+        /// </summary>
+        public static string StatsMngSelAppsNum {
+            get {
+                return ResourceManager.GetString("StatsMngSelAppsNum", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Settings.
+        /// </summary>
+        public static string StatsMngSettings {
+            get {
+                return ResourceManager.GetString("StatsMngSettings", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stats DB Manager.
+        /// </summary>
+        public static string StatsMngTitle {
+            get {
+                return ResourceManager.GetString("StatsMngTitle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DB location:.
+        /// </summary>
+        public static string StatsMngToolsDBLocation {
+            get {
+                return ResourceManager.GetString("StatsMngToolsDBLocation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete data by Time.
+        /// </summary>
+        public static string StatsMngToolsDeletByTime {
+            get {
+                return ResourceManager.GetString("StatsMngToolsDeletByTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Connections Table.
+        /// </summary>
+        public static string StatsMngToolsDeletCnns {
+            get {
+                return ResourceManager.GetString("StatsMngToolsDeletCnns", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Delete Transfers Table.
+        /// </summary>
+        public static string StatsMngToolsDeletTrns {
+            get {
+                return ResourceManager.GetString("StatsMngToolsDeletTrns", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Database.
+        /// </summary>
+        public static string StatsMngToolsImportDB {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportDB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Connections Table.
+        /// </summary>
+        public static string StatsMngToolsImportDBCnnsLabel {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportDBCnnsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Database File.
+        /// </summary>
+        public static string StatsMngToolsImportDBLabel {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportDBLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import Transfers Table.
+        /// </summary>
+        public static string StatsMngToolsImportDBTrnsLabel {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportDBTrnsLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please make sure the selected DB file is valid. It might be a good idea to check the integrity of this DB before importing.
+        ///
+        ///Merging with an invalid DB file might lead to complete data loss.
+        ///
+        ///Continue anyway?.
+        /// </summary>
+        public static string StatsMngToolsImportDBTWarning {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportDBTWarning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Import NetLimiter4 Database.
+        /// </summary>
+        public static string StatsMngToolsImportNL4DB {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportNL4DB", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Source DB:.
+        /// </summary>
+        public static string StatsMngToolsImportSourceDBColon {
+            get {
+                return ResourceManager.GetString("StatsMngToolsImportSourceDBColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Done.
+        /// </summary>
+        public static string StatsMsgDone {
+            get {
+                return ResourceManager.GetString("StatsMsgDone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Internet.
+        /// </summary>
+        public static string StatsNetSelInternet {
+            get {
+                return ResourceManager.GetString("StatsNetSelInternet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Local Network.
+        /// </summary>
+        public static string StatsNetSelLocal {
+            get {
+                return ResourceManager.GetString("StatsNetSelLocal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loopback.
+        /// </summary>
+        public static string StatsNetSelLoopback {
+            get {
+                return ResourceManager.GetString("StatsNetSelLoopback", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ICMP.
+        /// </summary>
+        public static string StatsProtoICMP {
+            get {
+                return ResourceManager.GetString("StatsProtoICMP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TCP.
+        /// </summary>
+        public static string StatsProtoTCP {
+            get {
+                return ResourceManager.GetString("StatsProtoTCP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TCP Transfers.
+        /// </summary>
+        public static string StatsProtoTCPTT {
+            get {
+                return ResourceManager.GetString("StatsProtoTCPTT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to UDP.
+        /// </summary>
+        public static string StatsProtoUDP {
+            get {
+                return ResourceManager.GetString("StatsProtoUDP", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to UDP Transfers.
+        /// </summary>
+        public static string StatsProtoUDPTT {
+            get {
+                return ResourceManager.GetString("StatsProtoUDPTT", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All Time.
+        /// </summary>
+        public static string StatsSimpleTimeTypeAll {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom Filter.
+        /// </summary>
+        public static string StatsSimpleTimeTypeCustom {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeCustom", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last 12 Hours.
+        /// </summary>
+        public static string StatsSimpleTimeTypeLast12Hours {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeLast12Hours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last 24H.
+        /// </summary>
+        public static string StatsSimpleTimeTypeLast24Hours {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeLast24Hours", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last Hour.
+        /// </summary>
+        public static string StatsSimpleTimeTypeLastHour {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeLastHour", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last 30 Days.
+        /// </summary>
+        public static string StatsSimpleTimeTypeLastMonth {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeLastMonth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This Month.
+        /// </summary>
+        public static string StatsSimpleTimeTypeThisMonth {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeThisMonth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This Week.
+        /// </summary>
+        public static string StatsSimpleTimeTypeThisWeek {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeThisWeek", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This Year.
+        /// </summary>
+        public static string StatsSimpleTimeTypeThisYear {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeThisYear", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Today.
+        /// </summary>
+        public static string StatsSimpleTimeTypeToday {
+            get {
+                return ResourceManager.GetString("StatsSimpleTimeTypeToday", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ready.
+        /// </summary>
+        public static string StatsStatusBarReadyMessage {
+            get {
+                return ResourceManager.GetString("StatsStatusBarReadyMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Processing query and building graph..
+        /// </summary>
+        public static string StatsStatusMsgProcQuery {
+            get {
+                return ResourceManager.GetString("StatsStatusMsgProcQuery", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving to CSV file failed!.
+        /// </summary>
+        public static string StatsStatusMsgSavingToCVSFail {
+            get {
+                return ResourceManager.GetString("StatsStatusMsgSavingToCVSFail", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving to CSV file complete.
+        /// </summary>
+        public static string StatsStatusMsgSavingToCVSSuccess {
+            get {
+                return ResourceManager.GetString("StatsStatusMsgSavingToCVSSuccess", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download &amp; Upload.
+        /// </summary>
+        public static string StatsStreamTypeLongBoth {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeLongBoth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download.
+        /// </summary>
+        public static string StatsStreamTypeLongDown {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeLongDown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upload.
+        /// </summary>
+        public static string StatsStreamTypeLongUp {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeLongUp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DL &amp; UL.
+        /// </summary>
+        public static string StatsStreamTypeShortBoth {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeShortBoth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DL.
+        /// </summary>
+        public static string StatsStreamTypeShortDown {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeShortDown", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to UL.
+        /// </summary>
+        public static string StatsStreamTypeShortUp {
+            get {
+                return ResourceManager.GetString("StatsStreamTypeShortUp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Country.
+        /// </summary>
+        public static string StatsSubViewColCountry {
+            get {
+                return ResourceManager.GetString("StatsSubViewColCountry", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Description.
+        /// </summary>
+        public static string StatsSubViewColDescription {
+            get {
+                return ResourceManager.GetString("StatsSubViewColDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Domain / IP.
+        /// </summary>
+        public static string StatsSubViewColDomainIp {
+            get {
+                return ResourceManager.GetString("StatsSubViewColDomainIp", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Executable.
+        /// </summary>
+        public static string StatsSubViewColExecutable {
+            get {
+                return ResourceManager.GetString("StatsSubViewColExecutable", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Port Number.
+        /// </summary>
+        public static string StatsSubViewColPortNumber {
+            get {
+                return ResourceManager.GetString("StatsSubViewColPortNumber", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Continent / Region.
+        /// </summary>
+        public static string StatsSubViewColRegionContinent {
+            get {
+                return ResourceManager.GetString("StatsSubViewColRegionContinent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User.
+        /// </summary>
+        public static string StatsSubViewColUserName {
+            get {
+                return ResourceManager.GetString("StatsSubViewColUserName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to User SID.
+        /// </summary>
+        public static string StatsSubViewColUserSid {
+            get {
+                return ResourceManager.GetString("StatsSubViewColUserSid", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Applications - Usage Overview.
+        /// </summary>
+        public static string StatsSubViewHeaderApps {
+            get {
+                return ResourceManager.GetString("StatsSubViewHeaderApps", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Countries - Usage Overview.
+        /// </summary>
+        public static string StatsSubViewHeaderCountries {
+            get {
+                return ResourceManager.GetString("StatsSubViewHeaderCountries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to IPs / Domains - Usage Overview.
+        /// </summary>
+        public static string StatsSubViewHeaderIps {
+            get {
+                return ResourceManager.GetString("StatsSubViewHeaderIps", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ports - Usage Overview.
+        /// </summary>
+        public static string StatsSubViewHeaderPorts {
+            get {
+                return ResourceManager.GetString("StatsSubViewHeaderPorts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Users - Usage Overview.
+        /// </summary>
+        public static string StatsSubViewHeaderUsers {
+            get {
+                return ResourceManager.GetString("StatsSubViewHeaderUsers", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Others.
+        /// </summary>
+        public static string StatsSubViewPieRestApps {
+            get {
+                return ResourceManager.GetString("StatsSubViewPieRestApps", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Others.
+        /// </summary>
+        public static string StatsSubViewPieRestCountries {
+            get {
+                return ResourceManager.GetString("StatsSubViewPieRestCountries", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Others.
+        /// </summary>
+        public static string StatsSubViewPieRestIps {
+            get {
+                return ResourceManager.GetString("StatsSubViewPieRestIps", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Others.
+        /// </summary>
+        public static string StatsSubViewPieRestPorts {
+            get {
+                return ResourceManager.GetString("StatsSubViewPieRestPorts", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Others.
+        /// </summary>
+        public static string StatsSubViewPieRestUsers {
+            get {
+                return ResourceManager.GetString("StatsSubViewPieRestUsers", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Usage over Time.
+        /// </summary>
+        public static string StatsTimeChart {
+            get {
+                return ResourceManager.GetString("StatsTimeChart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All Years.
+        /// </summary>
+        public static string StatsTSAllYears {
+            get {
+                return ResourceManager.GetString("StatsTSAllYears", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time Filter (Custom).
+        /// </summary>
+        public static string StatsTSCustomTime {
+            get {
+                return ResourceManager.GetString("StatsTSCustomTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Days of Week.
+        /// </summary>
+        public static string StatsTSDaysOfWeek {
+            get {
+                return ResourceManager.GetString("StatsTSDaysOfWeek", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to End Time.
+        /// </summary>
+        public static string StatsTSEndTime {
+            get {
+                return ResourceManager.GetString("StatsTSEndTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hours of Day.
+        /// </summary>
+        public static string StatsTSHoursOfDay {
+            get {
+                return ResourceManager.GetString("StatsTSHoursOfDay", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last 24 Hours.
+        /// </summary>
+        public static string StatsTSLast24H {
+            get {
+                return ResourceManager.GetString("StatsTSLast24H", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last 30 Days.
+        /// </summary>
+        public static string StatsTSLast30Days {
+            get {
+                return ResourceManager.GetString("StatsTSLast30Days", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last Hour.
+        /// </summary>
+        public static string StatsTSLastHour {
+            get {
+                return ResourceManager.GetString("StatsTSLastHour", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Now.
+        /// </summary>
+        public static string StatsTSNow {
+            get {
+                return ResourceManager.GetString("StatsTSNow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start Time.
+        /// </summary>
+        public static string StatsTSStartTime {
+            get {
+                return ResourceManager.GetString("StatsTSStartTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This Month.
+        /// </summary>
+        public static string StatsTSThisMonth {
+            get {
+                return ResourceManager.GetString("StatsTSThisMonth", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This Year.
+        /// </summary>
+        public static string StatsTSThisYear {
+            get {
+                return ResourceManager.GetString("StatsTSThisYear", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Today.
+        /// </summary>
+        public static string StatsTSToday {
+            get {
+                return ResourceManager.GetString("StatsTSToday", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Bytes.
+        /// </summary>
+        public static string StatsUnitsTypeLongBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeLongBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GigaBytes.
+        /// </summary>
+        public static string StatsUnitsTypeLongGigaBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeLongGigaBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to KiloBytes.
+        /// </summary>
+        public static string StatsUnitsTypeLongKiloBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeLongKiloBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to MegaBytes.
+        /// </summary>
+        public static string StatsUnitsTypeLongMegaBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeLongMegaBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TeraBytes.
+        /// </summary>
+        public static string StatsUnitsTypeLongTeraBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeLongTeraBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Bytes.
+        /// </summary>
+        public static string StatsUnitsTypeShortBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeShortBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GB.
+        /// </summary>
+        public static string StatsUnitsTypeShortGigaBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeShortGigaBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to KB.
+        /// </summary>
+        public static string StatsUnitsTypeShortKiloBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeShortKiloBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to MB.
+        /// </summary>
+        public static string StatsUnitsTypeShortMegaBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeShortMegaBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to TB.
+        /// </summary>
+        public static string StatsUnitsTypeShortTeraBytes {
+            get {
+                return ResourceManager.GetString("StatsUnitsTypeShortTeraBytes", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Uploaded Bytes.
+        /// </summary>
+        public static string StatsUploadChart {
+            get {
+                return ResourceManager.GetString("StatsUploadChart", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upload.
+        /// </summary>
+        public static string StatsUploadLabel {
+            get {
+                return ResourceManager.GetString("StatsUploadLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to All.
+        /// </summary>
+        public static string StatsZSAll {
+            get {
+                return ResourceManager.GetString("StatsZSAll", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Custom Filter.
+        /// </summary>
+        public static string StatsZSCustomFilter {
+            get {
+                return ResourceManager.GetString("StatsZSCustomFilter", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Internet.
+        /// </summary>
+        public static string StatsZSInternet {
+            get {
+                return ResourceManager.GetString("StatsZSInternet", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Local.
+        /// </summary>
+        public static string StatsZSLocal {
+            get {
+                return ResourceManager.GetString("StatsZSLocal", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Notifications.
+        /// </summary>
+        public static string StatusBarNotifications {
+            get {
+                return ResourceManager.GetString("StatusBarNotifications", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your evaluation period is over. Please purchase a NetLimiter license key to unlock all features.
+        ///Basic functionality will still work in the meantime..
+        /// </summary>
+        public static string StatusExpiredRestricted {
+            get {
+                return ResourceManager.GetString("StatusExpiredRestricted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your evaluation period is over. Please purchase a NetLimiter license key to continue to use all features..
+        /// </summary>
+        public static string StatusExpiredUnrestricted {
+            get {
+                return ResourceManager.GetString("StatusExpiredUnrestricted", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Subscription expired {0} days ago. Please renew your subscription now..
+        /// </summary>
+        public static string StatusRegExpired {
+            get {
+                return ResourceManager.GetString("StatusRegExpired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your testing period has expired!.
+        /// </summary>
+        public static string StatusTestingExpired {
+            get {
+                return ResourceManager.GetString("StatusTestingExpired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Your free trial has expired. Please purchase a NetLimiter license key to unlock all features.
+        ///Basic functionality will still work in the meantime..
+        /// </summary>
+        public static string StatusTrialExpired {
+            get {
+                return ResourceManager.GetString("StatusTrialExpired", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to System Default (Accent).
+        /// </summary>
+        public static string SystemDefaultAccent {
+            get {
+                return ResourceManager.GetString("SystemDefaultAccent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Main icon..
+        /// </summary>
+        public static string TagsActivityNodeDesc {
+            get {
+                return ResourceManager.GetString("TagsActivityNodeDesc", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activity.
+        /// </summary>
+        public static string TagsActivityNodeName {
+            get {
+                return ResourceManager.GetString("TagsActivityNodeName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string TcpPortNone {
+            get {
+                return ResourceManager.GetString("TcpPortNone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Teal.
+        /// </summary>
+        public static string TealAccent {
+            get {
+                return ResourceManager.GetString("TealAccent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Network Activity Monitor.
+        /// </summary>
+        public static string TitleActivityCtrl {
+            get {
+                return ResourceManager.GetString("TitleActivityCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Applications.
+        /// </summary>
+        public static string TitleAppsCtrl {
+            get {
+                return ResourceManager.GetString("TitleAppsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to - TESTING VERSION.
+        /// </summary>
+        public static string TitleBarTestingVersion {
+            get {
+                return ResourceManager.GetString("TitleBarTestingVersion", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Packet Filters.
+        /// </summary>
+        public static string TitleFiltersCtrl {
+            get {
+                return ResourceManager.GetString("TitleFiltersCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General Info.
+        /// </summary>
+        public static string TitleInfoCtrl {
+            get {
+                return ResourceManager.GetString("TitleInfoCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to General Info.
+        /// </summary>
+        public static string TitleMainCtrl {
+            get {
+                return ResourceManager.GetString("TitleMainCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Networks.
+        /// </summary>
+        public static string TitleNtwsCtrl {
+            get {
+                return ResourceManager.GetString("TitleNtwsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rule List.
+        /// </summary>
+        public static string TitleRuleListCtrl {
+            get {
+                return ResourceManager.GetString("TitleRuleListCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Activity.
+        /// </summary>
+        public static string TitleShortActivityCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortActivityCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Apps.
+        /// </summary>
+        public static string TitleShortAppsCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortAppsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Filters.
+        /// </summary>
+        public static string TitleShortFiltersCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortFiltersCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Info.
+        /// </summary>
+        public static string TitleShortInfoCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortInfoCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Info.
+        /// </summary>
+        public static string TitleShortMainCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortMainCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Networks.
+        /// </summary>
+        public static string TitleShortNtwsCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortNtwsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Rules.
+        /// </summary>
+        public static string TitleShortRuleListCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortRuleListCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stats.
+        /// </summary>
+        public static string TitleShortStatsCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortStatsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zones.
+        /// </summary>
+        public static string TitleShortZonesCtrl {
+            get {
+                return ResourceManager.GetString("TitleShortZonesCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stats.
+        /// </summary>
+        public static string TitleStatsCtrl {
+            get {
+                return ResourceManager.GetString("TitleStatsCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Zones.
+        /// </summary>
+        public static string TitleZonesCtrl {
+            get {
+                return ResourceManager.GetString("TitleZonesCtrl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Max Actions.
+        /// </summary>
+        public static string ToolTipOverflowActionCount {
+            get {
+                return ResourceManager.GetString("ToolTipOverflowActionCount", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Pause Monitor.
+        /// </summary>
+        public static string TrafficChartBtnPause {
+            get {
+                return ResourceManager.GetString("TrafficChartBtnPause", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Resume Monitor.
+        /// </summary>
+        public static string TrafficChartBtnPlay {
+            get {
+                return ResourceManager.GetString("TrafficChartBtnPlay", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enable Autoscale.
+        /// </summary>
+        public static string TrafficChartBtnResetZoom {
+            get {
+                return ResourceManager.GetString("TrafficChartBtnResetZoom", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to No transfers for this transfer type recorded.
+        /// </summary>
+        public static string TrafficChartDetailNoTransfersMsg {
+            get {
+                return ResourceManager.GetString("TrafficChartDetailNoTransfersMsg", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Chart options.
+        /// </summary>
+        public static string TrafficChartOptions {
+            get {
+                return ResourceManager.GetString("TrafficChartOptions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Single Axis.
+        /// </summary>
+        public static string TrafficChartSingleYAxis {
+            get {
+                return ResourceManager.GetString("TrafficChartSingleYAxis", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stream:.
+        /// </summary>
+        public static string TrafficChartStreamColon {
+            get {
+                return ResourceManager.GetString("TrafficChartStreamColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download.
+        /// </summary>
+        public static string TrafficChartStreamDL {
+            get {
+                return ResourceManager.GetString("TrafficChartStreamDL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download &amp; Upload.
+        /// </summary>
+        public static string TrafficChartStreamDLAndUL {
+            get {
+                return ResourceManager.GetString("TrafficChartStreamDLAndUL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to None.
+        /// </summary>
+        public static string TrafficChartStreamNone {
+            get {
+                return ResourceManager.GetString("TrafficChartStreamNone", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upload.
+        /// </summary>
+        public static string TrafficChartStreamUL {
+            get {
+                return ResourceManager.GetString("TrafficChartStreamUL", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Style:.
+        /// </summary>
+        public static string TrafficChartStyleColon {
+            get {
+                return ResourceManager.GetString("TrafficChartStyleColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to 1 Min.
+        /// </summary>
+        public static string TrafficChartTime1Min {
+            get {
+                return ResourceManager.GetString("TrafficChartTime1Min", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Time Frame:.
+        /// </summary>
+        public static string TrafficChartTimeColon {
+            get {
+                return ResourceManager.GetString("TrafficChartTimeColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} Mins.
+        /// </summary>
+        public static string TrafficChartTimeMins {
+            get {
+                return ResourceManager.GetString("TrafficChartTimeMins", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} Secs.
+        /// </summary>
+        public static string TrafficChartTimeSecs {
+            get {
+                return ResourceManager.GetString("TrafficChartTimeSecs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Column.
+        /// </summary>
+        public static string TrafficChartTypeColumn {
+            get {
+                return ResourceManager.GetString("TrafficChartTypeColumn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Line.
+        /// </summary>
+        public static string TrafficChartTypeLine {
+            get {
+                return ResourceManager.GetString("TrafficChartTypeLine", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Spline.
+        /// </summary>
+        public static string TrafficChartTypeSpline {
+            get {
+                return ResourceManager.GetString("TrafficChartTypeSpline", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Stacked Column.
+        /// </summary>
+        public static string TrafficChartTypeStackedColumn {
+            get {
+                return ResourceManager.GetString("TrafficChartTypeStackedColumn", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} sec.
+        /// </summary>
+        public static string TrafficChartXAxisMinuteLabel {
+            get {
+                return ResourceManager.GetString("TrafficChartXAxisMinuteLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Now.
+        /// </summary>
+        public static string TrafficChartXAxisOrigin {
+            get {
+                return ResourceManager.GetString("TrafficChartXAxisOrigin", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to _Exit.
+        /// </summary>
+        public static string TrayMenuItemExit {
+            get {
+                return ResourceManager.GetString("TrayMenuItemExit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Exit NetLimiter.
+        /// </summary>
+        public static string TrayMenuItemExitLong {
+            get {
+                return ResourceManager.GetString("TrayMenuItemExitLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Manage Firewall Rules.
+        /// </summary>
+        public static string TrayMenuItemFwrs {
+            get {
+                return ResourceManager.GetString("TrayMenuItemFwrs", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to _Hide.
+        /// </summary>
+        public static string TrayMenuItemHide {
+            get {
+                return ResourceManager.GetString("TrayMenuItemHide", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Hide NetLimiter.
+        /// </summary>
+        public static string TrayMenuItemHideLong {
+            get {
+                return ResourceManager.GetString("TrayMenuItemHideLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to _Show.
+        /// </summary>
+        public static string TrayMenuItemShow {
+            get {
+                return ResourceManager.GetString("TrayMenuItemShow", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Show NetLimiter.
+        /// </summary>
+        public static string TrayMenuItemShowLong {
+            get {
+                return ResourceManager.GetString("TrayMenuItemShowLong", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto.
+        /// </summary>
+        public static string UnitsAuto {
+            get {
+                return ResourceManager.GetString("UnitsAuto", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto (Each).
+        /// </summary>
+        public static string UnitsAutoBit {
+            get {
+                return ResourceManager.GetString("UnitsAutoBit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Auto (Sum).
+        /// </summary>
+        public static string UnitsAutoByte {
+            get {
+                return ResourceManager.GetString("UnitsAutoByte", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Default.
+        /// </summary>
+        public static string UnitsDefault {
+            get {
+                return ResourceManager.GetString("UnitsDefault", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Control Traffic.
+        /// </summary>
+        public static string UserRightsControl {
+            get {
+                return ResourceManager.GetString("UserRightsControl", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Monitor Traffic.
+        /// </summary>
+        public static string UserRightsMonitor {
+            get {
+                return ResourceManager.GetString("UserRightsMonitor", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Remote Connect to NetLimiter.
+        /// </summary>
+        public static string UserRightsRemoteConnect {
+            get {
+                return ResourceManager.GetString("UserRightsRemoteConnect", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to About...
+        /// </summary>
+        public static string VersionCheckerBtnAbout {
+            get {
+                return ResourceManager.GetString("VersionCheckerBtnAbout", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download...
+        /// </summary>
+        public static string VersionCheckerBtnDownload {
+            get {
+                return ResourceManager.GetString("VersionCheckerBtnDownload", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Download And Build...
+        /// </summary>
+        public static string VersionCheckerBtnDownloadInstall {
+            get {
+                return ResourceManager.GetString("VersionCheckerBtnDownloadInstall", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        public static string VersionCheckerError {
+            get {
+                return ResourceManager.GetString("VersionCheckerError", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Ignore This Version.
+        /// </summary>
+        public static string VersionCheckerIgnoreVer {
+            get {
+                return ResourceManager.GetString("VersionCheckerIgnoreVer", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Installed version:.
+        /// </summary>
+        public static string VersionCheckerInstalledVersionColon {
+            get {
+                return ResourceManager.GetString("VersionCheckerInstalledVersionColon", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Loading...
+        /// </summary>
+        public static string VersionCheckerLoading {
+            get {
+                return ResourceManager.GetString("VersionCheckerLoading", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocError {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocError", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocInstalledVerStr {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocInstalledVerStr", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocLatestVerStr {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocLatestVerStr", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocLocalVerNOTFound {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocLocalVerNOTFound", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocNoInstalledVersion {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocNoInstalledVersion", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocRemoteVerNOTFound {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocRemoteVerNOTFound", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateAvailable {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateAvailable", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateBtn {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateBtn", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateDLError {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateDLError", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateDLInProgress {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateDLInProgress", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateDLSuccess {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateDLSuccess", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateError {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateError", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateNOTAvailable {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateNOTAvailable", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerLocUpdateSuccess {
+            get {
+                return ResourceManager.GetString("VersionCheckerLocUpdateSuccess", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerNewVersionColon {
+            get {
+                return ResourceManager.GetString("VersionCheckerNewVersionColon", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerNewVersionMessage {
+            get {
+                return ResourceManager.GetString("VersionCheckerNewVersionMessage", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerNLUpdateDLSuccess {
+            get {
+                return ResourceManager.GetString("VersionCheckerNLUpdateDLSuccess", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerNoNewVersionMessage {
+            get {
+                return ResourceManager.GetString("VersionCheckerNoNewVersionMessage", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerNotConnectedLocalError {
+            get {
+                return ResourceManager.GetString("VersionCheckerNotConnectedLocalError", resourceCulture);
+            }
+        }
+        
+        public static string VersionCheckerTitle {
+            get {
+                return ResourceManager.GetString("VersionCheckerTitle", resourceCulture);
+            }
+        }
+        
+        public static string WhiteAccent {
+            get {
+                return ResourceManager.GetString("WhiteAccent", resourceCulture);
+            }
+        }
+        
+        public static string YellowAccent {
+            get {
+                return ResourceManager.GetString("YellowAccent", resourceCulture);
+            }
+        }
     }
 }
