@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Veltabex.Wpf.Controls;
+using Locktime.Wpf.Controls;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.Settings;

@@ -1,4 +1,4 @@
-using Veltabex.WPF.Controls;
+using Locktime.Wpf.Controls;
 using NLClientApp.Core;
 using NLClientApp.Core.ViewModels;
 using System;

@@ -1,4 +1,4 @@
-using Veltabex.WPF.Controls;
+using Locktime.Wpf.Controls;
 using System;
 using System.ComponentModel;
 using System.Windows;

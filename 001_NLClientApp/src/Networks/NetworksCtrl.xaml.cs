@@ -1,5 +1,5 @@
-using Veltabex.Wpf;
-using Veltabex.Wpf.Controls;
+using Locktime.Wpf;
+using Locktime.Wpf.Controls;
 using NLClientApp.Core;
 using NLClientApp.Core.DataFilters;
 using NLClientApp.Core.ViewModels;

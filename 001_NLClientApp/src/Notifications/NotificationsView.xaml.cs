@@ -1,4 +1,4 @@
-using Veltabex.Wpf.MarkupExtensions;
+using Locktime.Wpf.MarkupExtensions;
 using System;
 using System.Linq;
 using System.Text;

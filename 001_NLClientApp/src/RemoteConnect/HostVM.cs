@@ -7,7 +7,7 @@ using System.Windows;
 
 using NetLimiter.Service;
 
-using Veltabex.Wpf;
+using Locktime.Wpf;
 using System.Windows.Interop;
 using System.ServiceModel.Security;
 using System.Threading;

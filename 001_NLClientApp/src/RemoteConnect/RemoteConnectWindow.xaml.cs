@@ -1,4 +1,4 @@
-using Veltabex.Wpf;
+using Locktime.Wpf;
 using NLClientApp.Core;
 using NLClientApp.Core.ViewModels;
 using System;
@@ -71,7 +71,7 @@ namespace NLClientApp.RemoteConnect
 
     private HostVM _selectedHost;
 
-    private Veltabex.Wpf.ListViewSorting _sorting;
+    private Locktime.Wpf.ListViewSorting _sorting;
     private bool _isConnecting;
     public bool IsConnecting
     {

@@ -8,8 +8,8 @@ using System.Windows.Input;
 
 using NetLimiter.Service;
 
-using Veltabex.Wpf;
-using Veltabex.Wpf.Controls;
+using Locktime.Wpf;
+using Locktime.Wpf.Controls;
 
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Core.Settings;

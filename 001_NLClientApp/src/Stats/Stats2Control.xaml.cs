@@ -1,6 +1,6 @@
 using CoreLib.IPTools;
-using Veltabex.Wpf.Controls;
-using Veltabex.Wpf.Theming;
+using Locktime.Wpf.Controls;
+using Locktime.Wpf.Theming;
 using Nager.Country;
 using NetLimiter.Service;
 using NLClientApp.CnnHistory;

@@ -14,7 +14,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Veltabex.Wpf.Controls;
+using Locktime.Wpf.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

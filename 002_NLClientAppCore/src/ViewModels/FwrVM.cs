@@ -1,4 +1,3 @@
-using Locktime.WPF;
 using NetLimiter.Service;
 using System.Linq;
 using System.Windows;

@@ -9,7 +9,6 @@ using PR = NetLimiter.Service.Properties.Resources;
 using AppR = NLClientApp.Properties.Resources;
 using TimeSpan = NetLimiter.Service.TimeSpan;
 using C = System.Windows.Controls;
-using Lockt.Wpf;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Xml.Serialization;

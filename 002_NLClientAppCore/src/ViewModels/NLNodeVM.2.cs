@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using TimeSpan = NetLimiter.Service.TimeSpan;
 using CoreR = NLClientApp.Core.Properties.Resources;
 using System.Windows;
-using Lockt.Wpf;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using PU = NetLimiter.Service.PathHelper;

@@ -7,7 +7,7 @@ namespace NLClientApp.MainWindow.UpgradeNotifications
     using NLClientApp.Core;
     using NLClientApp.Core.ViewModels;
     using CoreLib.Process;
-    using Veltabex.Wpf.Controls;
+    using Locktime.Wpf.Controls;
 
     public partial class SettingsV6Notif : NotifWindow
     {

@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 
-using Veltabex.Wpf.Controls;
+using Locktime.Wpf.Controls;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.ViewModels;

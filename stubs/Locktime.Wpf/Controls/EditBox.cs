@@ -1,0 +1,10 @@
+// Stand-in for the maker's WPF library Locktime.Wpf, which can't be had here; written from its
+// callers. A text box; here the plain WPF one.
+using System.Windows.Controls;
+
+namespace Locktime.Wpf.Controls
+{
+    public class EditBox : TextBox
+    {
+    }
+}
