@@ -1,0 +1,109 @@
+// Stand-in for Whois.NET, which can't be had here; written from its callers. Sends a WHOIS query
+// (RFC 3912: the query and CRLF over TCP, the answer until the server closes) to a server and
+// returns its answer.
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Whois.NET
+{
+    public static class WhoisClient
+    {
+        private static readonly string[] OrganizationKeys = new string[]
+        {
+            "OrgName", "org-name", "Organization", "organisation", "owner", "Registrant Organization"
+        };
+
+        /// <summary>
+        /// The server asked when a caller passes none: by default the public referral server.
+        /// </summary>
+        public static string DefaultServer { get; set; } = "whois.iana.org";
+
+        /// <summary>
+        /// Asks server (DefaultServer when null) on port about query. Each attempt may take
+        /// timeout seconds; a failed attempt is tried again up to retries times, and the last
+        /// failure is thrown. The answer is decoded with encoding (UTF-8 when null).
+        /// </summary>
+        public static async Task<WhoisResponse> QueryAsync(string query, string server = null, int port = 43,
+            Encoding encoding = null, int timeout = 600, int retries = 10, CancellationToken token = default(CancellationToken))
+        {
+            if (string.IsNullOrWhiteSpace(query))
+                throw new ArgumentException("The WHOIS query is empty.", nameof(query));
+
+            string host = string.IsNullOrWhiteSpace(server) ? DefaultServer : server;
+            Encoding textEncoding = encoding ?? Encoding.UTF8;
+            int attempt = 0;
+            while (true)
+            {
+                token.ThrowIfCancellationRequested();
+                try
+                {
+                    string raw = await QueryOnceAsync(query.Trim(), host, port, textEncoding, timeout, token);
+                    return new WhoisResponse(raw, FindOrganizationName(raw));
+                }
+                catch (Exception ex) when ((ex is SocketException || ex is IOException || ex is TimeoutException) && attempt < retries)
+                {
+                    attempt++;
+                }
+            }
+        }
+
+        private static async Task<string> QueryOnceAsync(string query, string host, int port, Encoding encoding, int timeout, CancellationToken token)
+        {
+            using (CancellationTokenSource attemptToken = CancellationTokenSource.CreateLinkedTokenSource(token))
+            using (TcpClient client = new TcpClient())
+            {
+                if (timeout > 0)
+                    attemptToken.CancelAfter(TimeSpan.FromSeconds(timeout));
+
+                try
+                {
+                    await client.ConnectAsync(host, port, attemptToken.Token);
+                    NetworkStream stream = client.GetStream();
+                    byte[] request = encoding.GetBytes(query + "\r\n");
+                    await stream.WriteAsync(request, 0, request.Length, attemptToken.Token);
+
+                    MemoryStream answer = new MemoryStream();
+                    byte[] buffer = new byte[4096];
+                    int read;
+                    while ((read = await stream.ReadAsync(buffer, 0, buffer.Length, attemptToken.Token)) > 0)
+                        answer.Write(buffer, 0, read);
+
+                    return encoding.GetString(answer.ToArray());
+                }
+                catch (OperationCanceledException) when (!token.IsCancellationRequested)
+                {
+                    throw new TimeoutException("The WHOIS server " + host + ":" + port + " did not answer within " + timeout + " seconds.");
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value of the first "key: value" line whose key names an organization.
+        /// </summary>
+        private static string FindOrganizationName(string raw)
+        {
+            foreach (string line in raw.Split('\n'))
+            {
+                int colon = line.IndexOf(':');
+                if (colon <= 0)
+                    continue;
+
+                string key = line.Substring(0, colon).Trim();
+                string value = line.Substring(colon + 1).Trim();
+                if (value.Length == 0)
+                    continue;
+
+                foreach (string organizationKey in OrganizationKeys)
+                {
+                    if (string.Equals(key, organizationKey, StringComparison.OrdinalIgnoreCase))
+                        return value;
+                }
+            }
+            return null;
+        }
+    }
+}
