@@ -5,7 +5,6 @@ using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.VersionChecker;
 using NLClientApp.Core.ViewModels;
 using NLInfoTools;
-using NLInfoTools.Loaders;
 using System.Linq;
 using NLInfoToolsLib.Helpers;
 using System;
