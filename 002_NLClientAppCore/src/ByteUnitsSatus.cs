@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using NLClientApp.Core.ViewModels;
 using System.Windows;
-using PR = NLClientApp.Core.Properties.Resources;
 using System.Windows.Markup;
 using NetLimiter;
 

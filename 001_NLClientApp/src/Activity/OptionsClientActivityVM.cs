@@ -174,8 +174,8 @@ namespace NLClientApp.Activity
             {
                 _byteUnitsList = new List<UnitsItem>();
                 AddToUnitsList(new UnitsItem() { Name = MarkupExtensions.LangExtension.GetString("UnitsDefault"), UnitsSource = ByteUnitsSource.Default });
-                AddToUnitsList(new UnitsItem() { Name = MarkupExtensions.LangExtension.GetString("UnitsAutoBit"), UnitsSource = ByteUnitsSource.AutoBit });
-                AddToUnitsList(new UnitsItem() { Name = MarkupExtensions.LangExtension.GetString("UnitsAutoByte"), UnitsSource = ByteUnitsSource.AutoByte });
+                AddToUnitsList(new UnitsItem() { Name = MarkupExtensions.LangExtension.GetString("UnitsAutoBit"), UnitsSource = ByteUnitsSource.AutoBits });
+                AddToUnitsList(new UnitsItem() { Name = MarkupExtensions.LangExtension.GetString("UnitsAutoByte"), UnitsSource = ByteUnitsSource.AutoBytes });
 
                 foreach (ByteUnits unit in Enum.GetValues(typeof(ByteUnits)))
                 {
@@ -183,7 +183,7 @@ namespace NLClientApp.Activity
                     {
                         Units = unit,
                         Name = MarkupExtensions.ByteUnitsToStringConverter.Convert(unit),
-                        UnitsSource = ByteUnitsSource.Units
+                        UnitsSource = ByteUnitsSource.Custom
                     });
                 }
             }
@@ -201,7 +201,7 @@ namespace NLClientApp.Activity
         {
             _byteUnitsList.Add(item);
             if (item.UnitsSource == _info.ByteUnitsSettings.UnitsSource)
-                if (item.UnitsSource != ByteUnitsSource.Units || item.Units == _info.ByteUnitsSettings.Units)
+                if (item.UnitsSource != ByteUnitsSource.Custom || item.Units == _info.ByteUnitsSettings.Units)
                     _byteUnits.Value = item;
         }
 

@@ -118,7 +118,7 @@ namespace NLClientApp.Chart
     private int TimePeriodInSeconds = 600;
     private bool _selectedNodeChanged;
     private ChartVM _chartVM = new ChartVM();
-    private ByteUnitsConvertor _units = new ByteUnitsConvertor(ByteUnits.Bytes);
+    private ByteUnitsConvertor _units = new ByteUnitsConvertor(ByteUnits.Byte);
 
     private DateTime[] _lastChartUpdate = new DateTime[] { new DateTime(2012, 1, 1), new DateTime(2012, 1, 1) };
 
@@ -442,21 +442,21 @@ public class ByteUnitsConvertor
         {
             switch (_byteUnits)
             {
-                case ByteUnits.Bits:
+                case ByteUnits.Bit:
                     return "bits";
-                case ByteUnits.Bytes:
+                case ByteUnits.Byte:
                     return "Bytes";
-                case ByteUnits.Gigabits:
+                case ByteUnits.Gbit:
                     return "Gigabits";
-                case ByteUnits.GigaBytes:
+                case ByteUnits.Gigabyte:
                     return "GigaBytes";
-                case ByteUnits.Kilobits:
+                case ByteUnits.Kbit:
                     return "Kilobits";
-                case ByteUnits.KiloBytes:
+                case ByteUnits.Kilobyte:
                     return "KiloBytes";
-                case ByteUnits.Megabits:
+                case ByteUnits.Mbit:
                     return "Megabits";
-                case ByteUnits.MegaBytes:
+                case ByteUnits.Megabyte:
                     return "MegaBytes";
                 default:
                     return "Uknknown";
@@ -470,21 +470,21 @@ public class ByteUnitsConvertor
         {
             switch (_byteUnits)
             {
-                case ByteUnits.Bits:
+                case ByteUnits.Bit:
                     return 0.125;
-                case ByteUnits.Bytes:
+                case ByteUnits.Byte:
                     return 1;
-                case ByteUnits.Gigabits:
+                case ByteUnits.Gbit:
                     return 134217728;
-                case ByteUnits.GigaBytes:
+                case ByteUnits.Gigabyte:
                     return 1073741824;
-                case ByteUnits.Kilobits:
+                case ByteUnits.Kbit:
                     return 128;
-                case ByteUnits.KiloBytes:
+                case ByteUnits.Kilobyte:
                     return 1024;
-                case ByteUnits.Megabits:
+                case ByteUnits.Mbit:
                     return 131072;
-                case ByteUnits.MegaBytes:
+                case ByteUnits.Megabyte:
                     return 1048576;
                 default:
                     return 1;

@@ -435,7 +435,7 @@ namespace NLClientApp.CnnLog
             DataValueFilters.Add(new CnnLogDataValueFilterVM() { Value = 1000 });
 
             // Adds every unit from the first enum value through GiB, in enum order.
-            for (ByteUnits units = 0; units <= ByteUnits.GiB; ++units)
+            for (ByteUnits units = 0; units <= ByteUnits.Gigabyte; ++units)
                 DataUnitsFilters.Add(new CnnLogDataUnitsFilterVM() { Units = units });
 
 

@@ -2027,17 +2027,17 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 
 	private void SetUnits()
 	{
-		if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.ForceBits)
+		if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.AutoBits)
 		{
 			IsBits = true;
 		}
-		else if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.ForceBytes)
+		else if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.AutoBytes)
 		{
 			IsBits = false;
 		}
-		else if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.Global || GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.Local)
+		else if (GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.Default || GeneralSettings.Default.ByteUnitsSource == ByteUnitsSource.Custom)
 		{
-			IsBits = GeneralSettings.Default.ByteUnits == ByteUnits.bits || GeneralSettings.Default.ByteUnits == ByteUnits.kbits || GeneralSettings.Default.ByteUnits == ByteUnits.Mbits || GeneralSettings.Default.ByteUnits == ByteUnits.Gbits;
+			IsBits = GeneralSettings.Default.ByteUnits == ByteUnits.Bit || GeneralSettings.Default.ByteUnits == ByteUnits.Kbit || GeneralSettings.Default.ByteUnits == ByteUnits.Mbit || GeneralSettings.Default.ByteUnits == ByteUnits.Gbit;
 		}
 	}
 

@@ -55,13 +55,13 @@ namespace NLClientApp.Stats
                     switch(_type)
                     {
                         case StatsUnitsType.Single:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.b);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Bit);
                         case StatsUnitsType.Kilo:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Kb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Kbit);
                         case StatsUnitsType.Mega:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Mb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Mbit);
                         case StatsUnitsType.Giga:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Gb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Gbit);
                     }
                 }
                 else
@@ -69,13 +69,13 @@ namespace NLClientApp.Stats
                     switch (_type)
                     {
                         case StatsUnitsType.Single:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.B);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Byte);
                         case StatsUnitsType.Kilo:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.KB);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Kilobyte);
                         case StatsUnitsType.Mega:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.MB);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Megabyte);
                         case StatsUnitsType.Giga:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.GB);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Gigabyte);
                     }
                 }
 
@@ -95,13 +95,13 @@ namespace NLClientApp.Stats
                     switch (_type)
                     {
                         case StatsUnitsType.Single:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.b);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Bit);
                         case StatsUnitsType.Kilo:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Kb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Kbit);
                         case StatsUnitsType.Mega:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Mb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Mbit);
                         case StatsUnitsType.Giga:
-                            return ByteUnitsToStringConverter.Convert(ByteUnits.Gb);
+                            return ByteUnitsToStringConverter.Convert(ByteUnits.Gbit);
                     }
                 }
                 else

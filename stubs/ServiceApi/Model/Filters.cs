@@ -51,8 +51,6 @@ namespace NetLimiter.Service
     [Serializable]
     public class Filter
     {
-        private FilterType _type;
-
         public Filter(string name)
             : this(FilterType.Throttle, name)
         {
@@ -65,7 +63,7 @@ namespace NetLimiter.Service
 
         public Filter(FilterType type, string name)
         {
-            _type = type;
+            Type = type;
             Name = name;
             Functions = new FilterFunCollection();
             BaseFilters = new List<string>();
@@ -78,11 +76,7 @@ namespace NetLimiter.Service
 
         public string Name { get; set; }
 
-        public FilterType Type
-        {
-            get { return _type; }
-            set { _type = value; }
-        }
+        public FilterType Type { get; set; }
 
         public FilterPerType PerType { get; set; }
 

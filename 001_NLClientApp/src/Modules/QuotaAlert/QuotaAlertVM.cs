@@ -23,7 +23,7 @@ namespace NLClientApp.Modules.QuotaAlert
         private SynchronizationContext _synCtx;
         private AutoResetEvent _event = new AutoResetEvent(false);
         private Thread _loaderThr;
-        private ByteValueConverter _byteConverter = new ByteValueConverter() { UnitsSource = ByteUnitsSource.DataRate, AddUnits = true };
+        private ByteValueConverter _byteConverter = new ByteValueConverter() { UnitsSource = ByteUnitsSource.AutoBytes, AddUnits = true };
 
         private IPAddress _la = null, _ra = null;
         private ushort _lp = 0, _rp = 0;

@@ -1,0 +1,1400 @@
+// Stand-in for the service client API library: the in-process host behind NLClient (not a
+// rebuilt service or driver), written from the callers in 00*/src. It holds what the client sets
+// (filters, rules, options, app info, networks, quota states), builds the node tree from this
+// machine's TCP table once a second and answers the connection log and statistics from the
+// connections it saw. It cannot tell processes apart or count bytes: all traffic sits under one
+// application node and every byte count stays 0.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Security.Principal;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace NetLimiter.Service
+{
+    internal enum ChangeKind
+    {
+        Added,
+        Updated,
+        Removed
+    }
+
+    internal sealed class LocalService
+    {
+        /// <summary>The path of the one application node: the stand-in can't tell processes apart.</summary>
+        internal const string MachineAppPath = "(all processes)";
+
+        private const int PollIntervalMs = 1000;
+        private const int ChartLength = 1800;
+        private const int MaxLogEvents = 20000;
+        private const int MaxSessions = 20000;
+        private const int DefaultFilterWeight = 1;
+
+        private readonly object _lock = new object();
+        private readonly NLClient _client;
+        private Timer _timer;
+        private bool _running;
+        private DateTime _lastPollTime;
+
+        private ulong _nextNodeId = 1;
+        private uint _nextInternalId = 1;
+        private long _nextQuotaPtr = 1;
+
+        private readonly TopNode _top;
+        private readonly ApplicationNode _app;
+        private readonly InstanceNode _inst;
+        private readonly Dictionary<string, ConnectionNode> _cnns = new Dictionary<string, ConnectionNode>();
+        private readonly List<NLNode> _closedNodes = new List<NLNode>();
+        private readonly Dictionary<uint, FilterNode> _filterNodes = new Dictionary<uint, FilterNode>();
+        private readonly Dictionary<ulong, RateHistory> _rates = new Dictionary<ulong, RateHistory>();
+        private DateTime _chartTime;
+
+        private readonly List<Filter> _filters = new List<Filter>();
+        private readonly Dictionary<string, List<Rule>> _rules = new Dictionary<string, List<Rule>>();
+        private readonly Dictionary<string, QuotaCounter> _quotas = new Dictionary<string, QuotaCounter>();
+        private readonly Dictionary<AppId, AppInfo> _apps = new Dictionary<AppId, AppInfo>();
+        private readonly List<NetworkInfo> _networks = new List<NetworkInfo>();
+        private readonly Sid _userSid;
+
+        private readonly List<CnnLogEvent> _log = new List<CnnLogEvent>();
+        private readonly Dictionary<ConnectionNode, CnnLogEvent> _openEvents = new Dictionary<ConnectionNode, CnnLogEvent>();
+        private readonly Dictionary<string, LogSubscriber> _logSubscribers = new Dictionary<string, LogSubscriber>();
+        private readonly List<Session> _sessions = new List<Session>();
+        private readonly Dictionary<ConnectionNode, Session> _openSessions = new Dictionary<ConnectionNode, Session>();
+        private readonly HashSet<string> _statsQueries = new HashSet<string>();
+
+        private PrioritySettings _prioritySettings = new PrioritySettings();
+        private FwAction _defFwaIn = FwAction.Allow;
+        private FwAction _defFwaOut = FwAction.Allow;
+
+        // Service options; single reads and writes of these fields are atomic.
+        internal volatile bool IsFwEnabled = true;
+        internal volatile bool IsLimiterEnabled = true;
+        internal volatile bool IsStatsEnabled = true;
+        internal volatile bool IsPriorityEnabled;
+        internal volatile bool UseVTFileChecks;
+        internal volatile string VTAPIKey;
+        internal volatile bool UseTcpBinding;
+        internal volatile ushort TcpPort;
+        internal volatile bool RunClientOnFwRqeust;
+        internal volatile string StatsFolderName;
+        internal volatile bool StatsSaveInternet = true;
+        internal volatile bool StatsSaveLocal = true;
+        internal volatile bool StatsSaveLoopback;
+        internal volatile int StatsUpdateTime = 60;
+        internal volatile int StatsDbSizeNotif;
+        internal volatile bool IsSettingsVersionConfirmed;
+
+        internal LocalService(NLClient client)
+        {
+            _client = client;
+            StatsFolderName = Path.Combine(DataFolder, "Stats");
+
+            _top = new TopNode { Id = _nextNodeId++ };
+            _app = new ApplicationNode { Id = _nextNodeId++, Parent = _top, AppId = MachineAppId, FilePath = MachineAppPath };
+            _inst = new InstanceNode { Id = _nextNodeId++, Parent = _app };
+            foreach (var node in new NLNode[] { _top, _app, _inst })
+                _rates.Add(node.Id, new RateHistory(node));
+
+            _userSid = CurrentUserSid();
+            _apps.Add(MachineAppId, new AppInfo(MachineAppId) { FileDescription = "All processes on " + Environment.MachineName });
+
+            AddPredefined(new Filter(FilterType.Throttle, "Any"));
+            var internet = new Filter(FilterType.Zone, "Internet");
+            internet.Functions.Add(new FFIsInternetTraffic());
+            AddPredefined(internet);
+            var local = new Filter(FilterType.Zone, "Local network");
+            local.Functions.Add(new FFIsLocalNetworkTraffic());
+            AddPredefined(local);
+
+            InitNetworks();
+        }
+
+        internal static AppId MachineAppId { get; } = new AppId(MachineAppPath);
+
+        /// <summary>Where the stand-in's folders (statistics, IP location) would be.</summary>
+        internal static string DataFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ServiceApi"); }
+        }
+
+        internal NLLicense License { get; } = new NLLicense();
+
+        #region Polling and nodes
+
+        internal void Start()
+        {
+            lock (_lock)
+            {
+                _running = true;
+            }
+            Poll();
+            lock (_lock)
+            {
+                if (_running && _timer == null)
+                    _timer = new Timer(OnTimer, null, PollIntervalMs, Timeout.Infinite);
+            }
+        }
+
+        internal void Stop()
+        {
+            lock (_lock)
+            {
+                _running = false;
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+            }
+        }
+
+        private void OnTimer(object state)
+        {
+            try
+            {
+                Poll();
+            }
+            catch (Exception ex)
+            {
+                var logger = Logging.GetLogger("ServiceApi");
+                if (logger != null)
+                    logger.Error(ex, "Node poll failed");
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    if (_running && _timer != null)
+                        _timer.Change(PollIntervalMs, Timeout.Infinite);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads the TCP table and brings the node tree, the connection log and the statistics up
+        /// to date; the events go out after the lock is released.
+        /// </summary>
+        private void Poll()
+        {
+            var found = ReadTcpTable();
+            var pending = new List<Action>();
+            lock (_lock)
+            {
+                if (!_running)
+                    return;
+
+                var now = DateTime.UtcNow;
+                if (now <= _lastPollTime)
+                    now = _lastPollTime.AddTicks(1);
+                _lastPollTime = now;
+
+                // Nodes closed on the last poll were shown closed for one poll; now they go.
+                foreach (var node in _closedNodes)
+                {
+                    _rates.Remove(node.Id);
+                    var removed = node;
+                    pending.Add(() => _client.RaiseNodeRemoved(removed));
+                }
+                _closedNodes.Clear();
+
+                foreach (var pair in found)
+                {
+                    if (_cnns.ContainsKey(pair.Key))
+                        continue;
+                    var node = pair.Value;
+                    node.Id = _nextNodeId++;
+                    node.Parent = _inst;
+                    _cnns.Add(pair.Key, node);
+                    _rates.Add(node.Id, new RateHistory(node));
+                    OnConnectionOpened(node, now);
+                    pending.Add(() => _client.RaiseNodeCreated(node));
+                }
+
+                foreach (var key in _cnns.Keys.Where(x => !found.ContainsKey(x)).ToList())
+                {
+                    var node = _cnns[key];
+                    _cnns.Remove(key);
+                    node.IsClosed = true;
+                    _closedNodes.Add(node);
+                    OnConnectionClosed(node, now);
+                    pending.Add(() => node.RaiseUpdated(NLNodeChangeFlags.IsClosed));
+                }
+
+                foreach (var history in _rates.Values)
+                {
+                    var flags = history.Sample();
+                    if (flags != NLNodeChangeFlags.None)
+                    {
+                        var node = history.Node;
+                        pending.Add(() => node.RaiseUpdated(flags));
+                    }
+                }
+                _chartTime = now;
+
+                SendSubscribedLogs(pending);
+                pending.Add(() => _client.RaiseNodeLoaderProgress());
+            }
+            Run(pending);
+        }
+
+        /// <summary>
+        /// This machine's TCP listeners and connections, keyed by their endpoints.
+        /// </summary>
+        private static Dictionary<string, ConnectionNode> ReadTcpTable()
+        {
+            var res = new Dictionary<string, ConnectionNode>();
+            IPEndPoint[] listeners;
+            TcpConnectionInformation[] cnns;
+            try
+            {
+                var props = IPGlobalProperties.GetIPGlobalProperties();
+                listeners = props.GetActiveTcpListeners();
+                cnns = props.GetActiveTcpConnections();
+            }
+            catch (NetworkInformationException)
+            {
+                return res;
+            }
+
+            var listenPorts = new HashSet<int>();
+            foreach (var ep in listeners)
+            {
+                listenPorts.Add(ep.Port);
+                res["L " + ep] = new ConnectionNode
+                {
+                    LocalAddress = CoreLib.Net.IPAddress.Create(ep.Address),
+                    LocalPort = (ushort)ep.Port,
+                    Protocol = (int)ProtocolType.Tcp,
+                    ConnectionType = ConnectionType.Listen
+                };
+            }
+
+            foreach (var cnn in cnns)
+            {
+                switch (cnn.State)
+                {
+                    case TcpState.Listen:
+                    case TcpState.Closed:
+                    case TcpState.TimeWait:
+                    case TcpState.DeleteTcb:
+                        continue;
+                }
+                res["C " + cnn.LocalEndPoint + " " + cnn.RemoteEndPoint] = new ConnectionNode
+                {
+                    LocalAddress = CoreLib.Net.IPAddress.Create(cnn.LocalEndPoint.Address),
+                    LocalPort = (ushort)cnn.LocalEndPoint.Port,
+                    RemoteAddress = CoreLib.Net.IPAddress.Create(cnn.RemoteEndPoint.Address),
+                    RemotePort = (ushort)cnn.RemoteEndPoint.Port,
+                    Protocol = (int)ProtocolType.Tcp,
+                    ConnectionType = listenPorts.Contains(cnn.LocalEndPoint.Port) ? ConnectionType.Incoming : ConnectionType.Outgoing
+                };
+            }
+            return res;
+        }
+
+        /// <summary>The nodes of the tree, parents before their children.</summary>
+        internal List<NLNode> GetNodes()
+        {
+            lock (_lock)
+            {
+                var res = new List<NLNode> { _top, _app, _inst };
+                res.AddRange(_filterNodes.Values);
+                res.AddRange(_cnns.Values);
+                res.AddRange(_closedNodes);
+                return res;
+            }
+        }
+
+        internal ChartData GetChart(ulong nodeId)
+        {
+            lock (_lock)
+            {
+                RateHistory history;
+                if (!_rates.TryGetValue(nodeId, out history))
+                    return new ChartData(DateTime.UtcNow, null, null);
+                return new ChartData(_chartTime, history.GetData(0), history.GetData(1));
+            }
+        }
+
+        #endregion
+
+        #region Filters and rules
+
+        private void AddPredefined(Filter flt)
+        {
+            flt.Id = Guid.NewGuid().ToString("B");
+            flt.InternalId = _nextInternalId++;
+            flt.IsPredefined = true;
+            flt.EffectiveWeight = DefaultFilterWeight;
+            _filters.Add(flt);
+            _rules.Add(flt.Id, new List<Rule>());
+            AddFilterNode(flt);
+        }
+
+        private FilterNode AddFilterNode(Filter flt)
+        {
+            var node = new FilterNode { Id = _nextNodeId++, Parent = _top, FilterId = flt.InternalId };
+            _filterNodes.Add(flt.InternalId, node);
+            _rates.Add(node.Id, new RateHistory(node));
+            return node;
+        }
+
+        internal List<Filter> GetFilters()
+        {
+            lock (_lock)
+            {
+                return _filters.Select(x => x.Clone()).ToList();
+            }
+        }
+
+        internal Filter AddFilter(Filter filter)
+        {
+            if (filter == null)
+                throw new ArgumentNullException(nameof(filter));
+            var pending = new List<Action>();
+            Filter res;
+            lock (_lock)
+            {
+                CheckBaseFilters(filter);
+                var flt = filter.Clone();
+                flt.Id = Guid.NewGuid().ToString("B");
+                flt.InternalId = _nextInternalId++;
+                flt.IsPredefined = false;
+                flt.EffectiveWeight = flt.Weight != 0 ? flt.Weight : DefaultFilterWeight;
+                _filters.Add(flt);
+                _rules.Add(flt.Id, new List<Rule>());
+                var node = AddFilterNode(flt);
+
+                res = flt.Clone();
+                var info = new FilterUpdateInfo(flt.Clone());
+                pending.Add(() => _client.RaiseFilterChange(ChangeKind.Added, info));
+                pending.Add(() => _client.RaiseNodeCreated(node));
+            }
+            Run(pending);
+            return res;
+        }
+
+        internal void UpdateFilter(Filter filter)
+        {
+            if (filter == null)
+                throw new ArgumentNullException(nameof(filter));
+            var pending = new List<Action>();
+            lock (_lock)
+            {
+                int ix = FindFilter(filter);
+                var stored = _filters[ix];
+                if (stored.IsPredefined)
+                    throw new NLException("A predefined filter cannot be changed");
+                CheckBaseFilters(filter);
+                if (filter.BaseFilters != null && filter.BaseFilters.Contains(stored.Id))
+                    throw new NLException("A filter cannot be its own base filter");
+
+                var flt = filter.Clone();
+                flt.Id = stored.Id;
+                flt.InternalId = stored.InternalId;
+                flt.IsPredefined = false;
+                flt.EffectiveWeight = flt.Weight != 0 ? flt.Weight : DefaultFilterWeight;
+                _filters[ix] = flt;
+
+                var info = new FilterUpdateInfo(flt.Clone());
+                pending.Add(() => _client.RaiseFilterChange(ChangeKind.Updated, info));
+            }
+            Run(pending);
+        }
+
+        internal void RemoveFilter(Filter filter)
+        {
+            if (filter == null)
+                throw new ArgumentNullException(nameof(filter));
+            var pending = new List<Action>();
+            lock (_lock)
+            {
+                int ix = FindFilter(filter);
+                var stored = _filters[ix];
+                if (stored.IsPredefined)
+                    throw new NLException("A predefined filter cannot be removed");
+                var user = _filters.FirstOrDefault(x => x.BaseFilters != null && x.BaseFilters.Contains(stored.Id));
+                if (user != null)
+                    throw new NLException(string.Format("The filter is used by the filter \"{0}\"", user.Name));
+
+                foreach (var rule in _rules[stored.Id])
+                {
+                    _quotas.Remove(rule.Id);
+                    var ruleInfo = new RuleUpdateInfo(stored.Id, rule.Clone());
+                    pending.Add(() => _client.RaiseRuleChange(ChangeKind.Removed, ruleInfo));
+                }
+                _rules.Remove(stored.Id);
+                _filters.RemoveAt(ix);
+
+                FilterNode node;
+                if (_filterNodes.TryGetValue(stored.InternalId, out node))
+                {
+                    _filterNodes.Remove(stored.InternalId);
+                    node.IsClosed = true;
+                    _closedNodes.Add(node);
+                    pending.Add(() => node.RaiseUpdated(NLNodeChangeFlags.IsClosed));
+                }
+
+                var info = new FilterUpdateInfo(stored.Clone());
+                pending.Add(() => _client.RaiseFilterChange(ChangeKind.Removed, info));
+            }
+            Run(pending);
+        }
+
+        /// <summary>The index of the stored filter with the filter's Id (or InternalId).</summary>
+        private int FindFilter(Filter filter)
+        {
+            int ix = -1;
+            if (!string.IsNullOrEmpty(filter.Id))
+                ix = _filters.FindIndex(x => x.Id == filter.Id);
+            if (ix < 0 && filter.InternalId != 0)
+                ix = _filters.FindIndex(x => x.InternalId == filter.InternalId);
+            if (ix < 0)
+                throw new NLException(string.Format("Filter \"{0}\" not found", filter.Name));
+            return ix;
+        }
+
+        private void CheckBaseFilters(Filter filter)
+        {
+            if (filter.BaseFilters == null)
+                return;
+            foreach (var id in filter.BaseFilters)
+            {
+                if (!_filters.Any(x => x.Id == id))
+                    throw new NLException(string.Format("Base filter {0} not found", id));
+            }
+        }
+
+        internal List<Rule> GetRules(string filterId)
+        {
+            lock (_lock)
+            {
+                List<Rule> rules;
+                if (filterId == null || !_rules.TryGetValue(filterId, out rules))
+                    throw new NLException(string.Format("Filter {0} not found", filterId));
+                return rules.Select(x => x.Clone()).ToList();
+            }
+        }
+
+        internal Rule AddRule(string filterId, Rule rule)
+        {
+            if (rule == null)
+                throw new ArgumentNullException(nameof(rule));
+            var pending = new List<Action>();
+            Rule res;
+            lock (_lock)
+            {
+                List<Rule> rules;
+                if (filterId == null || !_rules.TryGetValue(filterId, out rules))
+                    throw new NLException(string.Format("Filter {0} not found", filterId));
+
+                var stored = rule.Clone();
+                stored.Id = Guid.NewGuid().ToString("B");
+                stored.InternalId = _nextInternalId++;
+                stored.CreatedTime = stored.UpdatedTime = DateTime.UtcNow;
+                stored.IsActive = stored.IsEnabled;
+                var quota = stored as QuotaRule;
+                if (quota != null)
+                {
+                    quota.IsOverflow = false;
+                    _quotas.Add(stored.Id, new QuotaCounter { Ptr = _nextQuotaPtr++ });
+                }
+                rules.Add(stored);
+
+                res = stored.Clone();
+                var info = new RuleUpdateInfo(filterId, stored.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Added, info));
+            }
+            Run(pending);
+            return res;
+        }
+
+        internal RuleUpdateInfo UpdateRule(Rule rule)
+        {
+            if (rule == null)
+                throw new ArgumentNullException(nameof(rule));
+            var pending = new List<Action>();
+            RuleUpdateInfo res;
+            lock (_lock)
+            {
+                string filterId;
+                int ix;
+                var rules = FindRule(rule, out filterId, out ix);
+                var old = rules[ix];
+
+                var stored = rule.Clone();
+                stored.Id = old.Id;
+                stored.InternalId = old.InternalId;
+                stored.CreatedTime = old.CreatedTime;
+                stored.UpdatedTime = DateTime.UtcNow;
+                stored.IsActive = stored.IsEnabled;
+                var quota = stored as QuotaRule;
+                if (quota != null)
+                {
+                    QuotaCounter counter;
+                    if (!_quotas.TryGetValue(stored.Id, out counter))
+                        _quotas.Add(stored.Id, counter = new QuotaCounter { Ptr = _nextQuotaPtr++ });
+                    quota.IsOverflow = counter.IsOverflow;
+                }
+                rules[ix] = stored;
+
+                res = new RuleUpdateInfo(filterId, stored.Clone());
+                var info = new RuleUpdateInfo(filterId, stored.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+            }
+            Run(pending);
+            return res;
+        }
+
+        internal void RemoveRule(Rule rule)
+        {
+            if (rule == null)
+                throw new ArgumentNullException(nameof(rule));
+            var pending = new List<Action>();
+            lock (_lock)
+            {
+                string filterId;
+                int ix;
+                var rules = FindRule(rule, out filterId, out ix);
+                var stored = rules[ix];
+                rules.RemoveAt(ix);
+                _quotas.Remove(stored.Id);
+
+                var info = new RuleUpdateInfo(filterId, stored.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Removed, info));
+            }
+            Run(pending);
+        }
+
+        /// <summary>The rule list and index of the stored rule with the rule's InternalId (or Id).</summary>
+        private List<Rule> FindRule(Rule rule, out string filterId, out int ix)
+        {
+            foreach (var pair in _rules)
+            {
+                ix = pair.Value.FindIndex(x => (rule.InternalId != 0 && x.InternalId == rule.InternalId)
+                    || (rule.InternalId == 0 && !string.IsNullOrEmpty(rule.Id) && x.Id == rule.Id));
+                if (ix >= 0)
+                {
+                    filterId = pair.Key;
+                    return pair.Value;
+                }
+            }
+            throw new NLException("Rule not found");
+        }
+
+        private QuotaRule FindQuotaRule(string ruleId)
+        {
+            return _rules.Values.SelectMany(x => x).OfType<QuotaRule>().FirstOrDefault(x => x.Id == ruleId);
+        }
+
+        #endregion
+
+        #region Options
+
+        internal PrioritySettings PrioritySettings
+        {
+            get
+            {
+                lock (_lock)
+                {
+                    return _prioritySettings.Copy();
+                }
+            }
+        }
+
+        internal void SetPrioritySettings(PrioritySettings settings)
+        {
+            if (settings == null)
+                throw new ArgumentNullException(nameof(settings));
+            lock (_lock)
+            {
+                _prioritySettings = settings.Copy();
+            }
+            _client.RaisePrioritySettingsChanged();
+        }
+
+        internal void GetDefaultFwAction(out FwAction fwaIn, out FwAction fwaOut)
+        {
+            lock (_lock)
+            {
+                fwaIn = _defFwaIn;
+                fwaOut = _defFwaOut;
+            }
+        }
+
+        internal void SetDefaultFwAction(FwAction fwaIn, FwAction fwaOut)
+        {
+            lock (_lock)
+            {
+                _defFwaIn = fwaIn;
+                _defFwaOut = fwaOut;
+            }
+        }
+
+        #endregion
+
+        #region Connection log
+
+        private void OnConnectionOpened(ConnectionNode node, DateTime now)
+        {
+            var evt = new CnnLogEvent
+            {
+                appId = MachineAppId,
+                type = node.ConnectionType == ConnectionType.Listen ? CnnEventType.Listen
+                    : node.ConnectionType == ConnectionType.Incoming ? CnnEventType.Accept : CnnEventType.Cnn,
+                fwAction = FwAction.None,
+                startTime = now,
+                endTime = now,
+                lAddr = node.LocalAddress,
+                lPort = node.LocalPort,
+                rAddr = node.RemoteAddress,
+                rPort = node.RemotePort
+            };
+            _openEvents.Add(node, evt);
+            AddLogEvent(evt);
+
+            if (IsStatsEnabled && IsSavedKind(Classify(node.RemoteAddress ?? node.LocalAddress)))
+            {
+                var session = new Session(node, now);
+                _openSessions.Add(node, session);
+                _sessions.Add(session);
+                if (_sessions.Count > MaxSessions)
+                    _sessions.RemoveRange(0, _sessions.Count / 2);
+            }
+        }
+
+        private void OnConnectionClosed(ConnectionNode node, DateTime now)
+        {
+            CnnLogEvent open;
+            if (_openEvents.TryGetValue(node, out open))
+            {
+                _openEvents.Remove(node);
+                open.endTime = now;
+                var evt = CopyEvent(open);
+                evt.type = CnnEventType.Closed;
+                AddLogEvent(evt);
+            }
+
+            Session session;
+            if (_openSessions.TryGetValue(node, out session))
+            {
+                _openSessions.Remove(node);
+                session.End = now;
+            }
+        }
+
+        private void AddLogEvent(CnnLogEvent evt)
+        {
+            _log.Add(evt);
+            if (_log.Count > MaxLogEvents)
+                _log.RemoveRange(0, _log.Count / 2);
+        }
+
+        /// <summary>The time an event happened: its end for a close, else its start.</summary>
+        private static DateTime EventTime(CnnLogEvent evt)
+        {
+            return evt.type == CnnEventType.Closed ? evt.endTime : evt.startTime;
+        }
+
+        private static CnnLogEvent CopyEvent(CnnLogEvent evt)
+        {
+            return new CnnLogEvent
+            {
+                appId = evt.appId,
+                type = evt.type,
+                fwAction = evt.fwAction,
+                startTime = evt.startTime,
+                endTime = evt.endTime,
+                filterId = evt.filterId,
+                filterGuid = evt.filterGuid,
+                ruleId = evt.ruleId,
+                ruleGuid = evt.ruleGuid,
+                lAddr = evt.lAddr,
+                lPort = evt.lPort,
+                rAddr = evt.rAddr,
+                rPort = evt.rPort,
+                rAddrName = evt.rAddrName,
+                dataIn = evt.dataIn,
+                dataOut = evt.dataOut,
+                remLocation = evt.remLocation
+            };
+        }
+
+        /// <summary>
+        /// Subscribe (the default) sends, from the next poll on, the events after the given time
+        /// under the request's name; Unsubscribe stops that; GetLogs answers once, with the events
+        /// in the requested intervals.
+        /// </summary>
+        internal void GetCnnLog(CnnLogEventFilter filter)
+        {
+            if (filter == null)
+                throw new ArgumentNullException(nameof(filter));
+            string name = filter.Name ?? "";
+            lock (_lock)
+            {
+                switch (filter.Action)
+                {
+                    case CnnLogAction.Unsubscribe:
+                        _logSubscribers.Remove(name);
+                        return;
+
+                    case CnnLogAction.GetLogs:
+                        var intervals = filter.TimeInvervals != null && filter.TimeInvervals.Count > 0
+                            ? filter.TimeInvervals.Select(x => Tuple.Create(x.Start.ToUniversalTime(), x.End.ToUniversalTime())).ToList()
+                            : new List<Tuple<DateTime, DateTime>> { Tuple.Create(filter.Time.ToUniversalTime(), DateTime.MaxValue) };
+                        var events = _log.Where(x => intervals.Any(i => EventTime(x) >= i.Item1 && EventTime(x) <= i.Item2))
+                            .Select(CopyEvent).ToList();
+                        var last = events.Count > 0 ? events.Max(x => EventTime(x)) : filter.Time;
+                        var args = new CnnEventLogUpdateEventArgs(name, events, last, true);
+                        Task.Run(() => _client.RaiseCnnEventLogUpdate(args));
+                        return;
+
+                    default:
+                        LogSubscriber sub;
+                        var time = filter.Time.ToUniversalTime();
+                        if (_logSubscribers.TryGetValue(name, out sub))
+                        {
+                            if (time > sub.LastTime)
+                                sub.LastTime = time;
+                        }
+                        else
+                        {
+                            _logSubscribers.Add(name, new LogSubscriber { LastTime = time });
+                        }
+                        return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Queues a reply for each subscriber that has new events, or that has had no reply yet.
+        /// </summary>
+        private void SendSubscribedLogs(List<Action> pending)
+        {
+            foreach (var pair in _logSubscribers)
+            {
+                var sub = pair.Value;
+                var events = _log.Where(x => EventTime(x) > sub.LastTime).Select(CopyEvent).ToList();
+                if (events.Count == 0 && sub.Answered)
+                    continue;
+                if (events.Count > 0)
+                    sub.LastTime = events.Max(x => EventTime(x));
+                sub.Answered = true;
+                var args = new CnnEventLogUpdateEventArgs(pair.Key, events, sub.LastTime, false);
+                pending.Add(() => _client.RaiseCnnEventLogUpdate(args));
+            }
+        }
+
+        #endregion
+
+        #region Statistics
+
+        /// <summary>
+        /// Answers a query on a pool thread from the connections recorded while statistics were
+        /// on: which app, user, ports and remote addresses had traffic in the time range, and the
+        /// time bars. Byte counts can't be measured here, so every In and Out is 0.
+        /// </summary>
+        internal void StatsQuery(Stats2Query query)
+        {
+            if (query == null)
+                throw new ArgumentNullException(nameof(query));
+            if (string.IsNullOrEmpty(query.Name) || query.Time == null)
+                throw new NLException("A statistics query needs a name and a time range");
+            lock (_lock)
+            {
+                _statsQueries.Add(query.Name);
+            }
+            Task.Run(() =>
+            {
+                Stats2Results results;
+                lock (_lock)
+                {
+                    if (!_statsQueries.Remove(query.Name))
+                        return;
+                    results = ComputeStats(query);
+                }
+                _client.RaiseStatsQueryUpdate(new StatsQueryUpdateEventArgs(query.Name, new StatsQueryResults(results), true, StatsQueryFinishReason.Done));
+            });
+        }
+
+        internal void StatsStopQuery(string queryName)
+        {
+            bool stopped;
+            lock (_lock)
+            {
+                stopped = queryName != null && _statsQueries.Remove(queryName);
+            }
+            if (stopped)
+                _client.RaiseStatsQueryUpdate(new StatsQueryUpdateEventArgs(queryName, null, true, StatsQueryFinishReason.Stopped));
+        }
+
+        private Stats2Results ComputeStats(Stats2Query query)
+        {
+            var res = new Stats2Results();
+            var time = query.Time;
+            var intervals = time.TimeInvervals != null && time.TimeInvervals.Count > 0
+                ? time.TimeInvervals.Select(x => Tuple.Create(x.Start.ToUniversalTime(), x.End.ToUniversalTime())).ToList()
+                : new List<Tuple<DateTime, DateTime>> { Tuple.Create(time.Start.ToUniversalTime(), time.End.ToUniversalTime()) };
+
+            var sessions = _sessions
+                .Where(s => intervals.Any(i => s.Start <= i.Item2 && s.End >= i.Item1))
+                .Where(s => query.Filter == null || Matches(query.Filter, s, 0))
+                .ToList();
+
+            if (query.ResultTypes.Contains(StatsQueryResultType.TimePeriodDataList))
+            {
+                var start = time.Start;
+                int count = 0;
+                while (start < time.End && count++ < 10000)
+                {
+                    var end = NextStep(start, time.Step, query.FirstDayOfMonth);
+                    res.TimePeriods.Add(new Stats2ResultDataTime { Start = start, End = end });
+                    start = end;
+                }
+            }
+
+            if (sessions.Count == 0)
+                return res;
+
+            if (query.ResultTypes.Contains(StatsQueryResultType.AppDataList))
+                res.Apps.Add(new Stats2ResultDataApp { InternalId = 1, Path = MachineAppPath });
+
+            if (query.ResultTypes.Contains(StatsQueryResultType.UserDataList) && _userSid != null)
+                res.Users.Add(new Stats2ResultDataUser { InternalId = 1, Sid = _userSid.ToString() });
+
+            if (query.ResultTypes.Contains(StatsQueryResultType.PortDataList))
+            {
+                foreach (var port in sessions.Select(x => x.Type == ConnectionType.Outgoing ? x.RemotePort : x.LocalPort).Distinct().OrderBy(x => x))
+                    res.Ports.Add(new Stats2ResultDataPort { Port = port });
+            }
+
+            if (query.ResultTypes.Contains(StatsQueryResultType.AppIpPortDataList))
+            {
+                foreach (var addr in sessions.Where(x => x.RemoteAddress != null).Select(x => x.RemoteAddress).Distinct())
+                {
+                    var sysAddr = addr.ToSystemNetAddress();
+                    var item = new Stats2IpLookUpItem();
+                    if (sysAddr.AddressFamily == AddressFamily.InterNetworkV6)
+                    {
+                        item.IpV6 = addr;
+                    }
+                    else
+                    {
+                        var b = sysAddr.GetAddressBytes();
+                        item.IpV4 = (uint)(b[0] << 24 | b[1] << 16 | b[2] << 8 | b[3]);
+                    }
+                    res.AppIpPorts.Add(new Stats2ResultDataAppIpPort { IpIx = (uint)res.IpLookUpTable.Count });
+                    res.IpLookUpTable.Add(item);
+                }
+            }
+            return res;
+        }
+
+        /// <summary>The start of the bar after the one starting at start.</summary>
+        private static DateTime NextStep(DateTime start, StatsTimeStep step, ushort firstDayOfMonth)
+        {
+            switch (step)
+            {
+                case StatsTimeStep.Step0:
+                    return start.AddMinutes(10);
+                case StatsTimeStep.Step1:
+                    return start.AddMinutes(15);
+                case StatsTimeStep.Step2:
+                    return start.AddMinutes(20);
+                case StatsTimeStep.Step3:
+                    return start.AddMinutes(30);
+                case StatsTimeStep.Step4:
+                    return start.AddHours(1);
+                case StatsTimeStep.Step5:
+                    return start.AddDays(1);
+                case StatsTimeStep.Step6:
+                    return start.AddDays(7);
+                case StatsTimeStep.Step7:
+                    // Months begin on FirstDayOfMonth (clamped to the month's length).
+                    var next = new DateTime(start.Year, start.Month, 1, 0, 0, 0, start.Kind).AddMonths(1);
+                    int day = Math.Max(1, Math.Min((int)firstDayOfMonth, DateTime.DaysInMonth(next.Year, next.Month)));
+                    return next.AddDays(day - 1);
+                default:
+                    return new DateTime(start.Year, 1, 1, 0, 0, 0, start.Kind).AddYears(1);
+            }
+        }
+
+        /// <summary>
+        /// True when the session passes every function of the filter and of its base filters.
+        /// Functions about things the stand-in can't see (domains, networks, forwarding) never
+        /// match.
+        /// </summary>
+        private bool Matches(Filter filter, Session s, int depth)
+        {
+            if (filter.Functions != null)
+            {
+                foreach (var fun in filter.Functions)
+                {
+                    if (MatchFunction(fun, s) != fun.IsMatch)
+                        return false;
+                }
+            }
+            if (filter.BaseFilters != null && depth < 8)
+            {
+                foreach (var id in filter.BaseFilters)
+                {
+                    var baseFlt = _filters.FirstOrDefault(x => x.Id == id);
+                    if (baseFlt != null && !Matches(baseFlt, s, depth + 1))
+                        return false;
+                }
+            }
+            return true;
+        }
+
+        private bool MatchFunction(FilterFunction fun, Session s)
+        {
+            var remote = s.RemoteAddress ?? s.LocalAddress;
+            if (fun is FFAppIdEqual)
+                return ((FFAppIdEqual)fun).Values.Any(x => MachineAppId.Equals(x));
+            if (fun is FFPathEqual)
+                return ((FFPathEqual)fun).Values.Any(x => x != null && string.Equals(x.Path, MachineAppPath, StringComparison.OrdinalIgnoreCase));
+            if (fun is FFPathContains)
+                return ((FFPathContains)fun).Values.Any(x => x != null && x.Path != null && MachineAppPath.IndexOf(x.Path, StringComparison.OrdinalIgnoreCase) >= 0);
+            if (fun is FFTagEqual)
+            {
+                AppInfo info;
+                return _apps.TryGetValue(MachineAppId, out info) && info.Tags != null
+                    && ((FFTagEqual)fun).Values.Any(x => x != null && info.Tags.Contains(x.Tag));
+            }
+            if (fun is FFUserEqual)
+                return _userSid != null && ((FFUserEqual)fun).Values.Any(x => _userSid.Equals(x));
+            if (fun is FFProtocolEqual)
+                return ((FFProtocolEqual)fun).Values.Any(x => x == (ushort)ProtocolType.Tcp);
+            if (fun is FFRemoteAddressInRange)
+                return s.RemoteAddress != null && ((FFRemoteAddressInRange)fun).Values.Any(x => InRange(x, s.RemoteAddress));
+            if (fun is FFLocalAddressInRange)
+                return s.LocalAddress != null && ((FFLocalAddressInRange)fun).Values.Any(x => InRange(x, s.LocalAddress));
+            if (fun is FFRemotePortInRange)
+                return s.RemoteAddress != null && ((FFRemotePortInRange)fun).Values.Any(x => x != null && s.RemotePort >= x.Start && s.RemotePort <= x.End);
+            if (fun is FFLocalPortInRange)
+                return ((FFLocalPortInRange)fun).Values.Any(x => x != null && s.LocalPort >= x.Start && s.LocalPort <= x.End);
+            if (fun is FFIsLoopbackTraffic)
+                return Classify(remote) == TrafficKind.Loopback;
+            if (fun is FFIsLocalNetworkTraffic)
+                return Classify(remote) == TrafficKind.Local;
+            if (fun is FFIsInternetTraffic)
+                return Classify(remote) == TrafficKind.Internet;
+            return false;
+        }
+
+        private static bool InRange(IPRangeFilterValue value, CoreLib.Net.IPAddress addr)
+        {
+            return value != null && addr.CompareTo(value.Range.Start) >= 0 && addr.CompareTo(value.Range.End) <= 0;
+        }
+
+        private enum TrafficKind
+        {
+            Loopback,
+            Local,
+            Internet
+        }
+
+        /// <summary>
+        /// Loopback, local network (private, link-local, unique-local, multicast and unspecified
+        /// addresses) or internet.
+        /// </summary>
+        private static TrafficKind Classify(CoreLib.Net.IPAddress address)
+        {
+            if (address == null || address.IsLoopback)
+                return TrafficKind.Loopback;
+            var addr = address.ToSystemNetAddress();
+            if (addr.IsIPv4MappedToIPv6)
+                addr = addr.MapToIPv4();
+            var b = addr.GetAddressBytes();
+            if (addr.AddressFamily == AddressFamily.InterNetwork)
+            {
+                bool local = b[0] == 10 || b[0] == 0 || (b[0] == 172 && (b[1] & 0xF0) == 16) || (b[0] == 192 && b[1] == 168)
+                    || (b[0] == 169 && b[1] == 254) || b[0] >= 224;
+                return local ? TrafficKind.Local : TrafficKind.Internet;
+            }
+            bool local6 = addr.IsIPv6LinkLocal || addr.IsIPv6SiteLocal || addr.IsIPv6Multicast || (b[0] & 0xFE) == 0xFC
+                || addr.Equals(System.Net.IPAddress.IPv6Any);
+            return local6 ? TrafficKind.Local : TrafficKind.Internet;
+        }
+
+        private bool IsSavedKind(TrafficKind kind)
+        {
+            switch (kind)
+            {
+                case TrafficKind.Loopback:
+                    return StatsSaveLoopback;
+                case TrafficKind.Local:
+                    return StatsSaveLocal;
+                default:
+                    return StatsSaveInternet;
+            }
+        }
+
+        #endregion
+
+        #region Quotas
+
+        internal List<QuotaState> GetQuotaStates()
+        {
+            lock (_lock)
+            {
+                return _rules.Values.SelectMany(x => x).OfType<QuotaRule>().Select(x =>
+                {
+                    var counter = _quotas[x.Id];
+                    return new QuotaState { QuotaRuleId = x.Id, Total = counter.Total, IsOverflow = counter.IsOverflow, Count = 1 };
+                }).ToList();
+            }
+        }
+
+        /// <summary>
+        /// The counter ix of a quota rule, or null when there is none. A quota keeps one counter
+        /// here: no connection, process or app can be told apart and counted.
+        /// </summary>
+        internal QuotaStateDetails GetQuotaStateDetails(string quotaRuleId, int ix)
+        {
+            lock (_lock)
+            {
+                var rule = FindQuotaRule(quotaRuleId);
+                if (rule == null || ix != 0)
+                    return null;
+                var counter = _quotas[rule.Id];
+                var filter = _filters.FirstOrDefault(x => _rules[x.Id].Contains(rule));
+                bool perType = filter != null && filter.PerType != FilterPerType.None;
+                return new QuotaStateDetails
+                {
+                    QuotaRuleId = rule.Id,
+                    Ix = 0,
+                    Total = counter.Total,
+                    IsOverflow = counter.IsOverflow,
+                    IsOverflowCount = counter.OverflowCount,
+                    QuotaPtr = perType ? counter.Ptr : 0,
+                    ApplicationPath = perType ? MachineAppPath : null,
+                    NodeId = perType ? _app.Id : 0
+                };
+            }
+        }
+
+        /// <summary>
+        /// Clears the overflow of a quota counter; a reset also starts its count again from 0,
+        /// while ignore keeps the count. A quotaPtr of 0 means every counter of the rule.
+        /// </summary>
+        internal void ResetQuota(QuotaRule rule, long quotaPtr, bool ignore)
+        {
+            if (rule == null)
+                throw new ArgumentNullException(nameof(rule));
+            var pending = new List<Action>();
+            lock (_lock)
+            {
+                var stored = FindQuotaRule(rule.Id);
+                var counter = GetCounter(stored, quotaPtr);
+                if (!ignore)
+                    counter.Total = 0;
+                counter.IsOverflow = false;
+                if (stored.IsOverflow)
+                {
+                    stored.IsOverflow = false;
+                    var filterId = _rules.First(x => x.Value.Contains(stored)).Key;
+                    var info = new RuleUpdateInfo(filterId, stored.Clone());
+                    pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+                }
+            }
+            Run(pending);
+        }
+
+        /// <summary>
+        /// Closes the connections a quota counter counted: none can be counted here, so there is
+        /// nothing to close once the rule and counter are found.
+        /// </summary>
+        internal void KillCnnsByQuota(string quotaRuleId, long quotaPtr)
+        {
+            lock (_lock)
+            {
+                GetCounter(FindQuotaRule(quotaRuleId), quotaPtr);
+            }
+        }
+
+        private QuotaCounter GetCounter(QuotaRule stored, long quotaPtr)
+        {
+            if (stored == null)
+                throw new NLException("Quota rule not found");
+            var counter = _quotas[stored.Id];
+            if (quotaPtr != 0 && quotaPtr != counter.Ptr)
+                throw new NLException("Quota counter not found");
+            return counter;
+        }
+
+        #endregion
+
+        #region Apps, users and networks
+
+        internal List<AppInfo> GetApps()
+        {
+            lock (_lock)
+            {
+                return _apps.Values.Select(CopyAppInfo).ToList();
+            }
+        }
+
+        internal AppInfo GetAppInfo(AppId appId)
+        {
+            if (appId == null)
+                return null;
+            lock (_lock)
+            {
+                AppInfo info;
+                return _apps.TryGetValue(appId, out info) ? CopyAppInfo(info) : null;
+            }
+        }
+
+        internal void UpdateAppInfo(AppId appId, AppInfo info)
+        {
+            if (appId == null)
+                throw new ArgumentNullException(nameof(appId));
+            if (info == null)
+                throw new ArgumentNullException(nameof(info));
+            var copy = CopyAppInfo(info);
+            if (!appId.Equals(copy.AppId))
+            {
+                var moved = new AppInfo(appId);
+                CopyAppFields(copy, moved);
+                copy = moved;
+            }
+            lock (_lock)
+            {
+                _apps[appId] = copy;
+            }
+        }
+
+        private static AppInfo CopyAppInfo(AppInfo info)
+        {
+            AppInfo res;
+            if (info is SvcAppInfo)
+                res = new SvcAppInfo(info.AppId);
+            else if (info is StoreAppInfo)
+                res = new StoreAppInfo(info.AppId);
+            else
+                res = new AppInfo(info.AppId);
+            CopyAppFields(info, res);
+            return res;
+        }
+
+        private static void CopyAppFields(AppInfo from, AppInfo to)
+        {
+            to.Tags = from.Tags == null ? null : new List<string>(from.Tags);
+            to.CompanyName = from.CompanyName;
+            to.FileDescription = from.FileDescription;
+            to.FileVersion = from.FileVersion;
+            to.ProductName = from.ProductName;
+            to.ProductVersion = from.ProductVersion;
+        }
+
+        internal List<UserInfo> GetUserList()
+        {
+            var res = new List<UserInfo>();
+            if (_userSid != null)
+                res.Add(new UserInfo { Sid = _userSid, Name = CurrentUserName() });
+            return res;
+        }
+
+        /// <summary>The account name of a SID: any account on Windows, this user elsewhere; null if unknown.</summary>
+        internal SidName GetSidName(Sid sid)
+        {
+            if (sid == null)
+                return null;
+            if (sid.Equals(_userSid))
+                return new SidName { Sid = sid, Name = CurrentUserName() };
+            if (OperatingSystem.IsWindows())
+            {
+                try
+                {
+                    var account = new SecurityIdentifier(sid.ToString()).Translate(typeof(NTAccount));
+                    return new SidName { Sid = sid, Name = account.Value };
+                }
+                catch (IdentityNotMappedException)
+                {
+                }
+            }
+            return null;
+        }
+
+        private static string CurrentUserName()
+        {
+            if (OperatingSystem.IsWindows())
+                return Environment.UserDomainName + "\\" + Environment.UserName;
+            return Environment.UserName;
+        }
+
+        /// <summary>
+        /// This user's SID: the Windows account SID, elsewhere the Unix-user SID S-1-22-1-uid.
+        /// </summary>
+        private static Sid CurrentUserSid()
+        {
+            if (OperatingSystem.IsWindows())
+            {
+                using (var identity = WindowsIdentity.GetCurrent())
+                    return identity.User == null ? null : Sid.FromString(identity.User.Value);
+            }
+            try
+            {
+                foreach (var line in File.ReadLines("/proc/self/status"))
+                {
+                    if (line.StartsWith("Uid:"))
+                    {
+                        var parts = line.Substring(4).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                        return parts.Length > 0 ? Sid.FromString("S-1-22-1-" + parts[0]) : null;
+                    }
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            return null;
+        }
+
+        /// <summary>The networks are this machine's working network interfaces, numbered from 1.</summary>
+        private void InitNetworks()
+        {
+            NetworkInterface[] nics;
+            try
+            {
+                nics = NetworkInterface.GetAllNetworkInterfaces();
+            }
+            catch (NetworkInformationException)
+            {
+                return;
+            }
+            foreach (var nic in nics.Where(x => x.OperationalStatus == OperationalStatus.Up && x.NetworkInterfaceType != NetworkInterfaceType.Loopback))
+                _networks.Add(new NetworkInfo { Id = nic.Id, Index = (ushort)(_networks.Count + 1), Name = nic.Name });
+        }
+
+        internal List<NetworkInfo> GetNetworks()
+        {
+            lock (_lock)
+            {
+                return _networks.Select(x => new NetworkInfo { Id = x.Id, Index = x.Index, Name = x.Name }).ToList();
+            }
+        }
+
+        internal void RemoveNetwork(string networkId)
+        {
+            lock (_lock)
+            {
+                if (_networks.RemoveAll(x => x.Id == networkId) == 0)
+                    throw new NLException(string.Format("Network {0} not found", networkId));
+            }
+            _client.RaiseNetworksChanged();
+        }
+
+        #endregion
+
+        private static void Run(List<Action> pending)
+        {
+            foreach (var action in pending)
+                action();
+        }
+
+        /// <summary>
+        /// The per-second rates of a node, kept for its chart (newest first on read).
+        /// </summary>
+        private sealed class RateHistory
+        {
+            private readonly uint[][] _data = { new uint[ChartLength], new uint[ChartLength] };
+            private int _head;
+            private int _count;
+            private ulong _lastIn;
+            private ulong _lastOut;
+            private ulong _lastRateIn;
+            private ulong _lastRateOut;
+
+            public RateHistory(NLNode node)
+            {
+                Node = node;
+                _lastIn = node.Transferred.In;
+                _lastOut = node.Transferred.Out;
+                _lastRateIn = node.TransferRate.In;
+                _lastRateOut = node.TransferRate.Out;
+            }
+
+            public NLNode Node { get; }
+
+            /// <summary>Stores the node's current rates and returns what changed since the last sample.</summary>
+            public NLNodeChangeFlags Sample()
+            {
+                var flags = NLNodeChangeFlags.None;
+                if (Node.Transferred.In != _lastIn)
+                    flags |= NLNodeChangeFlags.TotalIn;
+                if (Node.Transferred.Out != _lastOut)
+                    flags |= NLNodeChangeFlags.TotalOut;
+                if (Node.TransferRate.In != _lastRateIn)
+                    flags |= NLNodeChangeFlags.RateIn;
+                if (Node.TransferRate.Out != _lastRateOut)
+                    flags |= NLNodeChangeFlags.RateOut;
+                _lastIn = Node.Transferred.In;
+                _lastOut = Node.Transferred.Out;
+                _lastRateIn = Node.TransferRate.In;
+                _lastRateOut = Node.TransferRate.Out;
+
+                _head = (_head + 1) % ChartLength;
+                _data[0][_head] = (uint)Math.Min(uint.MaxValue, _lastRateIn);
+                _data[1][_head] = (uint)Math.Min(uint.MaxValue, _lastRateOut);
+                if (_count < ChartLength)
+                    _count++;
+                return flags;
+            }
+
+            public uint[] GetData(int dir)
+            {
+                var res = new uint[_count];
+                for (int i = 0; i < _count; i++)
+                    res[i] = _data[dir][(_head - i + ChartLength) % ChartLength];
+                return res;
+            }
+        }
+
+        private sealed class QuotaCounter
+        {
+            public long Ptr;
+            public long Total;
+            public bool IsOverflow;
+            public int OverflowCount;
+        }
+
+        private sealed class LogSubscriber
+        {
+            public DateTime LastTime;
+            public bool Answered;
+        }
+
+        /// <summary>A connection recorded for the statistics; End is MaxValue while it is open.</summary>
+        private sealed class Session
+        {
+            public Session(ConnectionNode node, DateTime start)
+            {
+                Start = start;
+                End = DateTime.MaxValue;
+                Type = node.ConnectionType;
+                LocalAddress = node.LocalAddress;
+                LocalPort = node.LocalPort;
+                RemoteAddress = node.RemoteAddress;
+                RemotePort = node.RemotePort;
+            }
+
+            public DateTime Start;
+            public DateTime End;
+            public ConnectionType Type;
+            public CoreLib.Net.IPAddress LocalAddress;
+            public ushort LocalPort;
+            public CoreLib.Net.IPAddress RemoteAddress;
+            public ushort RemotePort;
+        }
+    }
+}
