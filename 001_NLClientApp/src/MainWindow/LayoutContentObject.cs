@@ -26,14 +26,14 @@ namespace NLClientApp.MainWindow
 
         public object CreateContent()
         {
-            if (_plgReg.UserControlType == null)
+            if (_plgReg.Creator == null)
                 return null;
 
             // Any failure while building the control returns the caught exception object as the
             // content instead of a control.
             try
             {
-                return _plgReg.UserControlType.GetConstructor(Type.EmptyTypes).Invoke(null);
+                return _plgReg.CreateInstance();
             }
             catch (Exception e)
             {

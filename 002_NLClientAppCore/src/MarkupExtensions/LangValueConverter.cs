@@ -14,7 +14,7 @@ namespace NLClientApp.Core.MarkupExtensions
             // Without a string parameter the value passes through unchanged.
             if (parameter is string str)
             {
-                s = Helpers.LangExtension.GetString(str);
+                s = LangExtension.GetString(str);
 
                 // With no Format, "{value}" in the localized text is replaced; otherwise Format
                 // gets the text as {0} and the value as {1}. A null value throws here.

@@ -22,7 +22,7 @@ namespace NLClientApp.Core.MarkupExtensions
                 // (text)", otherwise the localized text alone.
                 if (UseDefaultString && vm.Model.Weight == 0)
                 {
-                    string defStr = Helpers.LangExtension.GetString("RuleWeightValue0");
+                    string defStr = LangExtension.GetString("RuleWeightValue0");
 
                     str = UseEffectiveWeight ? 
                         $"{weight} ({defStr})" :

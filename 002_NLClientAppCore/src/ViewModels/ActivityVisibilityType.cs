@@ -1,7 +1,6 @@
 using NetLimiter;
 using NetLimiter.Service;
 using System.Xml.Serialization;
-using AppR = NLClientApp.Properties.Resources;
 
 namespace NLClientApp.Core.ViewModels
 {

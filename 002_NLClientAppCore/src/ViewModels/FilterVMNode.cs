@@ -9,6 +9,8 @@ namespace NLClientApp.Core.ViewModels
     /// </summary>
     public interface INodeWithFilter
     {        
+        NLClientVM Client { get; }
+
         /// <summary>
         /// True when the node is represented by the given filter. For a plain FilterVM this means
         /// reference equality.

@@ -4,6 +4,7 @@ using System.Windows;
 using System.ComponentModel;
 using System.Net;
 using System.Threading.Tasks;
+using NLServiceVM = NLClientApp.Core.ViewModels.NLClientVM;
 
 namespace NLClientApp.Core.ViewModels
 {

@@ -6,7 +6,6 @@ using NetLimiter;
 using System.Windows;
 using NetLimiter.CNN;
 using PR = NetLimiter.Service.Properties.Resources;
-using AppR = NLClientApp.Properties.Resources;
 using TimeSpan = NetLimiter.Service.TimeSpan;
 using C = System.Windows.Controls;
 using System.Windows.Controls.Primitives;

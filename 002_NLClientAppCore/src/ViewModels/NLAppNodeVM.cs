@@ -201,7 +201,7 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// Two app nodes under BaseType ordering are compared by the selected name kind. Any other
+        /// Two app nodes under Name ordering are compared by the selected name kind. Any other
         /// case goes to the base comparison. The comparison is culture-sensitive, and a null
         /// FileDescription on this node throws.
         /// </summary>
@@ -209,7 +209,7 @@ namespace NLClientApp.Core.ViewModels
         {
             var appNode = otherNode as NLAppNodeVM;
 
-            if(compareContext.CompareType == NLNodeCompareType.BaseType && appNode != null)
+            if(compareContext.CompareType == NLNodeCompareType.Name && appNode != null)
             {
                 switch(compareContext.AppNameType)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using NetLimiter.Service;
 using System.Windows;
+using NLClientApp.Core.MarkupExtensions;
 
 namespace NLClientApp.Core.ViewModels
 {

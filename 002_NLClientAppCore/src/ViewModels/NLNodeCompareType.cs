@@ -1,6 +1,5 @@
 using NetLimiter;
 using NetLimiter.CNN;
-using CR = NLClientApp.Core.Properties.Resources;
 using NR = NetLimiter.Service.Properties.Resources;
 using NetLimiter.Service;
 using System.Windows;

@@ -1,11 +1,9 @@
 using System;
 using NetLimiter;
 using PR = NetLimiter.Service.Properties.Resources;
-using AppR = NLClientApp.Properties.Resources;
 using NetLimiter.Service;
 using System.Windows.Threading;
 using TimeSpan = NetLimiter.Service.TimeSpan;
-using CoreR = NLClientApp.Core.Properties.Resources;
 using System.Windows;
 using System.Security.Cryptography;
 using System.Xml.Serialization;

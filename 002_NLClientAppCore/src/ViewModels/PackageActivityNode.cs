@@ -1,10 +1,16 @@
 using System.Linq;
+using NetLimiter.Service;
 
 namespace NLClientApp.Core.ViewModels
 {
     public class PackageActivityNode : ActivityNode
     {
         public NLFltNodeVM FltNode  => (NLFltNodeVM)Node;
+
+        /// <summary>
+        /// The package SID, from the app ids the package filter matches.
+        /// </summary>
+        public Sid Sid => FltNode.Filter?.Model.Functions.OfType<FFAppIdEqual>().SelectMany(x => x.Values).Select(x => x.Sid).FirstOrDefault(x => x != null);
 
         public PackageActivityNode(ActivityVM activity, NLFltNodeVM node) : base(activity, node)
         {

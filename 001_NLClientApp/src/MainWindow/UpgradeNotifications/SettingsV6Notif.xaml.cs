@@ -6,6 +6,7 @@ namespace NLClientApp.MainWindow.UpgradeNotifications
 
     using NLClientApp.Core;
     using NLClientApp.Core.ViewModels;
+    using NLServiceVM = NLClientApp.Core.ViewModels.NLClientVM;
     using CoreLib.Process;
     using Locktime.Wpf.Controls;
 

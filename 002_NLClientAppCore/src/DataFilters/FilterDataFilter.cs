@@ -1,0 +1,24 @@
+using NLClientApp.Core.ViewModels;
+
+namespace NLClientApp.Core.DataFilters
+{
+    /// <summary>
+    /// Filters filter lists by the search text, which is looked for in the filter's name and in the
+    /// names of its base filters.
+    /// </summary>
+    public class FilterDataFilter : DataFilter
+    {
+        protected override bool GetIsFiltered()
+        {
+            return SearchString?.IsEmpty == false;
+        }
+
+        public static bool IsMatch(FilterVM filter, SearchStringParser searchString)
+        {
+            if (filter == null || searchString == null || searchString.IsEmpty)
+                return false;
+
+            return searchString.Search(filter.Name) || searchString.Search(filter.FullName);
+        }
+    }
+}

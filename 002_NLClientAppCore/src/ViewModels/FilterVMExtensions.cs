@@ -1,0 +1,55 @@
+using System.Linq;
+using NetLimiter.Service;
+
+namespace NLClientApp.Core.ViewModels
+{
+    /// <summary>
+    /// What kind of node a filter stands for, read from its functions.
+    /// </summary>
+    public static class FilterVMExtensions
+    {
+        /// <summary>
+        /// True for the filter of just this application: no base filters and one matching
+        /// FFAppIdEqual function holding only this app id (as NLClientVM.CreateAppFilter makes it).
+        /// </summary>
+        public static bool IsAppFilter(this FilterVM flt, AppId appId)
+        {
+            var model = flt.Model;
+            return appId != null
+                && model.IsAppFilter()
+                && model.Functions.Count == 1
+                && model.Functions[0] is FFAppIdEqual ff
+                && ff.Values.Count == 1
+                && appId.Equals(ff.Values[0]);
+        }
+
+        /// <summary>
+        /// The service API has no filter function for a process id, so no filter stands for a
+        /// single process.
+        /// </summary>
+        public static bool IsProcessFilter(this FilterVM flt, ulong processId)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The service API has no filter function for a connection, so no filter stands for a
+        /// single connection.
+        /// </summary>
+        public static bool IsCnnFilter(this FilterVM flt, ulong cnnId)
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// True for a filter made only of matching FFTagEqual functions, with no base filters.
+        /// </summary>
+        public static bool IsTagFilter(this FilterVM flt)
+        {
+            var model = flt.Model;
+            return model.Functions != null && model.Functions.Count > 0
+                && (model.BaseFilters == null || model.BaseFilters.Count == 0)
+                && model.Functions.All(x => x is FFTagEqual && x.IsMatch);
+        }
+    }
+}

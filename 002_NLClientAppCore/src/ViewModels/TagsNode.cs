@@ -1,0 +1,10 @@
+namespace NLClientApp.Core.ViewModels
+{
+    /// <summary>
+    /// Group node of the Info panel under which tags are listed; the Info panel picks its
+    /// template by this type.
+    /// </summary>
+    public class TagsNode
+    {
+    }
+}
