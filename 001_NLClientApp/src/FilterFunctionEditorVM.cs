@@ -40,7 +40,8 @@ namespace NLClientApp
 
 			set
 			{
-				_selectedFn = value;
+				// Raised so the value editor lists follow the function picked in the editor.
+				SetProperty(ref _selectedFn, value);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace NLClientApp.Core
@@ -33,6 +34,14 @@ namespace NLClientApp.Core
             property = value;
             OnPropertyChanged(propertyName);
             return true;
+        }
+
+        /// <summary>
+        /// Same, with the property named by an expression such as () => Rules.
+        /// </summary>
+        public bool SetProperty<T>(ref T property, T value, Expression<Func<T>> propertyExpression)
+        {
+            return SetProperty(ref property, value, ((MemberExpression)propertyExpression.Body).Member.Name);
         }
     }
 

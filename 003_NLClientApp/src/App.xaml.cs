@@ -22,6 +22,7 @@ using NLClientApp.Networks;
 using NLClientApp.Priorities;
 using NLClientApp.Rules;
 using NLClientApp.Stats;
+using NLClientApp.Chart;
 using NLClientApp.TrafficChart2;
 using NLog;
 using System;

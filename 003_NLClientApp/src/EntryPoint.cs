@@ -205,6 +205,7 @@ namespace NLClientApp
                 // The UI culture must be set before App.Main so that the windows load in the
                 // chosen language.
                 InitLangs();
+                MainWindow.MainWindow.StartMinimized = args_min;
                 App.Main();
 
                 // App.Main returns only after the UI has shut down, so the monitor stays live for

@@ -9,7 +9,7 @@ namespace NLClientApp.Activity
     public class ActivityColumnInfo
     {
         public ActivityColumnId ColumnId { get; protected set; }
-        public NLNodeCompareType CompareType { get; set; } = NLNodeCompareType.Default;
+        public NLNodeCompareType CompareType { get; set; } = NLNodeCompareType.Name;
         /// <summary>
         /// Enum member name of ColumnId, or null when ColumnId is not a defined member.
         /// </summary>
@@ -26,7 +26,7 @@ namespace NLClientApp.Activity
         public bool IsEnabled = false;
         public ByteUnitsSettings ByteUnitsSettings;
 
-        public ActivityColumnInfo(ActivityColumnId id, NLNodeCompareType compareType = NLNodeCompareType.Default,
+        public ActivityColumnInfo(ActivityColumnId id, NLNodeCompareType compareType = NLNodeCompareType.Name,
             int defaultSortDirection = -1, bool isEnabled = false, ByteUnitsSettings byteValueSettings = null)
         {
             ColumnId = id;

@@ -52,7 +52,7 @@ namespace NLClientApp.Activity
 
         int _version;
 
-        AppNameType _appNameType = AppNameType.AppNameAuto;
+        AppNameType _appNameType = AppNameType.FileDesc;
 
         public AppNameType AppNameType
         {
@@ -138,11 +138,11 @@ namespace NLClientApp.Activity
         {
             _version = Version;
             // A zero direction means none was ever set, since a chosen direction is non-zero; it
-            // then defaults to ascending by the Sortable comparison.
+            // then defaults to ascending by name.
             if (_sortDirection == 0)
             {
                 _sortDirection = 1;
-                _compareType = NLNodeCompareType.Sortable;
+                _compareType = NLNodeCompareType.Name;
             }
 
             InitColProfiles();

@@ -148,13 +148,13 @@ namespace NLClientApp.Activity
             {
                 FwInColumnInfo = new ActivityColumnInfo(ActivityColumnId.FwIn);
             }
-            FwInColumnInfo.CompareType = NLNodeCompareType.FirewallIn;
+            FwInColumnInfo.CompareType = NLNodeCompareType.FwIn;
             // The firewall columns depend on the license reporting firewall support.
             FwInColumnInfo.CheckLicense = lic => lic.SupporetedFeatures.IsSupported(ProductFeatures.Firewall);
 
             if (FwOutColumnInfo == null)
                 FwOutColumnInfo = new ActivityColumnInfo(ActivityColumnId.FwOut);
-            FwOutColumnInfo.CompareType = NLNodeCompareType.FirewallOut;
+            FwOutColumnInfo.CompareType = NLNodeCompareType.FwOut;
             FwOutColumnInfo.CheckLicense = lic => lic.SupporetedFeatures.IsSupported(ProductFeatures.Firewall);
 
             if (StatusColumnInfo == null)

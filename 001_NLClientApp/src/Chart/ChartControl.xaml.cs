@@ -12,6 +12,7 @@ using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.Settings;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Options;
+using NLClientApp.TrafficChart2;
 using NetLimiter.Service;
 using Visifire.Charts;
 

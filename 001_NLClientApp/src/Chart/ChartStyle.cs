@@ -1,4 +1,5 @@
 using NLClientApp.Core.MarkupExtensions;
+using NLClientApp.TrafficChart2;
 using Visifire.Charts;
 
 namespace NLClientApp.Chart

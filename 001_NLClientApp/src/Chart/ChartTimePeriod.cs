@@ -1,4 +1,5 @@
 using NLClientApp.Core.MarkupExtensions;
+using NLClientApp.TrafficChart2;
 
 namespace NLClientApp.Chart
 {
@@ -34,6 +35,8 @@ namespace NLClientApp.Chart
                         return string.Format(LangExtension.GetString("TrafficChartTimeMins"), 5);
                     case ChartTimePeriodType.min10:
                         return string.Format(LangExtension.GetString("TrafficChartTimeMins"), 10);
+                    case ChartTimePeriodType.min20:
+                        return string.Format(LangExtension.GetString("TrafficChartTimeMins"), 20);
                     default:
                         return "UnknownType";
                 }
@@ -55,6 +58,8 @@ namespace NLClientApp.Chart
                     return 300;
                 case ChartTimePeriodType.min10:
                     return 600;
+                case ChartTimePeriodType.min20:
+                    return 1200;
                 default:
                     return 600;
             }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Collections.ObjectModel;
+using NLClientApp.TrafficChart2;
 
 namespace NLClientApp.Chart
 {

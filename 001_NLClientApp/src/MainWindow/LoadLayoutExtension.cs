@@ -25,7 +25,7 @@ namespace NLClientApp.MainWindow
             // In the designer, or with no saved layout, the DefaultLayout resource reachable from
             // the target element is used.
             if (DesignerProperties.GetIsInDesignMode(fe) || MainWindowSettings.Default.LayoutModel == null)
-                return fe.FindResource("DefaultLayout");
+                return Layout.FromModel(((Locktime.Wpf.Models.LayoutModel)fe.FindResource("DefaultLayout")).ContentModel);
 
             return Layout.FromModel(MainWindowSettings.Default.LayoutModel.ContentModel);
         }

@@ -81,6 +81,12 @@ namespace NLClientApp.MainWindow
 
         public bool CustomTitleBarEnabled { get; set; }
 
+        /// <summary>
+        /// The main window's docked layout; null until the user changes it, which means the
+        /// DefaultLayout resource.
+        /// </summary>
+        public Locktime.Wpf.Models.LayoutModel LayoutModel { get; set; }
+
         private List<LayoutProfile> _layoutProfiles;
         public List<LayoutProfile> LayoutProfiles
         {

@@ -5,6 +5,18 @@ using System.Windows.Controls;
 
 namespace NLClientApp.MainWindow
 {
+    /// <summary>
+    /// Options page of the tray icon and of minimizing and closing to the tray.
+    /// </summary>
+    public partial class OptionsClientTray : UserControl
+    {
+        public OptionsClientTray()
+        {
+            DataContext = new OptionsClientTrayVM();
+            InitializeComponent();
+        }
+    }
+
     class OptionsClientTrayVM : OptionsPageVM
     {
         OptionsValue<bool> _showTrayIcon;

@@ -11,6 +11,18 @@ using System.Windows.Controls;
 
 namespace NLClientApp.MainWindow
 {
+    /// <summary>
+    /// Options page of the service's firewall (blocker).
+    /// </summary>
+    public partial class OptionsServiceFw : UserControl
+    {
+        public OptionsServiceFw(NLClientVM client)
+        {
+            DataContext = new OptionsServiceFwVM(client);
+            InitializeComponent();
+        }
+    }
+
     class OptionsServiceFwVM : OptionsPageVM
     {
         OptionsValue<bool> _isFwEnabled;

@@ -8,6 +8,18 @@ using System.Windows.Controls;
 
 namespace NLClientApp.MainWindow
 {
+    /// <summary>
+    /// Options page of the service's features, remote connection and VirusTotal checks.
+    /// </summary>
+    public partial class OptionsServiceGeneral : UserControl
+    {
+        public OptionsServiceGeneral(NLClientVM client)
+        {
+            DataContext = new OptionsServiceGeneralVM(client);
+            InitializeComponent();
+        }
+    }
+
     class OptionsServiceGeneralVM : OptionsPageVM
     {
         OptionsValue<bool> _isLimiterEnabled;

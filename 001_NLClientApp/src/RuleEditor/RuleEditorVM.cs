@@ -575,10 +575,10 @@ namespace NLClientApp.RuleEditor
 
 			var rule = ObjectCloner.BinaryClone(this.SelectedRule.Model);
 			var quotaRule = rule as QuotaRule;
-			if (quotaRule != null)
+			if (quotaRule != null && ruleTable != null)
 			{
 				// The overflow list is rebuilt from the rule table's current rules, replacing any
-				// previous Ids.
+				// previous Ids; without a table it is kept as it is.
 				quotaRule.OnOverflowRules.Clear();
 				foreach (var r in ruleTable.RuleSource)
 				{
@@ -595,10 +595,10 @@ namespace NLClientApp.RuleEditor
 
 				var parentRule = ObjectCloner.BinaryClone(ParentQuota.Model);
 
-				// Avoids adding the same rule Id to the parent's overflow list twice.
-				if (!parentRule.OnOverflowRules.Contains(rule.Id))
+				// The id is the saved rule's (the service gives a new rule its id), added only once.
+				if (!parentRule.OnOverflowRules.Contains(res.ruleModel.Id))
 				{
-					parentRule.OnOverflowRules.Add(rule.Id);
+					parentRule.OnOverflowRules.Add(res.ruleModel.Id);
 					Client.Model.UpdateRule(parentRule);
 				}
 
@@ -610,7 +610,7 @@ namespace NLClientApp.RuleEditor
 				IsNewFilter = true;
 
 
-			if (quotaRule != null)
+			if (quotaRule != null && ruleTable != null)
 			{
 				// Removals and updates run before additions.
 				foreach (var x in ruleTable.GetDeletedRules())

@@ -149,9 +149,17 @@ namespace NLClientApp.Rules
 
         private void BtnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            var window = new RuleEditor.RuleEditor() as Window;
-            window.Owner = Window.GetWindow(this);
-            window.ShowDialog();
+            try
+            {
+                // Throws when no client is connected.
+                var window = new RuleEditor.RuleEditor() as Window;
+                window.Owner = Window.GetWindow(this);
+                window.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                Core.UIHelper.ShowError(this, ex);
+            }
         }
 
         private void BtnEdit_Click(object sender, RoutedEventArgs e)

@@ -89,7 +89,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 
 	public WrapSelectorVM<NetSelectorType> NetSelector { get; } = new WrapSelectorVM<NetSelectorType>(0);
 
-	public WrapSelectorVM<StatsSubViewType> StatsSubViewSelector { get; } = new WrapSelectorVM<StatsSubViewType>(StatsSubViewType.Apps);
+	public WrapSelectorVM<StatsSubViewType> StatsSubViewSelector { get; } = new WrapSelectorVM<StatsSubViewType>((int)StatsSubViewType.Apps);
 
 	private ICountryProvider _countryProvider = new CountryProvider();
 

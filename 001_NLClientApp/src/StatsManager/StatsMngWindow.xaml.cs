@@ -196,6 +196,9 @@ namespace NLClientApp.StatsManager
 #pragma warning restore CS0618 // Type or member is obsolete
 
 
+            // The list is refilled from this summary; GetStatsDbFileInfo runs again after each operation.
+            appDataList.Clear();
+
             // With no database info, the fields show placeholders and the location falls back to
             // the client's configured folder.
             if (Page_2.DBInfo == null)

@@ -6,6 +6,7 @@ using NLClientApp.Core.ViewModels;
 using NLClientApp.Core.MarkupExtensions;
 using NetLimiter.Service;
 using System.Collections.ObjectModel;
+using NLClientApp.Chart;
 
 namespace NLClientApp.TrafficChart2
 {
@@ -66,43 +67,6 @@ namespace NLClientApp.TrafficChart2
 
                 // The fallback is not localized, unlike the named cases above.
                 return "UnknownType";
-            }
-        }
-    }
-
-    /// <summary>
-    /// Wraps a ChartStyleType with its localized display name.
-    /// </summary>
-    public class ChartStyle
-    {
-        ChartStyleType _type;
-        public ChartStyle(ChartStyleType type)
-        {
-            _type = type;
-        }
-
-        public ChartStyleType Type
-        {
-            get { return _type; }
-        }
-
-        public string Name
-        {
-            get
-            {
-                switch (_type)
-                {
-                    case ChartStyleType.Line:
-                        return LangExtension.GetString("TrafficChartTypeLine");
-                    case ChartStyleType.Spline:
-                        return LangExtension.GetString("TrafficChartTypeSpline");
-                    case ChartStyleType.Column:
-                        return LangExtension.GetString("TrafficChartTypeColumn");
-                    case ChartStyleType.ColumnStacked:
-                        return LangExtension.GetString("TrafficChartTypeStackedColumn");
-                }
-
-                return "Unknown";
             }
         }
     }

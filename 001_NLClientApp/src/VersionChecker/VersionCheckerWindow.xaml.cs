@@ -147,7 +147,7 @@ namespace NLClientApp.VersionChecker
                     data.NetLimiterDownloadProgressText = LangExtension.GetString("VersionCheckerLocUpdateDLInProgress");
                     TempPathFile = Path.GetTempPath() + "\\netlimiter-" + item.Version + ".exe";
                     data.IsProductDownloadInProgress = true;
-                    DownloadFileAsync();
+                    DownloadFileAsync(item);
                 }
                 catch (Exception ex)
                 {
@@ -159,7 +159,7 @@ namespace NLClientApp.VersionChecker
         public bool FileDownloaded { get; private set; } = false;
 
         public string TempPathFile { get; set; }
-        public bool DownloadFileAsync()
+        public bool DownloadFileAsync(VersionCheckerItem selectedItem)
         {
             using (System.Net.WebClient wc = new WebClientEx())
             {
@@ -167,7 +167,6 @@ namespace NLClientApp.VersionChecker
                 wc.DownloadFileCompleted += Wc_DownloadFileCompleted;
 
                 var data = DataContext as VersionCheckerVM;
-                var selectedItem = data.Items.First();
                 try
                 {
 

@@ -13,6 +13,17 @@ namespace NLClientApp.Core.DataFilters
             return SearchString?.IsEmpty == false;
         }
 
+        /// <summary>
+        /// Every filter matches while no search text is set.
+        /// </summary>
+        public bool IsMatch(FilterVM filter)
+        {
+            if (SearchString == null || SearchString.IsEmpty)
+                return true;
+
+            return IsMatch(filter, SearchString);
+        }
+
         public static bool IsMatch(FilterVM filter, SearchStringParser searchString)
         {
             if (filter == null || searchString == null || searchString.IsEmpty)

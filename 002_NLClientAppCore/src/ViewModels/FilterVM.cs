@@ -529,13 +529,13 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// With no base filter list, the full name is the filter's own name. Otherwise it is the
-        /// base filter names joined by ", ", for example "Web, Mail", and Name is ignored. An empty
-        /// list gives "".
+        /// With no base filters (no list, or an empty one), the full name is the filter's own name.
+        /// Otherwise it is the base filter names joined by ", ", for example "Web, Mail", and Name
+        /// is ignored.
         /// </summary>
         protected virtual void InitFullName()
         {
-            if(Model.BaseFilters == null)
+            if(Model.BaseFilters == null || Model.BaseFilters.Count == 0)
             {
                 FullName = Model.Name;
                 BaseName = "";

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace NLClientApp.Core.ViewModels
 {
     /// <summary>
@@ -6,5 +9,11 @@ namespace NLClientApp.Core.ViewModels
     /// </summary>
     public class FiltersNode
     {
+        public FiltersNode(IEnumerable<FilterVM> filters)
+        {
+            Filters = filters?.ToList() ?? new List<FilterVM>();
+        }
+
+        public IReadOnlyList<FilterVM> Filters { get; }
     }
 }

@@ -21,7 +21,7 @@ namespace NLClientApp.Core.ViewModels
             }
         }
 
-        public FwRuleVM(FwRule model, FilterVM filter)
+        public FwRuleVM(FwRule model, FilterVM filter = null)
             :base(model, filter)
         {
         }

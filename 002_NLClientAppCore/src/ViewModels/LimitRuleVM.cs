@@ -21,7 +21,7 @@ namespace NLClientApp.Core.ViewModels
             }
         }
 
-        public LimitRuleVM(LimitRule model, FilterVM filter)
+        public LimitRuleVM(LimitRule model, FilterVM filter = null)
             : base(model, filter)
         {
         }

@@ -269,7 +269,7 @@ namespace NLClientApp.Core.ViewModels
         /// by the licence and can run. Of several commands with one id only the first offered one
         /// is kept. They come sorted by group, in registration order within a group.
         /// </summary>
-        IEnumerable<ContextCommand> GetContextCommands(object target)
+        public IEnumerable<ContextCommand> GetContextCommands(object target)
         {
             return GetOffered(_contextCommands, target)
                 .GroupBy(x => x.Id)

@@ -15,7 +15,7 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         public override bool IsDirEditable => false;
 
-        public PriorityRuleVM(PriorityRule model, FilterVM filter) : base(model, filter) { }
+        public PriorityRuleVM(PriorityRule model, FilterVM filter = null) : base(model, filter) { }
 
         public FlowPriority Priority
         {

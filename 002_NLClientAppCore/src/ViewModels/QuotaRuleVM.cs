@@ -12,7 +12,7 @@ namespace NLClientApp.Core.ViewModels
 
         public override bool IsDirEditable => true;
 
-        public QuotaRuleVM(QuotaRule model, FilterVM filter) : base(model, filter) { }
+        public QuotaRuleVM(QuotaRule model, FilterVM filter = null) : base(model, filter) { }
 
         public override RuleDir Dir
         {

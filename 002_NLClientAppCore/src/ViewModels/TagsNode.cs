@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace NLClientApp.Core.ViewModels
 {
     /// <summary>
@@ -6,5 +9,13 @@ namespace NLClientApp.Core.ViewModels
     /// </summary>
     public class TagsNode
     {
+        public TagsNode(IEnumerable<string> tags)
+        {
+            Tags = tags?.ToList() ?? new List<string>();
+        }
+
+        public IReadOnlyList<string> Tags { get; }
+
+        public bool HasTags => Tags.Count > 0;
     }
 }

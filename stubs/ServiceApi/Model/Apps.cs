@@ -348,4 +348,38 @@ namespace NetLimiter.Service.AppList
         /// <summary>The display name; may be an indirect string ("@{…}").</summary>
         public string DisplayName { get; set; }
     }
+
+    /// <summary>
+    /// Resolves indirect strings ("@{package?ms-resource://…}", "@file.dll,-12") of the app list.
+    /// </summary>
+    public static class IndirectString
+    {
+        [System.Runtime.InteropServices.DllImport("shlwapi.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        static extern int SHLoadIndirectString(string source, StringBuilder outBuf, int outBufSize, IntPtr reserved);
+
+        /// <summary>
+        /// A plain string is returned as it is; an indirect one is loaded through Windows, and
+        /// the fallback is returned when it can't be (or on another system).
+        /// </summary>
+        public static string Translate(string value, string fallback)
+        {
+            if (string.IsNullOrEmpty(value))
+                return fallback;
+            if (!value.StartsWith("@", StringComparison.Ordinal))
+                return value;
+            if (!OperatingSystem.IsWindows())
+                return fallback;
+
+            try
+            {
+                var buf = new StringBuilder(1024);
+                if (SHLoadIndirectString(value, buf, buf.Capacity, IntPtr.Zero) == 0 && buf.Length > 0)
+                    return buf.ToString();
+            }
+            catch (Exception)
+            {
+            }
+            return fallback;
+        }
+    }
 }

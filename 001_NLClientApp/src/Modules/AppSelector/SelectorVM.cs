@@ -61,7 +61,7 @@ namespace NLClientApp.Modules.AppSelector
 
         public override void ApplySearchString(string searchString)
         {
-            IsVisible = IsSearchMatch(Filter.BaseName, searchString) && IsSearchMatch(Filter.Name, searchString);
+            IsVisible = IsSearchMatch(Filter.BaseName, searchString) || IsSearchMatch(Filter.Name ?? "", searchString);
         }
     }
 
@@ -249,6 +249,14 @@ namespace NLClientApp.Modules.AppSelector
                     foreach (var svc in Services)
                     {
                         yield return svc;
+                    }
+                }
+
+                if (Filters != null)
+                {
+                    foreach (var flt in Filters)
+                    {
+                        yield return flt;
                     }
                 }
             }

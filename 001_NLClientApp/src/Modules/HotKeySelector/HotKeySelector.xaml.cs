@@ -8,7 +8,6 @@ namespace NLClientApp.Modules.HotKeySelector
 {
     public partial class HotKeySelector : Window
     {
-        private bool HkRegistered;
         public Key Key { get; set; }
         public ModifierKeys ModifierKeys { get; set; }
         public RuleVM Rule { get; set; }
@@ -73,9 +72,6 @@ namespace NLClientApp.Modules.HotKeySelector
 
         private void BtnSet_Click(object sender, RoutedEventArgs e)
         {
-            // The flag tells the closed handler to leave hotkeys disabled after Set or Delete;
-            // cancelling turns them back on.
-            HkRegistered = true;
             Rule.AssociatedHotKey = new Core.HotKey
             {
                 Key = Key,
@@ -86,7 +82,6 @@ namespace NLClientApp.Modules.HotKeySelector
 
         private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
-            HkRegistered = true;
             Key = Key.None;
             ModifierKeys = ModifierKeys.None;
             Rule.AssociatedHotKey = null;
@@ -95,10 +90,9 @@ namespace NLClientApp.Modules.HotKeySelector
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            if (!HkRegistered)
-            {
-                MainWindow.MainWindow.Current.EnableHotkeys(true);
-            }
+            // Turning the hot keys on again registers them anew, so a key set or deleted here
+            // applies at once.
+            MainWindow.MainWindow.Current.EnableHotkeys(true);
         }
     }
 }

@@ -412,6 +412,12 @@ namespace NLClientApp.Modules.QuotaAlert
 
         public bool HasAddrs => LocalAddrStr != null || RemoteAddrStr != null;
 
+        /// <summary>
+        /// The rows of the window's connection list: this detail's connection, shown while it has
+        /// addresses.
+        /// </summary>
+        public QuotaAlertVM[] Connections => new[] { this };
+
         public void InitAddrs(IPAddress la, IPAddress ra, ushort lp, ushort rp)
         {
             var hasAddr = HasAddrs;

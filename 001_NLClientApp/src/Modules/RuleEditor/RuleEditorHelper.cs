@@ -21,9 +21,9 @@ namespace NLClientApp.Modules.RuleEditor
             else
             {
                 Filter fltModel;
-                if (filterItem.Filter != null)
+                if (filterItem?.Filter != null)
                     fltModel = filterItem.Filter.Model;
-                else if (filterItem.AppId != null && !filterItem.AppId.IsEmpty)
+                else if (filterItem?.AppId != null && !filterItem.AppId.IsEmpty)
                 {
                     var appFlt = client.GetOrCreateAppFilter(filterItem.AppId);
                     fltModel = appFlt.Model;

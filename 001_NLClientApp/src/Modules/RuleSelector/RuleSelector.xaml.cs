@@ -20,6 +20,9 @@ namespace NLClientApp.Modules.RuleSelector
         public RuleSelector()
         {
             InitializeComponent();
+            // No panel host starts the embedded list here, so the window starts and stops it.
+            RuleList.OnStarted();
+            Closed += (s, e) => RuleList.OnStopped();
         }
 
         private void BtnOK_Click(object sender, RoutedEventArgs e)

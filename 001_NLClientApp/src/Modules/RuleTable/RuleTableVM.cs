@@ -336,7 +336,7 @@ namespace NLClientApp.Modules.RuleTable
 
             foreach (var rule in RuleSource.Where(x => x.Model.InternalId != 0))
             {
-                var origRule = RuleSourceOrig?.FirstOrDefault(x => x.Id == rule.Model.Id);
+                var origRule = RuleSourceOrig?.FirstOrDefault(x => x.Model.Id == rule.Model.Id);
                 // A stored rule counts as updated when it has no original or no longer matches its
                 // original.
                 if (!origRule?.Model.IsCloneOf(rule.Model) ?? true)

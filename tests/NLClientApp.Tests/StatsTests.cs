@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using NetLimiter.Service;
+using NLClientApp.CnnHistory;
+using NLClientApp.Stats;
+using NLClientApp.Stats.TimeSelector;
+using NLClientApp.StatsManager;
+using Xunit;
+
+namespace NLClientApp.Tests
+{
+    /// <summary>
+    /// Statistics, connection history and the statistics manager, on a client connected to the
+    /// service stand-in. The screens themselves (Stats2Control, CnnLog, CnnHistory, StatsMngWindow,
+    /// Page2_Progress) are WPF and stay out; so does CnnLog's row filter, which lives in the
+    /// UserControl and reads its combo boxes.
+    /// </summary>
+    public class StatsTests : IDisposable
+    {
+        readonly NLClient _client = new NLClient();
+
+        public StatsTests()
+        {
+            _client.Connect("localhost", 4045, null, null);
+        }
+
+        public void Dispose()
+        {
+            _client.Close();
+        }
+
+        [Fact]
+        public void TimeSelector_StartsOnTheCurrentHour_AndAChartBarIndexPicksTheMatchingFinerItem()
+        {
+            var ts = new TimeSelectorVM(TimeSelectorItemType.ValueHour, TimeSelectorItemType.LastHour);
+            Assert.Equal(TimeSelectorItemType.ValueHour, ts.SelectedItem.ItemType);
+            Assert.Equal(TimeSpan.FromHours(1), ts.EndTime - ts.StartTime);
+            Assert.DoesNotContain(ts.Items, x => x.ItemType == TimeSelectorItemType.Now);
+            int changes = 0;
+            ts.TimeSelectionChanged += (s, e) => changes++;
+
+            ts.SelectedItem = ts.Items.Single(x => x.ItemType == TimeSelectorItemType.ThisYear);
+            int year = ts.StartTime.Value.Year;
+            Assert.Equal(new DateTime(year, 1, 1), ts.StartTime);
+            Assert.Equal(new DateTime(year + 1, 1, 1), ts.EndTime);
+            Assert.Equal(12, ts.Items.Skip(ts.SelectorToChartPosition).Count(x => x.ItemType == TimeSelectorItemType.ValueMonth));
+
+            // Bar 1 of the year's chart is February; its items are then its days.
+            ts.SelectedItem = ts.Items[1 + ts.SelectorToChartPosition];
+            StatsQueryTime time = ts.GetStatsQueryTime();
+            Assert.Equal(new DateTime(year, 2, 1), time.Start);
+            Assert.Equal(new DateTime(year, 3, 1), time.End);
+            Assert.Equal(DateTime.DaysInMonth(year, 2), ts.Items.Count - ts.SelectorToChartPosition);
+            Assert.Equal(2, changes);
+        }
+
+        [Fact]
+        public void TimeSelector_CustomKeepsTheRangeSet_WhileTheOthersFollowTheClock()
+        {
+            var ts = new TimeSelectorVM(TimeSelectorItemType.ValueMin10, TimeSelectorItemType.Now);
+            ts.SelectedItem = ts.Items.Single(x => x.ItemType == TimeSelectorItemType.Now);
+            Assert.Equal(TimeSpan.FromMinutes(10), ts.EndTime - ts.StartTime);
+
+            ts.SelectedItem = ts.Items.Single(x => x.ItemType == TimeSelectorItemType.Custom);
+            ts.StartTime = new DateTime(2020, 5, 1);
+            ts.EndTime = new DateTime(2020, 5, 3);
+            ts.UpdateDateTime();
+
+            Assert.Equal(new DateTime(2020, 5, 1), ts.GetStatsQueryTime().Start);
+            Assert.Equal(new DateTime(2020, 5, 3), ts.GetStatsQueryTime().End);
+        }
+
+        [Fact]
+        public void IpDataUpdater_HandsOnTheStandInsStatsAnswer_AndDropsTasksOfRemovedStamps()
+        {
+            var updater = new IpDataUpdater(1);
+            var got = new List<IpDataUpdaterEventArgs>();
+            var last = new ManualResetEventSlim();
+            updater.DataAcquired += (s, e) =>
+            {
+                lock (got)
+                    got.Add(e);
+                if (e.Stamp == "q2")
+                    last.Set();
+            };
+            EventHandler<StatsQueryUpdateEventArgs> onUpdate = (s, e) => updater.AddTask(0, null, e, IpDataUpdaterTaskType.ResultLoad, e.QueryName);
+            _client.StatsQueryUpdate += onUpdate;
+            try
+            {
+                var query = new Stats2Query { Name = "q1", Time = new StatsQueryTime { Start = new DateTime(2024, 3, 1, 10, 0, 0), End = new DateTime(2024, 3, 1, 12, 0, 0), Step = StatsTimeStep.Step3 } };
+                query.ResultTypes.Add(StatsQueryResultType.TimePeriodDataList);
+                updater.AddStamp("q1");
+                _client.StatsQuery(query);
+                SpinWait.SpinUntil(() => { lock (got) return got.Count > 0; }, 10000);
+
+                updater.RemoveStamp("q1");
+                updater.AddStamp("q2");
+                updater.AddTask(0, null, null, IpDataUpdaterTaskType.ResultLoad, "q1");
+                updater.AddTask(0, null, null, IpDataUpdaterTaskType.ResultLoad, "unknown");
+                updater.AddTask(0, null, null, IpDataUpdaterTaskType.ResultLoad, "q2");
+                Assert.True(last.Wait(10000));
+            }
+            finally
+            {
+                _client.StatsQueryUpdate -= onUpdate;
+            }
+
+            Assert.Equal(new[] { "q1", "q2" }, got.Select(x => x.Stamp));
+            Assert.True(got[0].QueryUpdateArgs.Finished);
+            Assert.Equal(4, got[0].Results.Results2.TimePeriods.Count);
+        }
+
+        [Fact]
+        public void CnnHistory_SumsTheLogPerAppAddressAndPort_OnlyForItsLastRequest()
+        {
+            var vm = new CnnHistVM();
+            CnnLogEventFilter request = vm.NewRequest();
+            Assert.Equal(CnnLogAction.GetLogs, request.Action);
+            Assert.Equal(vm.TimeSelector.StartTime, request.TimeInvervals.Single().Start);
+
+            var app = new AppId(@"C:\apps\a.exe");
+            var ip = CoreLib.Net.IPAddress.Create(System.Net.IPAddress.Parse("192.0.2.7"));
+            var t0 = new DateTime(2024, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+            var events = new List<CnnLogEvent>
+            {
+                new CnnLogEvent { appId = app, type = CnnEventType.Cnn, rAddr = ip, rPort = 443, startTime = t0, endTime = t0 },
+                new CnnLogEvent { appId = app, type = CnnEventType.Closed, rAddr = ip, rPort = 443, startTime = t0, endTime = t0.AddMinutes(1), dataIn = 100, dataOut = 50 },
+                new CnnLogEvent { appId = app, type = CnnEventType.Closed, rAddr = ip, rPort = 443, startTime = t0.AddMinutes(2), endTime = t0.AddMinutes(3), dataIn = 10, dataOut = 5 },
+                new CnnLogEvent { appId = app, type = CnnEventType.Cnn, rAddr = ip, rPort = 80, startTime = t0, endTime = t0 },
+                new CnnLogEvent { appId = app, type = CnnEventType.Listen, lPort = 8080, startTime = t0, endTime = t0 }
+            };
+
+            Assert.Null(vm.Add(new CnnEventLogUpdateEventArgs("older request", events, t0, true)));
+            Assert.Equal(2, vm.Add(new CnnEventLogUpdateEventArgs(request.Name, events, t0, true)).Count);
+
+            var row = vm.Items.Single(x => x.Port == 443);
+            Assert.Equal(110UL, row.DataIn);
+            Assert.Equal(55UL, row.DataOut);
+            Assert.Equal(t0.ToLocalTime(), row.FirstTransfer);
+            Assert.Equal(t0.AddMinutes(3).ToLocalTime(), row.LastTransfer);
+            Assert.Equal(2, vm.Items.Count);
+        }
+
+        [Fact]
+        public void StatsManager_DbInfoComesFromTheService_AndChangingTheLocationMovesTheFiles()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "StatsTests-" + Guid.NewGuid());
+            string src = Path.Combine(root, "old");
+            string dst = Path.Combine(root, "new");
+            Directory.CreateDirectory(src);
+            File.WriteAllBytes(Path.Combine(src, "stats.db"), new byte[300]);
+            try
+            {
+                _client.StatsFolderName = src;
+                Stats2DbInfo info = StatsManagerOperation.GetDbInfo(_client);
+                Assert.Equal(src, info.Path);
+                Assert.Equal(300UL, info.FileSize);
+                Assert.NotNull(info.Apps);
+
+                StatsManagerOperation.ChangeLocation(_client, new StatsManagerValues { Type = SMType.ChangeLocation, NewDBLocation = dst, MoveDBFile = true });
+
+                Assert.Equal(dst, _client.StatsFolderName);
+                Assert.True(File.Exists(Path.Combine(dst, "stats.db")));
+                Assert.False(File.Exists(Path.Combine(src, "stats.db")));
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void StatsItemData_AddsResultsWithTheirShares_AndSortsByDownloadDescending()
+        {
+            var a = new StatsItemData();
+            a.AddResultValue(1500, 0, 6000, 0);
+            a.AddResultValue(1500, 10, 6000, 20);
+            Assert.Equal(3000UL, a.DataIn);
+            Assert.Equal(50, a.PercIn);
+            Assert.Equal(50, a.PercOut);
+
+            var b = new StatsItemData { DataIn = 100 };
+            var c = new StatsItemData();
+            var list = new List<StatsItemData> { b, c, a };
+            list.Sort(StatsItemData.CompareByDownload);
+            Assert.Equal(new[] { a, b, c }, list);
+        }
+    }
+}
