@@ -1,9 +1,12 @@
 using NetLimiter.Service;
 using NLClientApp.Activity;
+using NLClientApp.Core;
+using NLClientApp.Core.DataFilters;
+using NLClientApp.Core.Settings;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Modules.AppSelector;
-using NLClientApp.Priorities;
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -11,7 +14,10 @@ using Xunit;
 namespace NLClientApp.Tests
 {
     /// <summary>
-    /// Panels of the main window through their view models, on a client of the service stand-in.
+    /// The panels' logic that loads without WPF, on a client of the service stand-in. PriVM (the
+    /// priorities panel) can't be built here: its constructor reads texts through LangExtension
+    /// (System.Xaml). Nor can the quota panel's rows: QuotasVM holds a DispatcherTimer and a
+    /// QuotaRuleVM reads its HotKey (both WindowsBase).
     /// </summary>
     public class PanelTests : IDisposable
     {
@@ -29,24 +35,109 @@ namespace NLClientApp.Tests
             _client.Close();
         }
 
-        [Fact]
-        public void Priorities_ApplySendsTheFormValues_ResetTakesBackAnEdit()
+        /// <summary>
+        /// Runs posted work at once, as the UI thread would later.
+        /// </summary>
+        class InlineContext : SynchronizationContext
         {
-            var vm = new PriVM { Client = _cli };
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                d(state);
+            }
+        }
 
-            vm.CriticalMin.Value = 50;
-            Assert.Equal(50, vm.CriticalMax.Value);
-            Assert.True(vm.HasChange);
-            vm.Apply();
+        [Fact]
+        public void AppSelectorSearch_ShowsMatchingAppsAndFilters()
+        {
+            _cli.Apps.Add(AppVM.Create(_cli, new AppInfo(new AppId(Path.Combine(Path.GetTempPath(), "tool.exe")))));
+            _cli.Apps.Add(AppVM.Create(_cli, new AppInfo(new AppId(Path.Combine(Path.GetTempPath(), "game.exe")))));
+            _client.AddFilter(new Filter("Tools"));
+            _client.AddFilter(new Filter("Games"));
 
-            Assert.Equal(50, _client.PrioritySettings.ReservationPercent);
-            Assert.Equal(50, _client.PrioritySettings.CriticalPercent);
-            Assert.Equal(70, _client.PrioritySettings.HighPercent);
+            var old = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            try
+            {
+                var vm = new AppSelectorVM(_cli);
+                vm.SearchString = "tool";
 
-            vm.HighMax.Value = 10;
-            vm.Reset();
-            Assert.Equal(70, vm.HighMax.Value);
-            Assert.False(vm.HasChange);
+                Assert.Equal(new[] { "tool.exe" }, vm.Apps.Where(x => x.IsVisible).Select(x => x.Name));
+                // A filter without base filters is found by its name.
+                Assert.Contains(vm.Filters, x => x.Name == "Tools" && x.IsVisible);
+                Assert.Contains(vm.Filters, x => x.Name == "Games" && !x.IsVisible);
+                Assert.Empty(vm.Services);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(old);
+            }
+        }
+
+        [Fact]
+        public void FilterPanelSearch_MatchesByName_AndEmptyTextMatchesAll()
+        {
+            _client.AddFilter(new Filter("Web"));
+            _client.AddFilter(new Filter("Mail"));
+            var web = _cli.Filters.Single(x => x.Name == "Web");
+            var mail = _cli.Filters.Single(x => x.Name == "Mail");
+            var parser = new SearchStringParser();
+            var filter = new FilterDataFilter { SearchString = parser };
+
+            Assert.True(filter.IsMatch(mail));
+
+            parser.Update("we");
+            filter.OnSearchStringChanged();
+
+            Assert.True(filter.IsActive);
+            Assert.True(filter.IsMatch(web));
+            Assert.False(filter.IsMatch(mail));
+        }
+
+        [Fact]
+        public void NewActivitySettings_HaveTheDefaultProfilesAndSort_AndSurviveASave()
+        {
+            var settings = new ActivitySettings();
+
+            Assert.Equal(new[] { "Status", "Limiter", "Blocker" }, settings.ColProfiles.Select(x => x.Name));
+            Assert.Equal(NLNodeCompareType.Name, settings.CompareType);
+            Assert.Equal(1, settings.SortDirection);
+            Assert.Equal(AppNameType.FileDesc, settings.AppNameType);
+            Assert.Equal(new[] { ActivityColumnId.Name, ActivityColumnId.RateIn, ActivityColumnId.RateOut, ActivityColumnId.Status },
+                settings.ColumnInfos.Where(x => x.IsEnabled).Select(x => x.ColumnId));
+            Assert.Equal(NLNodeCompareType.FwIn, settings.GetColumnInfo(ActivityColumnId.FwIn).CompareType);
+            // The firewall columns need a licence feature the stand-in's licence lacks.
+            Assert.False(settings.GetColumnInfo(ActivityColumnId.FwIn).CheckLicense(_client.License));
+
+            var dir = Path.Combine(Path.GetTempPath(), "nlactivity-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                var path = Path.Combine(dir, "settings.serialized");
+                var nl = new NLSettings();
+                settings.GetColumnInfo(ActivityColumnId.TotalIn).IsEnabled = true;
+                nl.SetValue("ActivitySettings", settings);
+                nl.Save(path);
+
+                var loaded = NLSettings.Load(path).GetValue("ActivitySettings", (ActivitySettings)null);
+                Assert.True(loaded.GetColumnInfo(ActivityColumnId.TotalIn).IsEnabled);
+                Assert.True(loaded.GetColumnInfo(ActivityColumnId.RateIn).ByteUnitsSettings.IsRate);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void RemovingTheLastColProfile_MovesTheActiveIndexToTheNewLast()
+        {
+            var settings = new ActivitySettings { ActiveColProfileIx = 2 };
+
+            Assert.True(settings.RemoveColProfile(settings.ActiveColProfile));
+
+            Assert.Equal(1, settings.ActiveColProfileIx);
+            Assert.Equal("Limiter", settings.ActiveColProfile.Name);
+            Assert.False(settings.RemoveColProfile(new ColProfile()));
         }
     }
 }

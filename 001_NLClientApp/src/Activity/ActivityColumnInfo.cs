@@ -14,6 +14,10 @@ namespace NLClientApp.Activity
         /// Enum member name of ColumnId, or null when ColumnId is not a defined member.
         /// </summary>
         public string Name => Enum.GetName(typeof(ActivityColumnId), ColumnId);
+        /// <summary>
+        /// Not saved (delegates can't be serialized); ColProfile.InitColumnInfo sets it again.
+        /// </summary>
+        [field: NonSerialized]
         public Predicate<NLLicense> CheckLicense { get; set; }
 
         /// <summary>

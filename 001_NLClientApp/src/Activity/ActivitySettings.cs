@@ -183,8 +183,10 @@ namespace NLClientApp.Activity
         {
             if (_colProfiles == null) _colProfiles = new List<ColProfile>();
             if (ActiveColProfileIx < 0 || ActiveColProfileIx >= _colProfiles.Count) ActiveColProfileIx = 0;
-            // Only an empty list gets the three default profiles; existing profiles are left
-            // untouched.
+            // Loaded profiles get their missing columns and the parts that are not saved.
+            foreach (var profile in _colProfiles)
+                profile.InitColumnInfo();
+            // Only an empty list gets the three default profiles; existing profiles are kept.
             if (ColProfiles.Any()) return;
 
             var status = AddColProfile("Status");

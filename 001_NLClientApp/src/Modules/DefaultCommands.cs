@@ -130,7 +130,7 @@ namespace NLClientApp.Modules
         {
             try
             {
-                throw new NotImplementedException(); // STAGE1 A
+                new NLClientApp.RuleEditor.RuleEditor(node, rule, parentQuota) { Owner = UIHelper.GetMsgBoxOwner(sender) }.ShowDialog();
             }
             catch (Exception ex)
             {
@@ -142,7 +142,7 @@ namespace NLClientApp.Modules
         {
             try
             {
-                throw new NotImplementedException(); // STAGE1 B
+                new NLClientApp.RuleEditor.RuleEditor(rule) { Owner = UIHelper.GetMsgBoxOwner(sender) }.ShowDialog();
             }
             catch (Exception ex)
             {
