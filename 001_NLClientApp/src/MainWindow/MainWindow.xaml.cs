@@ -262,9 +262,13 @@ namespace NLClientApp.MainWindow
             new StatsManager.StatsMngWindow { Owner = this }.ShowDialog();
         }
 
+        /// <summary>
+        /// The service offers no call that reads or writes its access table, so there are no
+        /// permissions to show.
+        /// </summary>
         private void MenuPermissions_Click(object sender, RoutedEventArgs e)
         {
-            UIHelper.ShowWarning(this, "Not available yet");
+            UIHelper.ShowWarning(this, LangExtension.GetString("CmdOpNotSupportedMsg"));
         }
 
         private void MenuCheckForNewVersion_Click(object sender, RoutedEventArgs e)
