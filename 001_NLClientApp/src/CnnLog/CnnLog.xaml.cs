@@ -438,6 +438,10 @@ namespace NLClientApp.CnnLog
             for (ByteUnits units = 0; units <= ByteUnits.Gigabyte; ++units)
                 DataUnitsFilters.Add(new CnnLogDataUnitsFilterVM() { Units = units });
 
+            // Value 0 (no filter) and the first unit start selected, so FilterEvent always finds
+            // a unit once a value is picked.
+            foreach (var cmb in cmbValList.Concat(cmbUniList))
+                cmb.SelectedIndex = 0;
 
             // UI init
             this.FltType = TypeFilter.All;

@@ -200,6 +200,8 @@ namespace NLClientApp.RemoteConnect
             {
                 _synCtx.Send(x =>
                 {
+                    // The failed client is dropped, so the host can be connected again.
+                    Client = null;
                     // Without a user name, the message names the current Windows user, whose
                     // identity was used for the attempt.
                     if (string.IsNullOrEmpty(UserName))
@@ -214,6 +216,7 @@ namespace NLClientApp.RemoteConnect
             {
                 _synCtx.Send(x =>
                 {
+                    Client = null;
                     Core.UIHelper.ShowError(Window, ex);
                 }, null);
             }

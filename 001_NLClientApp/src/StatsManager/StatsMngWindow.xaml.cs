@@ -83,6 +83,7 @@ namespace NLClientApp.StatsManager
             {
                 UIHelper.ShowError(System.Windows.Application.Current.MainWindow, "Sorry, but Client is not connected to a Service.");
                 Close();
+                return;
             }
 
             try

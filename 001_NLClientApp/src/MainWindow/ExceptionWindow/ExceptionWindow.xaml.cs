@@ -45,9 +45,9 @@ namespace NLClientApp.MainWindow.ExceptionWindow
                 var subject = NLClientVM.Description + ": exception";
                 var subjectEscaped = Uri.EscapeDataString(subject);
 
-                // Opening a mailto URI hands the message to the default mail handler; any failure,
-                // such as no handler or an overlong URI, is swallowed.
-                Process.Start("mailto:support@vendor.example?subject=" + subjectEscaped + "&body=" + message);
+                // Opening a mailto URI hands the message to the default mail handler (only through
+                // the shell); any failure, such as no handler or an overlong URI, is swallowed.
+                Process.Start(new ProcessStartInfo("mailto:support@vendor.example?subject=" + subjectEscaped + "&body=" + message) { UseShellExecute = true })?.Dispose();
             }
             catch { }
         }

@@ -29,7 +29,7 @@ namespace NLClientApp.Modules.CnnInfo
                 // would throw, so callers select only items already in the list.
                 if (SetProperty(ref _selectedInfo, value))
                 {
-                    value.LoadAsync();
+                    value?.LoadAsync();
                 }
             }
         }

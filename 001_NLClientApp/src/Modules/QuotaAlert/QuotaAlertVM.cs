@@ -286,6 +286,8 @@ namespace NLClientApp.Modules.QuotaAlert
         public long Quota { get; protected set; }
         public string QuotaStr { get; protected set; }
 
+        public long RemainingBytes => Math.Max(0, Quota - Total);
+
         public double TotalPercent { get; protected set; }
         public string TotalPercentStr { get; protected set; }
 
@@ -310,6 +312,8 @@ namespace NLClientApp.Modules.QuotaAlert
                 OnPropertyChanged(nameof(Quota));
                 OnPropertyChanged(nameof(QuotaStr));
             }
+
+            OnPropertyChanged(nameof(RemainingBytes));
 
             // A zero quota gives 0% instead of dividing by zero; e.g. 512 of 1024 bytes gives 0.5,
             // shown as "50 %" by "P0".
