@@ -24,7 +24,7 @@ namespace NetLimiter.Service
         Removed
     }
 
-    internal sealed class LocalService
+    internal sealed partial class LocalService
     {
         /// <summary>The path of the one application node: the stand-in can't tell processes apart.</summary>
         internal const string MachineAppPath = "(all processes)";

@@ -12,7 +12,7 @@ using System.Threading.Tasks;
 
 namespace NetLimiter.Service
 {
-    public class NLClient
+    public partial class NLClient
     {
         private volatile NLServiceState _state = NLServiceState.Created;
         private volatile LocalService _svc;
