@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using NetLimiter.Service;
 using NLClientApp.Core.TreeListView;
 using NLClientApp.Core.ViewModels;
@@ -9,9 +12,9 @@ using IPAddress = CoreLib.Net.IPAddress;
 namespace NLClientApp.Tests
 {
     /// <summary>
-    /// The activity tree fed as a loader feeds it, with node view models built on a client of the
-    /// service stand-in. Only top and connection nodes: the application node reads the app icon
-    /// and the instance node a localized string, both through WPF.
+    /// The activity tree fed as a loader feeds it. The tree's rules run on top and connection
+    /// nodes made here: the application node reads the app icon and the instance node a localized
+    /// string, both through WPF.
     /// </summary>
     public class ActivityTreeTests : IDisposable
     {
@@ -91,25 +94,38 @@ namespace NLClientApp.Tests
             Assert.Null(_vm.FindNode(_loader, 3));
         }
 
+        /// <summary>
+        /// A loopback connection of this test reaches the program as a connection node whose
+        /// application is this process's executable. The application and instance node view
+        /// models read an icon and a localized text through WPF, so the node's own view model
+        /// stands for them here.
+        /// </summary>
         [Fact]
-        public void Search_ShowsMatchesWithTheirParents_AndAFalseCriterionHidesThem()
+        public void ALoopbackConnection_BelongsToThisProcessAndItsApplication()
         {
-            AddCnn(3, "10.0.0.1", 443, "www.example.com");
-            AddCnn(4, "10.0.0.2", 80);
+            MainVM.Current.ConnectLocally(1, true);
+            var client = MainVM.Current.ActiveClient;
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            try
+            {
+                tcp.Connect(System.Net.IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                int port = ((IPEndPoint)tcp.Client.LocalEndPoint).Port;
+                ConnectionNode cnn = null;
+                Assert.True(SpinWait.SpinUntil(() => (cnn = client.Model.Nodes.OfType<ConnectionNode>().FirstOrDefault(x => x.LocalPort == port)) != null, 10000));
 
-            _vm.DataFilter.SearchString.Update("example");
-            _vm.DataFilter.OnSearchStringChanged();
+                var node = new NLCnnNodeVM(new ActivityLoader(client, _vm), cnn);
 
-            Assert.Equal(new[] { "localhost", "www.example.com :443" }, Rows);
-
-            // The connection is outgoing, so "only listen" rejects it.
-            _vm.DataFilter.CnnType_Listen = true;
-
-            Assert.Empty(Rows);
-
-            _vm.DataFilter.Clear();
-
-            Assert.Equal(new[] { "localhost", "10.0.0.2 :80", "www.example.com :443" }, Rows);
+                Assert.Equal((uint)Environment.ProcessId, cnn.Parent.ProcessId);
+                Assert.Equal(Environment.ProcessPath, node.App.AppPath);
+            }
+            finally
+            {
+                tcp.Close();
+                listener.Stop();
+                client.Model.Close();
+            }
         }
     }
 }

@@ -5,6 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
+// MainVM is one per program: the test classes that use it run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NLClientApp.Tests
 {
     /// <summary>

@@ -1,11 +1,12 @@
 // Stand-in for the service client API library: the in-process host behind NLClient (not a
 // rebuilt service or driver), written from the callers in 00*/src. It holds what the client sets
 // (filters, rules, options, app info, networks, quota states), builds the node tree from this
-// machine's TCP table once a second and answers the connection log and statistics from the
-// connections it saw. It cannot tell processes apart or count bytes: all traffic sits under one
-// application node and every byte count stays 0.
+// machine's TCP table and its processes once a second and answers the connection log and
+// statistics from the connections it saw. Only the machine's whole traffic is counted (on the top
+// node and the Any filter's quotas): every other byte count stays 0.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -26,8 +27,10 @@ namespace NetLimiter.Service
 
     internal sealed partial class LocalService
     {
-        /// <summary>The path of the one application node: the stand-in can't tell processes apart.</summary>
-        internal const string MachineAppPath = "(all processes)";
+        /// <summary>The path of the application node of the connections whose process or path can't be read.</summary>
+        internal const string SystemAppPath = "System";
+
+        internal const string AnyFilterId = "{2bc7c021-b058-45dc-b22f-73d8e10e3fef}";
 
         private const int PollIntervalMs = 1000;
         private const int ChartLength = 1800;
@@ -46,8 +49,10 @@ namespace NetLimiter.Service
         private long _nextQuotaPtr = 1;
 
         private readonly TopNode _top;
-        private readonly ApplicationNode _app;
-        private readonly InstanceNode _inst;
+        private readonly Dictionary<string, ApplicationNode> _appNodes = new Dictionary<string, ApplicationNode>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<uint, InstanceNode> _instNodes = new Dictionary<uint, InstanceNode>();
+        private long _nicIn = -1;
+        private long _nicOut;
         private readonly Dictionary<string, ConnectionNode> _cnns = new Dictionary<string, ConnectionNode>();
         private readonly List<NLNode> _closedNodes = new List<NLNode>();
         private readonly Dictionary<uint, FilterNode> _filterNodes = new Dictionary<uint, FilterNode>();
@@ -73,7 +78,7 @@ namespace NetLimiter.Service
         private FwAction _defFwaOut = FwAction.Allow;
 
         // Service options; single reads and writes of these fields are atomic.
-        internal volatile bool IsFwEnabled = true;
+        internal volatile bool IsFwEnabled;
         internal volatile bool IsLimiterEnabled = true;
         internal volatile bool IsStatsEnabled = true;
         internal volatile bool IsPriorityEnabled;
@@ -87,7 +92,7 @@ namespace NetLimiter.Service
         internal volatile bool StatsSaveLocal = true;
         internal volatile bool StatsSaveLoopback;
         internal volatile int StatsUpdateTime = 60;
-        internal volatile int StatsDbSizeNotif;
+        internal volatile int StatsDbSizeNotif = -1;
         internal volatile bool IsSettingsVersionConfirmed;
 
         internal LocalService(NLClient client)
@@ -96,26 +101,20 @@ namespace NetLimiter.Service
             StatsFolderName = Path.Combine(DataFolder, "Stats");
 
             _top = new TopNode { Id = _nextNodeId++ };
-            _app = new ApplicationNode { Id = _nextNodeId++, Parent = _top, AppId = MachineAppId, FilePath = MachineAppPath };
-            _inst = new InstanceNode { Id = _nextNodeId++, Parent = _app };
-            foreach (var node in new NLNode[] { _top, _app, _inst })
-                _rates.Add(node.Id, new RateHistory(node));
+            _rates.Add(_top.Id, new RateHistory(_top));
 
             _userSid = CurrentUserSid();
-            _apps.Add(MachineAppId, new AppInfo(MachineAppId) { FileDescription = "All processes on " + Environment.MachineName });
 
-            AddPredefined(new Filter(FilterType.Throttle, "Any"));
+            AddPredefined(new Filter(FilterType.Throttle, "Any"), AnyFilterId);
             var internet = new Filter(FilterType.Zone, "Internet");
             internet.Functions.Add(new FFIsInternetTraffic());
-            AddPredefined(internet);
+            AddPredefined(internet, "{c053e57e-d554-49cb-ac70-e0ce95302faa}");
             var local = new Filter(FilterType.Zone, "Local network");
             local.Functions.Add(new FFIsLocalNetworkTraffic());
-            AddPredefined(local);
+            AddPredefined(local, "{cbe59154-31dc-4cfb-a12c-7fffb87ff400}");
 
             InitNetworks();
         }
-
-        internal static AppId MachineAppId { get; } = new AppId(MachineAppPath);
 
         /// <summary>Where the stand-in's folders (statistics, IP location) would be.</summary>
         internal static string DataFolder
@@ -177,12 +176,14 @@ namespace NetLimiter.Service
         }
 
         /// <summary>
-        /// Reads the TCP table and brings the node tree, the connection log and the statistics up
-        /// to date; the events go out after the lock is released.
+        /// Reads the TCP table and the network counters and brings the node tree, the quotas, the
+        /// connection log and the statistics up to date; the events go out after the lock is
+        /// released.
         /// </summary>
         private void Poll()
         {
             var found = ReadTcpTable();
+            var nic = ReadNicBytes();
             var pending = new List<Action>();
             lock (_lock)
             {
@@ -192,6 +193,7 @@ namespace NetLimiter.Service
                 var now = DateTime.UtcNow;
                 if (now <= _lastPollTime)
                     now = _lastPollTime.AddTicks(1);
+                double seconds = (now - _lastPollTime).TotalSeconds;
                 _lastPollTime = now;
 
                 // Nodes closed on the last poll were shown closed for one poll; now they go.
@@ -207,9 +209,9 @@ namespace NetLimiter.Service
                 {
                     if (_cnns.ContainsKey(pair.Key))
                         continue;
-                    var node = pair.Value;
+                    var node = pair.Value.Item1;
                     node.Id = _nextNodeId++;
-                    node.Parent = _inst;
+                    node.Parent = GetInstanceNode(pair.Value.Item2, pending);
                     _cnns.Add(pair.Key, node);
                     _rates.Add(node.Id, new RateHistory(node));
                     OnConnectionOpened(node, now);
@@ -220,11 +222,23 @@ namespace NetLimiter.Service
                 {
                     var node = _cnns[key];
                     _cnns.Remove(key);
-                    node.IsClosed = true;
-                    _closedNodes.Add(node);
                     OnConnectionClosed(node, now);
-                    pending.Add(() => node.RaiseUpdated(NLNodeChangeFlags.IsClosed));
+                    CloseNode(node, pending);
                 }
+
+                // An instance goes with its last connection, an application with its last instance.
+                foreach (var inst in _instNodes.Values.Where(x => !_cnns.Values.Any(c => c.Parent == x)).ToList())
+                {
+                    _instNodes.Remove(inst.ProcessId);
+                    CloseNode(inst, pending);
+                }
+                foreach (var app in _appNodes.Values.Where(x => !_instNodes.Values.Any(i => i.Parent == x)).ToList())
+                {
+                    _appNodes.Remove(app.FilePath);
+                    CloseNode(app, pending);
+                }
+
+                CountBytes(nic, seconds, pending);
 
                 foreach (var history in _rates.Values)
                 {
@@ -243,59 +257,147 @@ namespace NetLimiter.Service
             Run(pending);
         }
 
-        /// <summary>
-        /// This machine's TCP listeners and connections, keyed by their endpoints.
-        /// </summary>
-        private static Dictionary<string, ConnectionNode> ReadTcpTable()
+        /// <summary>Marks a node closed: it is shown so for one poll, then removed.</summary>
+        private void CloseNode(NLNode node, List<Action> pending)
         {
-            var res = new Dictionary<string, ConnectionNode>();
-            IPEndPoint[] listeners;
-            TcpConnectionInformation[] cnns;
+            node.IsClosed = true;
+            _closedNodes.Add(node);
+            pending.Add(() => node.RaiseUpdated(NLNodeChangeFlags.IsClosed));
+        }
+
+        /// <summary>
+        /// The instance node of a process, created with its application node (one per executable
+        /// path, "System" when the process or its path can't be read) when it is new.
+        /// </summary>
+        private InstanceNode GetInstanceNode(uint pid, List<Action> pending)
+        {
+            InstanceNode inst;
+            if (_instNodes.TryGetValue(pid, out inst))
+                return inst;
+
+            var path = ProcessPath(pid) ?? SystemAppPath;
+            ApplicationNode app;
+            if (!_appNodes.TryGetValue(path, out app))
+            {
+                var appId = new AppId(path);
+                app = new ApplicationNode { Id = _nextNodeId++, Parent = _top, AppId = appId, FilePath = path };
+                _appNodes.Add(path, app);
+                _rates.Add(app.Id, new RateHistory(app));
+                if (!_apps.ContainsKey(appId))
+                    _apps.Add(appId, CreateAppInfo(appId));
+                pending.Add(() => _client.RaiseNodeCreated(app));
+            }
+
+            inst = new InstanceNode { Id = _nextNodeId++, Parent = app, ProcessId = pid };
+            _instNodes.Add(pid, inst);
+            _rates.Add(inst.Id, new RateHistory(inst));
+            pending.Add(() => _client.RaiseNodeCreated(inst));
+            return inst;
+        }
+
+        /// <summary>An application's info, with the texts of its file's version resource where it has one.</summary>
+        private static AppInfo CreateAppInfo(AppId appId)
+        {
+            var info = new AppInfo(appId);
             try
             {
-                var props = IPGlobalProperties.GetIPGlobalProperties();
-                listeners = props.GetActiveTcpListeners();
-                cnns = props.GetActiveTcpConnections();
+                var version = FileVersionInfo.GetVersionInfo(appId.Path);
+                info.CompanyName = version.CompanyName;
+                info.FileDescription = version.FileDescription;
+                info.FileVersion = version.FileVersion;
+                info.ProductName = version.ProductName;
+                info.ProductVersion = version.ProductVersion;
             }
-            catch (NetworkInformationException)
+            catch (Exception ex) when (ex is IOException || ex is ArgumentException)
             {
-                return res;
             }
+            return info;
+        }
 
-            var listenPorts = new HashSet<int>();
-            foreach (var ep in listeners)
+        /// <summary>
+        /// This machine's TCP listeners and connections, keyed by their endpoints, with their
+        /// process ids.
+        /// </summary>
+        private static Dictionary<string, Tuple<ConnectionNode, uint>> ReadTcpTable()
+        {
+            var rows = ReadTcpRows();
+            var listenPorts = new HashSet<int>(rows.Where(x => x.State == TcpState.Listen).Select(x => x.Local.Port));
+            var res = new Dictionary<string, Tuple<ConnectionNode, uint>>();
+            foreach (var row in rows)
             {
-                listenPorts.Add(ep.Port);
-                res["L " + ep] = new ConnectionNode
+                switch (row.State)
                 {
-                    LocalAddress = CoreLib.Net.IPAddress.Create(ep.Address),
-                    LocalPort = (ushort)ep.Port,
-                    Protocol = (int)ProtocolType.Tcp,
-                    ConnectionType = ConnectionType.Listen
-                };
-            }
-
-            foreach (var cnn in cnns)
-            {
-                switch (cnn.State)
-                {
-                    case TcpState.Listen:
+                    case TcpState.Unknown:
                     case TcpState.Closed:
                     case TcpState.TimeWait:
                     case TcpState.DeleteTcb:
                         continue;
                 }
-                res["C " + cnn.LocalEndPoint + " " + cnn.RemoteEndPoint] = new ConnectionNode
+                bool listen = row.State == TcpState.Listen;
+                var node = new ConnectionNode
                 {
-                    LocalAddress = CoreLib.Net.IPAddress.Create(cnn.LocalEndPoint.Address),
-                    LocalPort = (ushort)cnn.LocalEndPoint.Port,
-                    RemoteAddress = CoreLib.Net.IPAddress.Create(cnn.RemoteEndPoint.Address),
-                    RemotePort = (ushort)cnn.RemoteEndPoint.Port,
+                    LocalAddress = CoreLib.Net.IPAddress.Create(row.Local.Address),
+                    LocalPort = (ushort)row.Local.Port,
+                    RemoteAddress = listen ? null : CoreLib.Net.IPAddress.Create(row.Remote.Address),
+                    RemotePort = listen ? (ushort)0 : (ushort)row.Remote.Port,
                     Protocol = (int)ProtocolType.Tcp,
-                    ConnectionType = listenPorts.Contains(cnn.LocalEndPoint.Port) ? ConnectionType.Incoming : ConnectionType.Outgoing
+                    ConnectionType = listen ? ConnectionType.Listen
+                        : listenPorts.Contains(row.Local.Port) ? ConnectionType.Incoming : ConnectionType.Outgoing
                 };
+                res[listen ? "L " + row.Local : "C " + row.Local + " " + row.Remote] = Tuple.Create(node, row.Pid);
             }
             return res;
+        }
+
+        /// <summary>The bytes received and sent by this machine's working non-loopback interfaces.</summary>
+        private static Tuple<long, long> ReadNicBytes()
+        {
+            long rx = 0, tx = 0;
+            try
+            {
+                foreach (var nic in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (nic.OperationalStatus != OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                        continue;
+                    var stats = nic.GetIPStatistics();
+                    rx += stats.BytesReceived;
+                    tx += stats.BytesSent;
+                }
+            }
+            catch (NetworkInformationException)
+            {
+            }
+            return Tuple.Create(rx, tx);
+        }
+
+        /// <summary>
+        /// Adds what the interfaces moved since the last poll to the top node's totals and rates
+        /// and to the enabled quotas of the Any filter, marking a quota overflowed when it is full.
+        /// </summary>
+        private void CountBytes(Tuple<long, long> nic, double seconds, List<Action> pending)
+        {
+            bool first = _nicIn < 0;
+            long dIn = Math.Max(0, nic.Item1 - _nicIn), dOut = Math.Max(0, nic.Item2 - _nicOut);
+            _nicIn = nic.Item1;
+            _nicOut = nic.Item2;
+            if (first)
+                return;
+
+            _top.Transferred.In += (ulong)dIn;
+            _top.Transferred.Out += (ulong)dOut;
+            _top.TransferRate.In = (ulong)(dIn / seconds);
+            _top.TransferRate.Out = (ulong)(dOut / seconds);
+
+            foreach (var rule in _rules[AnyFilterId].OfType<QuotaRule>().Where(x => x.IsEnabled))
+            {
+                var counter = _quotas[rule.Id];
+                counter.Total += rule.Dir == RuleDir.In ? dIn : rule.Dir == RuleDir.Out ? dOut : dIn + dOut;
+                if (counter.IsOverflow || counter.Total < rule.Quota)
+                    continue;
+                counter.IsOverflow = rule.IsOverflow = true;
+                var info = new RuleUpdateInfo(AnyFilterId, rule.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+            }
         }
 
         /// <summary>The nodes of the tree, parents before their children.</summary>
@@ -303,10 +405,12 @@ namespace NetLimiter.Service
         {
             lock (_lock)
             {
-                var res = new List<NLNode> { _top, _app, _inst };
+                var res = new List<NLNode> { _top };
                 res.AddRange(_filterNodes.Values);
+                res.AddRange(_appNodes.Values);
+                res.AddRange(_instNodes.Values);
                 res.AddRange(_cnns.Values);
-                res.AddRange(_closedNodes);
+                res.AddRange(_closedNodes.OrderBy(x => x is ConnectionNode ? 2 : x is InstanceNode ? 1 : 0));
                 return res;
             }
         }
@@ -326,9 +430,9 @@ namespace NetLimiter.Service
 
         #region Filters and rules
 
-        private void AddPredefined(Filter flt)
+        private void AddPredefined(Filter flt, string id)
         {
-            flt.Id = Guid.NewGuid().ToString("B");
+            flt.Id = id;
             flt.InternalId = _nextInternalId++;
             flt.IsPredefined = true;
             flt.EffectiveWeight = DefaultFilterWeight;
@@ -436,9 +540,7 @@ namespace NetLimiter.Service
                 if (_filterNodes.TryGetValue(stored.InternalId, out node))
                 {
                     _filterNodes.Remove(stored.InternalId);
-                    node.IsClosed = true;
-                    _closedNodes.Add(node);
-                    pending.Add(() => node.RaiseUpdated(NLNodeChangeFlags.IsClosed));
+                    CloseNode(node, pending);
                 }
 
                 var info = new FilterUpdateInfo(stored.Clone());
@@ -645,7 +747,7 @@ namespace NetLimiter.Service
         {
             var evt = new CnnLogEvent
             {
-                appId = MachineAppId,
+                appId = node.Parent.Parent.AppId,
                 type = node.ConnectionType == ConnectionType.Listen ? CnnEventType.Listen
                     : node.ConnectionType == ConnectionType.Incoming ? CnnEventType.Accept : CnnEventType.Cnn,
                 fwAction = FwAction.None,
@@ -863,7 +965,10 @@ namespace NetLimiter.Service
                 return res;
 
             if (query.ResultTypes.Contains(StatsQueryResultType.AppDataList))
-                res.Apps.Add(new Stats2ResultDataApp { InternalId = 1, Path = MachineAppPath });
+            {
+                foreach (var path in sessions.Select(x => x.AppId.Path).Distinct(StringComparer.OrdinalIgnoreCase))
+                    res.Apps.Add(new Stats2ResultDataApp { InternalId = (ushort)(res.Apps.Count + 1), Path = path });
+            }
 
             if (query.ResultTypes.Contains(StatsQueryResultType.UserDataList) && _userSid != null)
                 res.Users.Add(new Stats2ResultDataUser { InternalId = 1, Sid = _userSid.ToString() });
@@ -956,15 +1061,15 @@ namespace NetLimiter.Service
         {
             var remote = s.RemoteAddress ?? s.LocalAddress;
             if (fun is FFAppIdEqual)
-                return ((FFAppIdEqual)fun).Values.Any(x => MachineAppId.Equals(x));
+                return ((FFAppIdEqual)fun).Values.Any(x => s.AppId.Equals(x));
             if (fun is FFPathEqual)
-                return ((FFPathEqual)fun).Values.Any(x => x != null && string.Equals(x.Path, MachineAppPath, StringComparison.OrdinalIgnoreCase));
+                return ((FFPathEqual)fun).Values.Any(x => x != null && string.Equals(x.Path, s.AppId.Path, StringComparison.OrdinalIgnoreCase));
             if (fun is FFPathContains)
-                return ((FFPathContains)fun).Values.Any(x => x != null && x.Path != null && MachineAppPath.IndexOf(x.Path, StringComparison.OrdinalIgnoreCase) >= 0);
+                return ((FFPathContains)fun).Values.Any(x => x != null && x.Path != null && s.AppId.Path.IndexOf(x.Path, StringComparison.OrdinalIgnoreCase) >= 0);
             if (fun is FFTagEqual)
             {
                 AppInfo info;
-                return _apps.TryGetValue(MachineAppId, out info) && info.Tags != null
+                return _apps.TryGetValue(s.AppId, out info) && info.Tags != null
                     && ((FFTagEqual)fun).Values.Any(x => x != null && info.Tags.Contains(x.Tag));
             }
             if (fun is FFUserEqual)
@@ -1054,7 +1159,7 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// The counter ix of a quota rule, or null when there is none. A quota keeps one counter
-        /// here: no connection, process or app can be told apart and counted.
+        /// here: only the machine's whole traffic is counted, not each connection, process or app.
         /// </summary>
         internal QuotaStateDetails GetQuotaStateDetails(string quotaRuleId, int ix)
         {
@@ -1072,10 +1177,8 @@ namespace NetLimiter.Service
                     Ix = 0,
                     Total = counter.Total,
                     IsOverflow = counter.IsOverflow,
-                    IsOverflowCount = counter.OverflowCount,
-                    QuotaPtr = perType ? counter.Ptr : 0,
-                    ApplicationPath = perType ? MachineAppPath : null,
-                    NodeId = perType ? _app.Id : 0
+                    IsOverflowCount = counter.IsOverflow ? 1 : 0,
+                    QuotaPtr = perType ? counter.Ptr : 0
                 };
             }
         }
@@ -1365,7 +1468,6 @@ namespace NetLimiter.Service
             public long Ptr;
             public long Total;
             public bool IsOverflow;
-            public int OverflowCount;
         }
 
         private sealed class LogSubscriber
@@ -1382,6 +1484,8 @@ namespace NetLimiter.Service
                 Start = start;
                 End = DateTime.MaxValue;
                 Type = node.ConnectionType;
+                AppId = node.Parent.Parent.AppId;
+                ProcessId = node.Parent.ProcessId;
                 LocalAddress = node.LocalAddress;
                 LocalPort = node.LocalPort;
                 RemoteAddress = node.RemoteAddress;
@@ -1391,6 +1495,8 @@ namespace NetLimiter.Service
             public DateTime Start;
             public DateTime End;
             public ConnectionType Type;
+            public AppId AppId;
+            public uint ProcessId;
             public CoreLib.Net.IPAddress LocalAddress;
             public ushort LocalPort;
             public CoreLib.Net.IPAddress RemoteAddress;
@@ -1398,3 +1504,4 @@ namespace NetLimiter.Service
         }
     }
 }
+

@@ -1,0 +1,221 @@
+// Stand-in for the service's driver (not rebuilt): this machine's TCP table with the owning
+// process of each socket, read from Windows (GetExtendedTcpTable) or from Linux's /proc.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+
+namespace NetLimiter.Service
+{
+    internal sealed partial class LocalService
+    {
+        /// <summary>A socket of this machine's TCP table; Pid is 0 when its process is unknown.</summary>
+        internal struct TcpRow
+        {
+            public IPEndPoint Local;
+            public IPEndPoint Remote;
+            public TcpState State;
+            public uint Pid;
+        }
+
+        /// <summary>This machine's TCP sockets (IPv4 and IPv6) with their owning process ids.</summary>
+        internal static List<TcpRow> ReadTcpRows()
+        {
+            var res = new List<TcpRow>();
+            try
+            {
+                if (OperatingSystem.IsWindows())
+                {
+                    ReadWindowsTable(AddressFamily.InterNetwork, res);
+                    ReadWindowsTable(AddressFamily.InterNetworkV6, res);
+                }
+                else if (File.Exists("/proc/net/tcp"))
+                {
+                    ReadProcTable(res);
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            return res;
+        }
+
+        /// <summary>The executable of a process, or null when it can't be read.</summary>
+        internal static string ProcessPath(uint pid)
+        {
+            if (pid == 0)
+                return null;
+            try
+            {
+                if (OperatingSystem.IsWindows())
+                {
+                    using (var process = Process.GetProcessById((int)pid))
+                        return process.MainModule?.FileName;
+                }
+                return new FileInfo("/proc/" + pid + "/exe").LinkTarget;
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is InvalidOperationException || ex is System.ComponentModel.Win32Exception
+                || ex is IOException || ex is UnauthorizedAccessException || ex is NotSupportedException)
+            {
+                return null;
+            }
+        }
+
+        #region Windows
+
+        private const int TcpTableOwnerPidAll = 5;
+        private const int ErrorInsufficientBuffer = 122;
+
+        [DllImport("iphlpapi.dll", SetLastError = true)]
+        private static extern int GetExtendedTcpTable(IntPtr table, ref int size, bool order, int af, int tableClass, int reserved);
+
+        /// <summary>
+        /// Reads MIB_TCPTABLE_OWNER_PID (rows of state, local address, local port, remote address,
+        /// remote port, pid) or MIB_TCP6TABLE_OWNER_PID (rows of local address, scope id, local
+        /// port, remote address, scope id, remote port, state, pid).
+        /// </summary>
+        private static void ReadWindowsTable(AddressFamily family, List<TcpRow> res)
+        {
+            bool v6 = family == AddressFamily.InterNetworkV6;
+            int size = 0;
+            int rc = GetExtendedTcpTable(IntPtr.Zero, ref size, false, (int)family, TcpTableOwnerPidAll, 0);
+            IntPtr buf = IntPtr.Zero;
+            try
+            {
+                while (rc == ErrorInsufficientBuffer)
+                {
+                    Marshal.FreeHGlobal(buf);
+                    buf = Marshal.AllocHGlobal(size);
+                    rc = GetExtendedTcpTable(buf, ref size, false, (int)family, TcpTableOwnerPidAll, 0);
+                }
+                if (rc != 0)
+                    return;
+                var data = new byte[size];
+                Marshal.Copy(buf, data, 0, size);
+                int count = BitConverter.ToInt32(data, 0);
+                int rowSize = v6 ? 56 : 24;
+                for (int i = 0; i < count; i++)
+                {
+                    int o = 4 + i * rowSize;
+                    if (v6)
+                    {
+                        res.Add(new TcpRow
+                        {
+                            Local = new IPEndPoint(new IPAddress(data.AsSpan(o, 16), BitConverter.ToUInt32(data, o + 16)), WindowsPort(data, o + 20)),
+                            Remote = new IPEndPoint(new IPAddress(data.AsSpan(o + 24, 16), BitConverter.ToUInt32(data, o + 40)), WindowsPort(data, o + 44)),
+                            State = (TcpState)BitConverter.ToInt32(data, o + 48),
+                            Pid = BitConverter.ToUInt32(data, o + 52)
+                        });
+                    }
+                    else
+                    {
+                        res.Add(new TcpRow
+                        {
+                            State = (TcpState)BitConverter.ToInt32(data, o),
+                            Local = new IPEndPoint(new IPAddress(data.AsSpan(o + 4, 4)), WindowsPort(data, o + 8)),
+                            Remote = new IPEndPoint(new IPAddress(data.AsSpan(o + 12, 4)), WindowsPort(data, o + 16)),
+                            Pid = BitConverter.ToUInt32(data, o + 20)
+                        });
+                    }
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buf);
+            }
+        }
+
+        /// <summary>A port of the Windows TCP table: network byte order in the low 16 bits.</summary>
+        private static int WindowsPort(byte[] data, int offset)
+        {
+            return data[offset] << 8 | data[offset + 1];
+        }
+
+        #endregion
+
+        #region Linux
+
+        /// <summary>The TCP states of /proc/net/tcp ("st", 01 to 0B), in the order of TcpState.</summary>
+        private static readonly TcpState[] ProcStates =
+        {
+            TcpState.Unknown, TcpState.Established, TcpState.SynSent, TcpState.SynReceived, TcpState.FinWait1,
+            TcpState.FinWait2, TcpState.TimeWait, TcpState.Closed, TcpState.CloseWait, TcpState.LastAck,
+            TcpState.Listen, TcpState.Closing
+        };
+
+        /// <summary>
+        /// Reads /proc/net/tcp and tcp6 and finds each socket's process by its inode among the
+        /// descriptors in /proc/&lt;pid&gt;/fd (only the processes this user may read).
+        /// </summary>
+        private static void ReadProcTable(List<TcpRow> res)
+        {
+            var owners = new Dictionary<string, uint>();
+            foreach (var dir in Directory.EnumerateDirectories("/proc"))
+            {
+                uint pid;
+                if (!uint.TryParse(Path.GetFileName(dir), NumberStyles.None, CultureInfo.InvariantCulture, out pid))
+                    continue;
+                try
+                {
+                    foreach (var fd in Directory.EnumerateFiles(dir + "/fd"))
+                    {
+                        var target = new FileInfo(fd).LinkTarget;
+                        if (target != null && target.StartsWith("socket:[", StringComparison.Ordinal))
+                            owners[target.Substring(8, target.Length - 9)] = pid;
+                    }
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                }
+            }
+
+            foreach (var file in new[] { "/proc/net/tcp", "/proc/net/tcp6" })
+            {
+                if (!File.Exists(file))
+                    continue;
+                foreach (var line in File.ReadLines(file))
+                {
+                    var f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    int st;
+                    if (f.Length < 10 || f[0] == "sl" || !int.TryParse(f[3], NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out st))
+                        continue;
+                    uint pid;
+                    owners.TryGetValue(f[9], out pid);
+                    res.Add(new TcpRow
+                    {
+                        Local = ProcEndPoint(f[1]),
+                        Remote = ProcEndPoint(f[2]),
+                        State = st < ProcStates.Length ? ProcStates[st] : TcpState.Unknown,
+                        Pid = pid
+                    });
+                }
+            }
+        }
+
+        /// <summary>"0100007F:1F90": the address as 32-bit words in host order, the port in hex.</summary>
+        private static IPEndPoint ProcEndPoint(string text)
+        {
+            int colon = text.IndexOf(':');
+            var hex = text.Substring(0, colon);
+            var bytes = new byte[hex.Length / 2];
+            for (int i = 0; i < bytes.Length; i += 4)
+            {
+                uint word = uint.Parse(hex.Substring(i * 2, 8), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture);
+                if (BitConverter.IsLittleEndian)
+                    word = System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(word);
+                System.Buffers.Binary.BinaryPrimitives.WriteUInt32BigEndian(bytes.AsSpan(i), word);
+            }
+            return new IPEndPoint(new IPAddress(bytes), int.Parse(text.Substring(colon + 1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture));
+        }
+
+        #endregion
+    }
+}
