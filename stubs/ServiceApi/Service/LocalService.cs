@@ -238,6 +238,7 @@ namespace NetLimiter.Service
                 _chartTime = now;
 
                 SendSubscribedLogs(pending);
+                CheckNotifications(pending);
                 pending.Add(() => _client.RaiseNodeLoaderProgress());
             }
             Run(pending);

@@ -551,56 +551,6 @@ namespace NetLimiter.Service
                 handler(this, EventArgs.Empty);
         }
 
-        /// <summary>The service raises no notifications here, so there are none to clear.</summary>
-        public void ClearNotifications()
-        {
-            CheckOpened();
-        }
-
-        /// <summary>Dismisses notifications by id; the service holds none here, so any id is unknown.</summary>
-        public void DismissNotifications(IEnumerable<string> ids)
-        {
-            CheckOpened();
-            if (ids != null && ids.Any())
-                throw new NLException(string.Format("Notification {0} not found", ids.First()));
-        }
-
-        #endregion
-
-        #region IP location
-
-        /// <summary>No location database is installed here: null.</summary>
-        public NLInfoTools.Location GetIpLocation(IPAddress address)
-        {
-            CheckOpened();
-            return null;
-        }
-
-        /// <summary>The installed location database versions: none here, so null.</summary>
-        public NLInfoTools.Ip2LocLocalVersions GetIp2LocVersion()
-        {
-            CheckOpened();
-            return null;
-        }
-
-        public string Ip2LocFolderName
-        {
-            get
-            {
-                CheckOpened();
-                return Path.Combine(LocalService.DataFolder, "IP2Location");
-            }
-        }
-
-        /// <summary>Returns the error text: the stand-in cannot read a location database.</summary>
-        public string InstallIp2LocDB(string filePath)
-        {
-            CheckOpened();
-            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
-                return string.Format("File not found: {0}", filePath);
-            return "The IP location database cannot be installed: this service has no location support";
-        }
-
         #endregion
     }
 }
