@@ -77,14 +77,23 @@ namespace NLClientApp.Modules
         }
 
         /// <summary>
-        /// A notification's action: the id of a panel opens that panel; anything else is a link.
+        /// A notification's action: OpenStatsManager opens the statistics manager (when the menu
+        /// offers it), the id of a panel opens that panel; anything else is a link.
         /// </summary>
         public static void RunAction(string action)
         {
             if (string.IsNullOrWhiteSpace(action))
                 return;
 
-            if (MainVM.Current.PluginRegistrations.Any(x => x.Id == action))
+            if (action == "OpenStatsManager")
+            {
+                var main = MainWindow.MainWindow.Current;
+                if (main.MenuStatsManager.IsEnabled)
+                    new StatsManager.StatsMngWindow { Owner = main }.ShowDialog();
+                else
+                    UIHelper.ShowWarning(main, MainVM.Current.ActiveClient?.License.ExpirationStatus ?? LangExtension.GetString("AboutBoxFailedToConnectMessage"));
+            }
+            else if (MainVM.Current.PluginRegistrations.Any(x => x.Id == action))
                 ShowPanel(action);
             else
                 ProcessHelper.RunLink(action);

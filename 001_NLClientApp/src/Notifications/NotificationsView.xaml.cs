@@ -84,7 +84,7 @@ namespace NLClientApp.Notifications
                     {
                         // Dismissal is sent to the owning client only after the user confirms, and
                         // only for this one notification id.
-                        if (Core.UIHelper.ShowConfirmation(this, LangExtension.GetString("NotifDismissConfirmation")))
+                        if (Core.UIHelper.ShowConfirmation(this, LangExtension.GetString("NotifDismissConfirmation").Replace("<br/>", "\n")))
                         {
                             notification.Client.Model.DismissNotifications(new[] { notification.Id });
                         }

@@ -29,6 +29,7 @@ namespace NLClientApp.Core.ViewModels
         readonly List<PluginRegistration> _plugins = new List<PluginRegistration>();
         readonly List<OptionsPageRegistration> _optionsPages = new List<OptionsPageRegistration>();
         readonly List<ContextCommand> _contextCommands = new List<ContextCommand>();
+        readonly SynchronizationContext _uiContext;
         NLClientVM _activeClient;
         object _selectedNode;
         string _searchString;
@@ -37,6 +38,7 @@ namespace NLClientApp.Core.ViewModels
 
         MainVM()
         {
+            _uiContext = SynchronizationContext.Current;
             Clients.CollectionChanged += Clients_CollectionChanged;
         }
 
@@ -127,13 +129,23 @@ namespace NLClientApp.Core.ViewModels
             if (e.OldItems != null)
             {
                 foreach (NLClientVM client in e.OldItems)
+                {
                     client.Model.StateChanged -= Client_StateChanged;
+                    client.NotificationAdded -= Client_NotificationAdded;
+                    client.NotificationRemoved -= Client_NotificationRemoved;
+                    foreach (var notification in Notifications.Where(x => x.Client == client).ToList())
+                        Notifications.Remove(notification);
+                }
             }
             if (e.NewItems != null)
             {
                 foreach (NLClientVM client in e.NewItems)
                 {
                     client.Model.StateChanged += Client_StateChanged;
+                    client.NotificationAdded += Client_NotificationAdded;
+                    client.NotificationRemoved += Client_NotificationRemoved;
+                    foreach (var notification in client.GetNotifications())
+                        AddNotification(notification);
                     ActiveClient = client;
                 }
             }
@@ -202,7 +214,54 @@ namespace NLClientApp.Core.ViewModels
             RuleUpdated?.Invoke(this, e);
         }
 
+        /// <summary>
+        /// The notifications of the connected clients, changed on the thread MainVM was made on.
+        /// </summary>
         public ObservableCollection<NotificationVM> Notifications { get; } = new ObservableCollection<NotificationVM>();
+
+        private void Client_NotificationAdded(object sender, NotificationEventArgs e)
+        {
+            OnUIThread(() =>
+            {
+                if (Clients.Contains(e.Client))
+                    AddNotification(e.Notification);
+            });
+        }
+
+        private void Client_NotificationRemoved(object sender, NotificationEventArgs e)
+        {
+            OnUIThread(() =>
+            {
+                var old = FindNotification(e.Notification);
+                if (old != null)
+                    Notifications.Remove(old);
+            });
+        }
+
+        /// <summary>
+        /// Adds the notification, or puts it in the place of the one with its client and id.
+        /// </summary>
+        void AddNotification(NotificationVM notification)
+        {
+            var old = FindNotification(notification);
+            if (old != null)
+                Notifications[Notifications.IndexOf(old)] = notification;
+            else
+                Notifications.Add(notification);
+        }
+
+        NotificationVM FindNotification(NotificationVM notification)
+        {
+            return Notifications.FirstOrDefault(x => x.Client == notification.Client && x.Id == notification.Id);
+        }
+
+        void OnUIThread(Action action)
+        {
+            if (_uiContext != null)
+                _uiContext.Post(state => action(), null);
+            else
+                action();
+        }
 
         #endregion
 

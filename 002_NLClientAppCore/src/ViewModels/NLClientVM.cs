@@ -1,5 +1,6 @@
 using NetLimiter.Service;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -34,6 +35,8 @@ namespace NLClientApp.Core.ViewModels
             Model.RuleUpdated += Model_RuleUpdated;
             Model.RuleRemoved += Model_RuleRemoved;
             Model.NetworksChanged += Model_NetworksChanged;
+            Model.NotificationAdded += Model_NotificationAdded;
+            Model.NotificationRemoved += Model_NotificationRemoved;
 
             LoadFilters();
             foreach (var flt in Filters.ToList())
@@ -75,6 +78,26 @@ namespace NLClientApp.Core.ViewModels
         public double TopNodeTotalInOffset { get; set; }
 
         public double TopNodeTotalOutOffset { get; set; }
+
+        /// <summary>
+        /// The service raised a notification or changed one (Updated); raised on the service's
+        /// thread.
+        /// </summary>
+        public event EventHandler<NotificationEventArgs> NotificationAdded;
+
+        /// <summary>
+        /// A notification was dismissed, cleared or is no longer true; raised on the service's
+        /// thread.
+        /// </summary>
+        public event EventHandler<NotificationEventArgs> NotificationRemoved;
+
+        /// <summary>
+        /// The notifications the service holds now.
+        /// </summary>
+        public List<NotificationVM> GetNotifications()
+        {
+            return Model.Notifications.Select(x => new NotificationVM(this, x)).ToList();
+        }
 
         /// <summary>
         /// The filter with this InternalId; one the list lacks is fetched from the service and
@@ -281,6 +304,16 @@ namespace NLClientApp.Core.ViewModels
         private void Model_NetworksChanged(object sender, EventArgs e)
         {
             LoadNetworks();
+        }
+
+        private void Model_NotificationAdded(object sender, NLNotificationEventArgs e)
+        {
+            NotificationAdded?.Invoke(this, new NotificationEventArgs(this, new NotificationVM(this, e.Notification)) { Updated = e.Updated });
+        }
+
+        private void Model_NotificationRemoved(object sender, NLNotificationEventArgs e)
+        {
+            NotificationRemoved?.Invoke(this, new NotificationEventArgs(this, new NotificationVM(this, e.Notification)));
         }
     }
 }
