@@ -13,6 +13,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -103,6 +104,7 @@ namespace NLClientApp.MainWindow
             InitTrayIcon();
             Modules.QuotaAlert.QuotaAlertManager.Start(this);
             UpdateNotifications();
+            CheckForNewVersion();
 
             // Started minimized with a tray icon, the window waits in the tray.
             if (StartMinimized && _trayIcon != null)
@@ -274,6 +276,21 @@ namespace NLClientApp.MainWindow
         private void MenuCheckForNewVersion_Click(object sender, RoutedEventArgs e)
         {
             new VersionChecker.VersionCheckerWindow { Owner = this }.Show();
+        }
+
+        /// <summary>
+        /// The automatic check at start: it runs once off the UI thread and opens the version
+        /// checker only when it found something new the user has not ignored.
+        /// </summary>
+        void CheckForNewVersion()
+        {
+            Task.Run(() => Core.VersionChecker.VersionCheckerLoader.Load(false)).ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                    Logger.Error(t.Exception, "The automatic version check failed");
+                else if (t.Result.HasNewVersion)
+                    new VersionChecker.VersionCheckerWindow(t.Result).Show();
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         /// <summary>

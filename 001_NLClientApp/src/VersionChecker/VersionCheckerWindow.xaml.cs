@@ -206,7 +206,7 @@ namespace NLClientApp.VersionChecker
                 FileDownloaded = true;
                 try
                 {
-                    System.Diagnostics.Process.Start(TempPathFile);
+                    ProcessHelper.RunLink(TempPathFile);
                 }
                 catch (Exception ex)
                 {

@@ -22,6 +22,12 @@ namespace NLClientApp.Core.VersionChecker
         /// </summary>
         public Ip2LocVersions Ip2LocVers { get; set; }
 
+        /// <summary>
+        /// True when the check offers a product version or a location database; an automatic
+        /// check opens its window only then.
+        /// </summary>
+        public bool HasNewVersion => Items.Count > 0 || (Ip2LocVers != null && Ip2LocVers.IsNewVersionAvailable);
+
         string _netLimiterDownloadProgressText;
         /// <summary>
         /// The product check's error, or how the installer download goes.
