@@ -2,7 +2,9 @@ using NetLimiter.Service;
 using NLClientApp.Core.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace NLClientApp.Tests
@@ -100,6 +102,88 @@ namespace NLClientApp.Tests
             Assert.Contains("TestOpen", ids);
             Assert.DoesNotContain("TestGated", ids);
             Assert.Equal("open", NLClientVM.Current.PluginRegistrations.Single(x => x.Id == "TestOpen").CreateInstance());
+        }
+
+        static bool WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+                Thread.Sleep(50);
+            return done();
+        }
+
+        /// <summary>
+        /// The stand-in checks its statistics folder when StatsDbSizeNotif changes; the
+        /// notification reaches MainVM through NLClientVM.
+        /// </summary>
+        [Fact]
+        public void LargeStatsFolder_GivesANotificationWithItsText_AndDismissingRemovesIt()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllBytes(Path.Combine(folder, "stats.db"), new byte[3 * 1024 * 1024]);
+                _main.ConnectLocally(1, true);
+                var client = _main.ActiveClient;
+                client.Model.StatsFolderName = folder;
+                client.Model.StatsDbSizeNotif = 2;
+
+                NotificationVM notification = null;
+                Assert.True(WaitFor(() => (notification = _main.Notifications.FirstOrDefault(x => x.Client == client && x.Model.Type == NLNotificationType.StatsDbLarge)) != null));
+                Assert.Contains(3.0.ToString("F1") + " MiB", notification.Message);
+                Assert.StartsWith("It is recommended", notification.Description);
+                Assert.Equal("OpenStatsManager", notification.Action);
+
+                client.Model.DismissNotifications(new[] { notification.Id });
+                Assert.True(WaitFor(() => !_main.Notifications.Contains(notification)));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Installed as the version checker installs its download; the stand-in's database folder
+        /// is set aside meanwhile.
+        /// </summary>
+        [Fact]
+        public void InstalledLocationDb_GivesTheCountryOfAConnection()
+        {
+            _main.ConnectLocally(1, true);
+            var client = _main.ActiveClient;
+            string dbFolder = client.Model.Ip2LocFolderName, saved = dbFolder + "." + Guid.NewGuid().ToString("N");
+            string file = Path.Combine(Path.GetTempPath(), "ip2location-2024.5.csv.download");
+            if (Directory.Exists(dbFolder))
+                Directory.Move(dbFolder, saved);
+            try
+            {
+                File.WriteAllLines(file, new[]
+                {
+                    "\"0\",\"16777215\",\"-\",\"-\"",
+                    "\"3405803776\",\"3405804031\",\"AU\",\"Australia\"",
+                    "\"3221225984\",\"3221226239\",\"XX\",\"Bonaire, Sint Eustatius and Saba\"",
+                });
+                Assert.Null(client.Model.GetIp2LocVersion());
+
+                Assert.Null(client.Model.InstallIp2LocDB(file));
+
+                Assert.Equal(new Version(2024, 5), client.Model.GetIp2LocVersion().MasterDbVersion.Version);
+                var loader = new ActivityLoader(client, new ActivityVM());
+                var cnn = new NLCnnNodeVM(loader, new ConnectionNode { Id = 2, RemoteAddress = CoreLib.Net.IPAddress.Parse("203.0.113.7") });
+                Assert.Equal("AU", cnn.CountryCode);
+                Assert.Equal("Bonaire, Sint Eustatius and Saba", client.Model.GetIpLocation(System.Net.IPAddress.Parse("192.0.2.255")).Country);
+                Assert.Null(client.Model.GetIpLocation(System.Net.IPAddress.Parse("198.51.100.1")));
+                Assert.Equal("Unknown", new NLCnnNodeVM(loader, new ConnectionNode { Id = 3, RemoteAddress = CoreLib.Net.IPAddress.Parse("198.51.100.1") }).Country);
+            }
+            finally
+            {
+                File.Delete(file);
+                if (Directory.Exists(dbFolder))
+                    Directory.Delete(dbFolder, true);
+                if (Directory.Exists(saved))
+                    Directory.Move(saved, dbFolder);
+            }
         }
     }
 }

@@ -101,6 +101,22 @@ namespace NLClientApp.Tests
             Assert.Equal(VersionCheckerLoadState.Loaded, VersionCheckerLoader.Load(true).State);
         }
 
+        /// <summary>
+        /// What decides whether the check at start opens the version checker.
+        /// </summary>
+        [Fact]
+        public void AutomaticCheck_HasNothingNew_WhenEveryNewerVersionIsIgnored()
+        {
+            Assert.True(VersionCheckerLoader.Load(false).HasNewVersion);
+
+            _settings.IgnoredVersion = "999.0";
+            _settings.IgnoredTestingVersion = "999.1";
+            var vm = VersionCheckerLoader.Load(false);
+
+            Assert.Equal(VersionCheckerLoadState.Loaded, vm.State);
+            Assert.False(vm.HasNewVersion);
+        }
+
         [Fact]
         public void OptionsPage_StoresTheEditedSettingsOnSave()
         {
