@@ -252,6 +252,7 @@ namespace NetLimiter.Service
                 _chartTime = now;
 
                 SendSubscribedLogs(pending);
+                CheckNotifications(pending);
                 pending.Add(() => _client.RaiseNodeLoaderProgress());
             }
             Run(pending);
