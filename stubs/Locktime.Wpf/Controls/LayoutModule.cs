@@ -73,10 +73,14 @@ namespace Locktime.Wpf.Controls
             (Instance as IModule)?.OnIsShownChanged((bool)e.NewValue);
         }
 
+        /// <summary>
+        /// A panel no longer in the window (its layout was rebuilt) was stopped by whoever took it
+        /// out, and is not stopped again.
+        /// </summary>
         void Window_Closed(object sender, EventArgs e)
         {
             ((Window)sender).Closed -= Window_Closed;
-            if (_stopped)
+            if (_stopped || Window.GetWindow(View) != sender)
                 return;
             _stopped = true;
             (Instance as IModule)?.OnStopped();
