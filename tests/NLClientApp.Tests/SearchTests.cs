@@ -2,6 +2,7 @@ using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.DataFilters;
 using NLClientApp.Core.ViewModels;
+using System;
 using Xunit;
 
 namespace NLClientApp.Tests
@@ -69,6 +70,35 @@ namespace NLClientApp.Tests
             Assert.True(parser.IsEmpty);
             Assert.False(filter.IsActive);
             Assert.Equal(1, changes);
+        }
+
+        /// <summary>
+        /// A panel's Clear on the main search box's shared parser empties the box's text, so the
+        /// other panels are told and stop filtering.
+        /// </summary>
+        [Fact]
+        public void Clear_OnTheSharedParser_ClearsTheMainSearchText()
+        {
+            var main = MainVM.Current;
+            var filter = new ActivityDataFilter { SearchString = main.SearchStringParser };
+            main.SearchString = "chrome";
+            filter.OnSearchStringChanged();
+            int told = 0;
+            EventHandler handler = (s, e) => told++;
+            main.SearchStringChanged += handler;
+            try
+            {
+                filter.Clear();
+
+                Assert.True(string.IsNullOrEmpty(main.SearchString));
+                Assert.True(main.SearchStringParser.IsEmpty);
+                Assert.Equal(1, told);
+                Assert.False(filter.IsActive);
+            }
+            finally
+            {
+                main.SearchStringChanged -= handler;
+            }
         }
     }
 }

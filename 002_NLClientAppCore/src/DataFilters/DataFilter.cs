@@ -80,8 +80,13 @@ namespace NLClientApp.Core.DataFilters
       
       // Suppresses Changed while the search text and each filter value are reset, so listeners get
       // a single notification at the end.
+      // The shared parser of the main search box is cleared through its text, so the box empties
+      // and the other panels' lists follow.
       _disableChangeEvent = true;
-      SearchString?.Update(null);
+      if (SearchString != null && SearchString == ViewModels.MainVM.Current.SearchStringParser)
+        ViewModels.MainVM.Current.SearchString = null;
+      else
+        SearchString?.Update(null);
       OnSearchStringChanged();
 
       // Only public properties marked FilterValueAttribute are reset; value types get their
