@@ -1,8 +1,9 @@
 // Stand-in for the maker's NLInterop library (NLInterop.CredHelper/CredInfo), which can't be had
-// here; written from its callers. Credentials are kept in memory for the life of the process; the
-// prompt is the Windows credential dialog, and elsewhere no prompt can be shown (false).
+// here; written from its callers. Credentials are kept in Windows' credential store (a generic
+// credential per host and user); the prompt is the Windows credential dialog. Elsewhere there is
+// no store: nothing is read, and no prompt can be shown (false), so nothing is written.
 using System;
-using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -22,11 +23,11 @@ namespace NLInterop
 
     public static class CredHelper
     {
-        static readonly Dictionary<string, CredInfo> _store = new Dictionary<string, CredInfo>(StringComparer.OrdinalIgnoreCase);
+        const string TargetPrefix = "NLClientApp:";
 
-        static string Key(string host, string user)
+        static string Target(string host, string user)
         {
-            return (host ?? "") + "\n" + (user ?? "");
+            return TargetPrefix + (host ?? "") + "/" + (user ?? "");
         }
 
         /// <summary>
@@ -34,25 +35,62 @@ namespace NLInterop
         /// </summary>
         public static CredInfo CredInfoRead(string host, string user)
         {
-            lock (_store)
+            if (!OperatingSystem.IsWindows())
+                return null;
+
+            IntPtr ptr;
+            if (!CredRead(Target(host, user), CRED_TYPE_GENERIC, 0, out ptr))
             {
-                CredInfo info;
-                if (!_store.TryGetValue(Key(host, user), out info))
+                int error = Marshal.GetLastWin32Error();
+                if (error == ERROR_NOT_FOUND)
                     return null;
-                return new CredInfo { UserName = info.UserName, Password = info.Password, Save = info.Save };
+                throw new Win32Exception(error);
+            }
+            try
+            {
+                var cred = Marshal.PtrToStructure<CREDENTIAL>(ptr);
+                return new CredInfo
+                {
+                    UserName = cred.UserName,
+                    Password = cred.CredentialBlob == IntPtr.Zero ? "" : Marshal.PtrToStringUni(cred.CredentialBlob, cred.CredentialBlobSize / 2),
+                    Save = true
+                };
+            }
+            finally
+            {
+                CredFree(ptr);
             }
         }
 
         /// <summary>
-        /// Stores the credentials for the host under their user name.
+        /// Stores the credentials for the host under their user name, replacing stored ones.
         /// </summary>
         public static void CredInfoWrite(string host, CredInfo info)
         {
             if (info == null)
                 throw new ArgumentNullException(nameof(info));
-            lock (_store)
+            if (!OperatingSystem.IsWindows())
+                throw new PlatformNotSupportedException("The credential store is Windows' own");
+
+            var password = info.Password ?? "";
+            var blob = Marshal.StringToCoTaskMemUni(password);
+            try
             {
-                _store[Key(host, info.UserName)] = new CredInfo { UserName = info.UserName, Password = info.Password, Save = info.Save };
+                var cred = new CREDENTIAL
+                {
+                    Type = CRED_TYPE_GENERIC,
+                    TargetName = Target(host, info.UserName),
+                    CredentialBlobSize = password.Length * 2,
+                    CredentialBlob = blob,
+                    Persist = CRED_PERSIST_LOCAL_MACHINE,
+                    UserName = info.UserName
+                };
+                if (!CredWrite(ref cred, 0))
+                    throw new Win32Exception(Marshal.GetLastWin32Error());
+            }
+            finally
+            {
+                Marshal.ZeroFreeCoTaskMemUnicode(blob);
             }
         }
 
@@ -94,6 +132,9 @@ namespace NLInterop
         }
 
         const int NO_ERROR = 0;
+        const int ERROR_NOT_FOUND = 1168;
+        const int CRED_TYPE_GENERIC = 1;
+        const int CRED_PERSIST_LOCAL_MACHINE = 2;
         const int CREDUI_MAX_USERNAME_LENGTH = 513;
         const int CREDUI_MAX_PASSWORD_LENGTH = 256;
         const int CREDUI_FLAGS_ALWAYS_SHOW_UI = 0x80;
@@ -110,6 +151,32 @@ namespace NLInterop
             public string pszCaptionText;
             public IntPtr hbmBanner;
         }
+
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        struct CREDENTIAL
+        {
+            public int Flags;
+            public int Type;
+            public string TargetName;
+            public string Comment;
+            public System.Runtime.InteropServices.ComTypes.FILETIME LastWritten;
+            public int CredentialBlobSize;
+            public IntPtr CredentialBlob;
+            public int Persist;
+            public int AttributeCount;
+            public IntPtr Attributes;
+            public string TargetAlias;
+            public string UserName;
+        }
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, EntryPoint = "CredReadW", SetLastError = true)]
+        static extern bool CredRead(string target, int type, int flags, out IntPtr credential);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Unicode, EntryPoint = "CredWriteW", SetLastError = true)]
+        static extern bool CredWrite(ref CREDENTIAL credential, int flags);
+
+        [DllImport("advapi32.dll")]
+        static extern void CredFree(IntPtr buffer);
 
         [DllImport("credui.dll", CharSet = CharSet.Unicode, EntryPoint = "CredUIPromptForCredentialsW")]
         static extern int CredUIPromptForCredentials(ref CREDUI_INFO creditUR, string targetName, IntPtr reserved1, int iError,

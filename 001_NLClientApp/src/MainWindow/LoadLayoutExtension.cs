@@ -22,12 +22,16 @@ namespace NLClientApp.MainWindow
             if (fe == null)
                 return null;
 
-            // In the designer, or with no saved layout, the DefaultLayout resource reachable from
-            // the target element is used.
-            if (DesignerProperties.GetIsInDesignMode(fe) || MainWindowSettings.Default.LayoutModel == null)
+            // In the designer the DefaultLayout resource reachable from the target element is
+            // used; so is a copy of it for an active layout profile without a layout, which then
+            // keeps it (and the changes made to it).
+            if (DesignerProperties.GetIsInDesignMode(fe))
                 return Layout.FromModel(((Locktime.Wpf.Models.LayoutModel)fe.FindResource("DefaultLayout")).ContentModel);
 
-            return Layout.FromModel(MainWindowSettings.Default.LayoutModel.ContentModel);
+            var profile = MainWindowSettings.Default.ActiveLayoutProfile;
+            if (profile.Layout == null)
+                profile.Layout = (Locktime.Wpf.Models.LayoutModel)fe.FindResource("DefaultLayout");
+            return Layout.FromModel(profile.Layout.ContentModel);
         }
     }
 }

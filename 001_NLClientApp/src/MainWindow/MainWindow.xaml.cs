@@ -80,6 +80,7 @@ namespace NLClientApp.MainWindow
             }
 
             InitializeComponent();
+            InitLayoutProfileChooser();
 
             RestorePlacement();
             if (StartMinimized)
@@ -103,6 +104,7 @@ namespace NLClientApp.MainWindow
             InitTrayIcon();
             Modules.QuotaAlert.QuotaAlertManager.Start(this);
             UpdateNotifications();
+            ShowSettingsV6Notif();
 
             // Started minimized with a tray icon, the window waits in the tray.
             if (StartMinimized && _trayIcon != null)
@@ -149,6 +151,26 @@ namespace NLClientApp.MainWindow
             ChkLimiterOn.IsChecked = opened && client.Model.IsLimiterEnabled;
             ChkBlockerOn.IsChecked = opened && client.Model.IsFwEnabled;
             ChkPrioritiesOn.IsChecked = opened && client.Model.IsPriorityEnabled;
+            MenuPermissions.IsEnabled = opened;
+
+            ShowSettingsV6Notif();
+        }
+
+        UpgradeNotifications.SettingsV6Notif _settingsV6Notif;
+
+        /// <summary>
+        /// The notice about the new settings version shows while the active client's service has
+        /// it unconfirmed; its OK confirms it.
+        /// </summary>
+        void ShowSettingsV6Notif()
+        {
+            var client = MainVM.Current.ActiveClient;
+            if (!IsLoaded || _settingsV6Notif != null || client == null || client.Model.State != NLServiceState.Opened || client.Model.IsSettingsVersionConfirmed)
+                return;
+
+            _settingsV6Notif = new UpgradeNotifications.SettingsV6Notif(client) { Owner = this };
+            _settingsV6Notif.Closed += (s, e) => _settingsV6Notif = null;
+            _settingsV6Notif.Show();
         }
 
         private void ChkLimiterOn_Click(object sender, RoutedEventArgs e)
@@ -262,13 +284,16 @@ namespace NLClientApp.MainWindow
             new StatsManager.StatsMngWindow { Owner = this }.ShowDialog();
         }
 
-        /// <summary>
-        /// The service offers no call that reads or writes its access table, so there are no
-        /// permissions to show.
-        /// </summary>
         private void MenuPermissions_Click(object sender, RoutedEventArgs e)
         {
-            UIHelper.ShowWarning(this, LangExtension.GetString("CmdOpNotSupportedMsg"));
+            try
+            {
+                new Users.PermissionsWindow(MainVM.Current.ActiveClient) { Owner = this }.ShowDialog();
+            }
+            catch (Exception ex)
+            {
+                UIHelper.ShowError(this, ex);
+            }
         }
 
         private void MenuCheckForNewVersion_Click(object sender, RoutedEventArgs e)
@@ -415,11 +440,12 @@ namespace NLClientApp.MainWindow
         }
 
         /// <summary>
-        /// The saved layout, or a copy of the default one.
+        /// The active layout profile's layout; a profile without one gets a copy of the default.
         /// </summary>
         LayoutModel GetLayoutModel()
         {
-            return MainWindowSettings.Default.LayoutModel ?? (LayoutModel)FindResource("DefaultLayout");
+            var profile = MainWindowSettings.Default.ActiveLayoutProfile;
+            return profile.Layout ?? (profile.Layout = (LayoutModel)FindResource("DefaultLayout"));
         }
 
         static HashSet<string> GetDockedIds(LayoutModel model)
@@ -458,11 +484,17 @@ namespace NLClientApp.MainWindow
                 pane.Modules = string.Join(",", ids);
             }
 
-            MainWindowSettings.Default.LayoutModel = model;
             NLSettings.Default.SaveDelayed();
+            ShowLayout();
+        }
 
+        /// <summary>
+        /// Rebuilds the docked panels from the active profile's layout; the old ones are stopped.
+        /// </summary>
+        void ShowLayout()
+        {
             var old = LayoutHost.Content as DependencyObject;
-            LayoutHost.Content = Layout.FromModel(model.ContentModel);
+            LayoutHost.Content = Layout.FromModel(GetLayoutModel().ContentModel);
             if (old != null)
                 StopModules(old);
         }
@@ -715,7 +747,8 @@ namespace NLClientApp.MainWindow
         }
 
         /// <summary>
-        /// Writes the window's state, position and size into MainWindowSettings.
+        /// Writes the window's state, position and size into MainWindowSettings (the size also
+        /// into the active layout profile).
         /// </summary>
         public void UpdateSettings()
         {
@@ -729,13 +762,19 @@ namespace NLClientApp.MainWindow
                 settings.Top = bounds.Top;
                 settings.Width = bounds.Width;
                 settings.Height = bounds.Height;
+                settings.ActiveLayoutProfile.Width = bounds.Width;
+                settings.ActiveLayoutProfile.Height = bounds.Height;
             }
         }
 
         private void NLSettings_PriorSaved(object sender, EventArgs e)
         {
+            // Options ▸ Save saves the settings after the service options, so the switches follow.
             if (IsLoaded)
+            {
                 UpdateSettings();
+                UpdateClientState();
+            }
         }
 
         /// <summary>

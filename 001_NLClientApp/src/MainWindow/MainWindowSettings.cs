@@ -82,8 +82,8 @@ namespace NLClientApp.MainWindow
         public bool CustomTitleBarEnabled { get; set; }
 
         /// <summary>
-        /// The main window's docked layout; null until the user changes it, which means the
-        /// DefaultLayout resource.
+        /// The main window's docked layout saved before there were layout profiles; the first
+        /// profile starts from it.
         /// </summary>
         public Locktime.Wpf.Models.LayoutModel LayoutModel { get; set; }
 
@@ -91,6 +91,14 @@ namespace NLClientApp.MainWindow
         public List<LayoutProfile> LayoutProfiles
         {
             get { return _layoutProfiles; }
+        }
+
+        /// <summary>
+        /// The profile whose layout the main window shows.
+        /// </summary>
+        public LayoutProfile ActiveLayoutProfile
+        {
+            get { return _layoutProfiles[ActiveLayoutProfileIx]; }
         }
 
         private void Init()
@@ -149,6 +157,7 @@ namespace NLClientApp.MainWindow
             {
                 _layoutProfiles = new List<LayoutProfile>();
             }
+            ActiveLayoutProfileIx = LayoutProfile.InitList(_layoutProfiles, LayoutModel, ActiveLayoutProfileIx);
         }
     }
 }

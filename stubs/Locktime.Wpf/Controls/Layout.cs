@@ -1,6 +1,7 @@
 // Stand-in for the maker's WPF library Locktime.Wpf, which can't be had here; written from its
 // callers. Builds the element tree of a saved layout: a split becomes a Grid with a GridSplitter,
-// a pane a tab control (or, with one panel, the panel alone).
+// a pane a tab control (or, with one panel, the panel alone). A dragged splitter writes the new
+// ratio back into its split model, so a saved layout keeps the pane sizes.
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -76,6 +77,13 @@ namespace Locktime.Wpf.Controls
                 Place(grid, splitter, 1, false);
                 Place(grid, second, 2, false);
             }
+            splitter.DragCompleted += (s, e) =>
+            {
+                double a = split.IsVertical ? grid.RowDefinitions[0].ActualHeight : grid.ColumnDefinitions[0].ActualWidth;
+                double b = split.IsVertical ? grid.RowDefinitions[2].ActualHeight : grid.ColumnDefinitions[2].ActualWidth;
+                if (a + b > 0)
+                    split.Ratio = a / (a + b);
+            };
             return grid;
         }
 

@@ -96,6 +96,12 @@ namespace NetLimiter.Service
             Svc.IsSettingsVersionConfirmed = true;
         }
 
+        /// <summary>True once ConfirmSettingsVersion was called.</summary>
+        public bool IsSettingsVersionConfirmed
+        {
+            get { return Svc.IsSettingsVersionConfirmed; }
+        }
+
         public NLLicense License
         {
             get { return Svc.License; }
