@@ -215,6 +215,7 @@ namespace NetLimiter.Service
                     _cnns.Add(pair.Key, node);
                     _rates.Add(node.Id, new RateHistory(node));
                     OnConnectionOpened(node, now);
+                    AskFirewall(node, pending);
                     pending.Add(() => _client.RaiseNodeCreated(node));
                 }
 

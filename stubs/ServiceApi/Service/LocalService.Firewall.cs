@@ -1,0 +1,96 @@
+// Stand-in for the service client API library (the firewall requests of the in-process host),
+// written from its callers in 00*/src. There is no driver to hold a connection: a new connection
+// whose direction's default action is Ask, while the firewall is on, is recorded as a pending
+// request and the client is told; the answer is written on the connection's log event and the
+// request is dropped.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NetLimiter.Service
+{
+    internal sealed partial class LocalService
+    {
+        private readonly List<PendingFwRequest> _fwRequests = new List<PendingFwRequest>();
+
+        /// <summary>Records a request for a new connection when the firewall is to ask about it.</summary>
+        private void AskFirewall(ConnectionNode node, List<Action> pending)
+        {
+            var action = node.ConnectionType == ConnectionType.Outgoing ? _defFwaOut : _defFwaIn;
+            if (!IsFwEnabled || action != FwAction.Ask)
+                return;
+
+            var request = new FirewallRequest
+            {
+                ApplicationPath = node.Parent.Parent.FilePath,
+                ProcessId = node.Parent.ProcessId,
+                LocalAddress = node.LocalAddress,
+                LocalPort = node.LocalPort,
+                RemoteAddress = node.RemoteAddress,
+                RemotePort = node.RemotePort,
+                ConnectionType = node.ConnectionType,
+                Protocol = node.Protocol
+            };
+            CnnLogEvent evt;
+            _openEvents.TryGetValue(node, out evt);
+            _fwRequests.Add(new PendingFwRequest { Request = request, Event = evt });
+            var copy = CopyRequest(request);
+            pending.Add(() => _client.RaiseFirewallRequestAdded(copy));
+        }
+
+        internal List<FirewallRequest> GetFirewallRequests()
+        {
+            lock (_lock)
+            {
+                return _fwRequests.Select(x => CopyRequest(x.Request)).ToList();
+            }
+        }
+
+        /// <summary>Answers the pending request for the same connection with Allow or Deny and drops it.</summary>
+        internal void AnswerFirewallRequest(FirewallRequest request, FwAction action)
+        {
+            if (request == null)
+                throw new ArgumentNullException(nameof(request));
+            if (action != FwAction.Allow && action != FwAction.Deny)
+                throw new NLException(string.Format("A firewall request is answered with Allow or Deny, not {0}", action));
+            lock (_lock)
+            {
+                var stored = _fwRequests.FirstOrDefault(x => SameConnection(x.Request, request));
+                if (stored == null)
+                    throw new NLException("The firewall request is not pending");
+                _fwRequests.Remove(stored);
+                if (stored.Event != null)
+                    stored.Event.fwAction = action;
+            }
+        }
+
+        private static bool SameConnection(FirewallRequest a, FirewallRequest b)
+        {
+            return a.ProcessId == b.ProcessId && a.ConnectionType == b.ConnectionType
+                && a.LocalAddress == b.LocalAddress && a.LocalPort == b.LocalPort
+                && a.RemoteAddress == b.RemoteAddress && a.RemotePort == b.RemotePort;
+        }
+
+        private static FirewallRequest CopyRequest(FirewallRequest request)
+        {
+            return new FirewallRequest
+            {
+                ApplicationPath = request.ApplicationPath,
+                ProcessId = request.ProcessId,
+                LocalAddress = request.LocalAddress,
+                LocalPort = request.LocalPort,
+                RemoteAddress = request.RemoteAddress,
+                RemotePort = request.RemotePort,
+                ConnectionType = request.ConnectionType,
+                Protocol = request.Protocol
+            };
+        }
+
+        /// <summary>A request waiting for its answer, with the log event of its connection.</summary>
+        private sealed class PendingFwRequest
+        {
+            public FirewallRequest Request;
+            public CnnLogEvent Event;
+        }
+    }
+}
