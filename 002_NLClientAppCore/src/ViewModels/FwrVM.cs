@@ -247,7 +247,7 @@ namespace NLClientApp.Core.ViewModels
                 if (_createForAddr != value)
                 {
                     _createForAddr = value;
-                    OnPropertyChanged("CreateForRA");
+                    OnPropertyChanged("CreateForAddr");
                 }
             }
         }
@@ -260,7 +260,7 @@ namespace NLClientApp.Core.ViewModels
                 if (_createForPort != value)
                 {
                     _createForPort = value;
-                    OnPropertyChanged("CreateForRP");
+                    OnPropertyChanged("CreateForPort");
                 }
             }
         }
