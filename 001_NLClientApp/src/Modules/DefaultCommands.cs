@@ -243,12 +243,24 @@ namespace NLClientApp.Modules
         }
 
         /// <summary>
-        /// The service offers no call that sets a quota's counted bytes, so the starting values
-        /// cannot be taken from the statistics.
+        /// Sets the counted bytes of the enabled quotas to what the statistics recorded for their
+        /// filters since their period began; ignore leaves them not overflowed.
         /// </summary>
         public static void InitQuotas(UIElement sender, IEnumerable<QuotaRuleVM> quotas, bool ignore)
         {
-            UIHelper.ShowWarning(sender, LangExtension.GetString("CmdOpNotSupportedMsg"));
+            var list = quotas.Where(x => x.IsEnabled).ToList();
+            if (!list.Any() || !UIHelper.ShowConfirmation(sender, LangExtension.GetString("CmdInitQuotaFromStatsMsg")))
+                return;
+
+            try
+            {
+                foreach (var quota in list)
+                    quota.Filter.Client.Model.InitQuota((QuotaRule)quota.Model, 0, ignore);
+            }
+            catch (Exception ex)
+            {
+                UIHelper.ShowError(sender, ex);
+            }
         }
 
         #endregion
@@ -256,11 +268,28 @@ namespace NLClientApp.Modules
         #region Connections
 
         /// <summary>
-        /// The service offers no call that closes connections by node, so none can be killed.
+        /// Closes the connections of the nodes (a connection, or all under an application,
+        /// process or the top node) after a confirmation.
         /// </summary>
         public static void KillCnns(UIElement sender, IEnumerable<NLNodeVM> nodes)
         {
-            UIHelper.ShowWarning(sender, LangExtension.GetString("CmdOpNotSupportedMsg"));
+            var list = nodes.ToList();
+            if (!list.Any())
+                return;
+
+            var msg = list.Count == 1 && list[0] is NLCnnNodeVM ? "CmdCnnWillBeKilledMsg" : "CmdCnnsWillBeKilledMsg";
+            if (!UIHelper.ShowConfirmation(sender, LangExtension.GetString(msg)))
+                return;
+
+            try
+            {
+                foreach (var group in list.GroupBy(x => x.Client))
+                    group.Key.Model.KillCnns(group.Select(x => x.Id).ToList());
+            }
+            catch (Exception ex)
+            {
+                UIHelper.ShowError(sender, ex);
+            }
         }
 
         #endregion
@@ -379,11 +408,33 @@ namespace NLClientApp.Modules
         #region Applications
 
         /// <summary>
-        /// The service offers no call that forgets an application, so none can be deleted.
+        /// Makes the services forget the applications after a confirmation; those a live node
+        /// uses stay, and the user is told so.
         /// </summary>
         public static void Delete(UIElement sender, IEnumerable<AppVM> apps)
         {
-            UIHelper.ShowWarning(sender, LangExtension.GetString("CmdOpNotSupportedMsg") + "\n" + LangExtension.GetString("CmdNoAppRemovedMsg"));
+            var list = apps.Where(x => x.Client != null).ToList();
+            if (!list.Any() || !UIHelper.ShowConfirmation(sender, string.Format(LangExtension.GetString("CmdAppsRemovedMsg"), list.Count)))
+                return;
+
+            try
+            {
+                int removed = 0;
+                foreach (var group in list.GroupBy(x => x.Client))
+                    removed += group.Key.RemoveApps(group).Count;
+
+                if (removed < list.Count)
+                {
+                    var msg = LangExtension.GetString("CmdAppsInUseMsg");
+                    if (removed == 0)
+                        msg += "\n" + LangExtension.GetString("CmdNoAppRemovedMsg");
+                    UIHelper.ShowWarning(sender, msg);
+                }
+            }
+            catch (Exception ex)
+            {
+                UIHelper.ShowError(sender, ex);
+            }
         }
 
         public static void OpenFolder(UIElement sender, AppVM app)

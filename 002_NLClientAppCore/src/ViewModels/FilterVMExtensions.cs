@@ -24,21 +24,33 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// The service API has no filter function for a process id, so no filter stands for a
-        /// single process.
+        /// True for the filter of just this process: no base filters and one matching
+        /// FFProcessIdEqual function holding only this id (as NLClientVM.CreatePidFilter makes it).
         /// </summary>
         public static bool IsProcessFilter(this FilterVM flt, ulong processId)
         {
-            return false;
+            return HasOnlyValue<FFProcessIdEqual>(flt.Model, processId);
         }
 
         /// <summary>
-        /// The service API has no filter function for a connection, so no filter stands for a
-        /// single connection.
+        /// True for the filter of just this connection node: no base filters and one matching
+        /// FFConnectionNodeIdEquals function holding only its id (as NLClientVM.CreateCnnFilter
+        /// makes it).
         /// </summary>
         public static bool IsCnnFilter(this FilterVM flt, ulong cnnId)
         {
-            return false;
+            return HasOnlyValue<FFConnectionNodeIdEquals>(flt.Model, cnnId);
+        }
+
+        static bool HasOnlyValue<TFunction>(Filter model, ulong value) where TFunction : FilterFunctionT<ulong>
+        {
+            return (model.BaseFilters == null || model.BaseFilters.Count == 0)
+                && model.Functions != null
+                && model.Functions.Count == 1
+                && model.Functions[0] is TFunction ff
+                && ff.IsMatch
+                && ff.Values.Count == 1
+                && ff.Values[0] == value;
         }
 
         /// <summary>

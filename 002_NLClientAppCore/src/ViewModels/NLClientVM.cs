@@ -1,5 +1,6 @@
 using NetLimiter.Service;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 
@@ -134,21 +135,37 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// The service API offers no filter function for a process id, so no process filter can
-        /// be made.
+        /// A new filter for the process, not yet added to the service and without a name.
         /// </summary>
         public FilterVM CreatePidFilter(ulong processId)
         {
-            throw new NotSupportedException("The service offers no process filter (process " + processId + ")");
+            var model = new Filter(FilterType.Application);
+            model.Functions.Add(new FFProcessIdEqual(processId));
+            return FilterVM.Create(this, model);
         }
 
         /// <summary>
-        /// The service API offers no filter function for a connection node, so no connection
-        /// filter can be made.
+        /// A new filter for the connection's node, not yet added to the service and without a name.
         /// </summary>
         public FilterVM CreateCnnFilter(NLCnnNodeVM cnn)
         {
-            throw new NotSupportedException("The service offers no connection filter");
+            var model = new Filter(FilterType.Application);
+            model.Functions.Add(new FFConnectionNodeIdEquals(cnn.Model.Id));
+            return FilterVM.Create(this, model);
+        }
+
+        /// <summary>
+        /// Asks the service to forget the applications and drops those it forgot from Apps; an
+        /// application a live node uses stays. Returns the removed ones.
+        /// </summary>
+        public List<AppVM> RemoveApps(IEnumerable<AppVM> apps)
+        {
+            var list = apps.ToList();
+            var removed = Model.RemoveApps(list.Select(x => x.AppId));
+            var res = list.Where(x => removed.Contains(x.AppId)).ToList();
+            foreach (var app in res)
+                Apps.Remove(app);
+            return res;
         }
 
         /// <summary>

@@ -185,6 +185,34 @@ namespace NetLimiter.Service
         }
     }
 
+    /// <summary>Matches the traffic of the processes with the given ids.</summary>
+    [Serializable]
+    public class FFProcessIdEqual : FilterFunctionT<ulong>
+    {
+        public FFProcessIdEqual()
+        {
+        }
+
+        public FFProcessIdEqual(ulong processId)
+            : base(processId)
+        {
+        }
+    }
+
+    /// <summary>Matches the traffic of the connection nodes with the given ids.</summary>
+    [Serializable]
+    public class FFConnectionNodeIdEquals : FilterFunctionT<ulong>
+    {
+        public FFConnectionNodeIdEquals()
+        {
+        }
+
+        public FFConnectionNodeIdEquals(ulong nodeId)
+            : base(nodeId)
+        {
+        }
+    }
+
     [Serializable]
     public class FFIsInternetTraffic : FilterFunction
     {

@@ -1,5 +1,6 @@
 // Stand-in for the service's driver (not rebuilt): this machine's TCP table with the owning
-// process of each socket, read from Windows (GetExtendedTcpTable) or from Linux's /proc.
+// process of each socket, read from Windows (GetExtendedTcpTable) or from Linux's /proc, and on
+// Windows the dropping of a connection (SetTcpEntry).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -131,6 +132,46 @@ namespace NetLimiter.Service
             {
                 Marshal.FreeHGlobal(buf);
             }
+        }
+
+        private const uint MibTcpStateDeleteTcb = 12;
+
+        /// <summary>MIB_TCPROW: the addresses as in memory (network order), the ports as WindowsPort reads them.</summary>
+        [StructLayout(LayoutKind.Sequential)]
+        private struct MibTcpRow
+        {
+            public uint State;
+            public uint LocalAddr;
+            public uint LocalPort;
+            public uint RemoteAddr;
+            public uint RemotePort;
+        }
+
+        [DllImport("iphlpapi.dll")]
+        private static extern int SetTcpEntry(ref MibTcpRow row);
+
+        /// <summary>
+        /// Asks Windows to drop an IPv4 connection (SetTcpEntry with MIB_TCP_STATE_DELETE_TCB,
+        /// which needs administrator rights). Listeners, IPv6, other systems and a refusal leave
+        /// the socket as it is.
+        /// </summary>
+        internal static void DeleteTcpConnection(ConnectionNode node)
+        {
+            if (!OperatingSystem.IsWindows() || node.RemoteAddress == null || node.LocalAddress == null)
+                return;
+            var local = node.LocalAddress.ToSystemNetAddress();
+            var remote = node.RemoteAddress.ToSystemNetAddress();
+            if (local.AddressFamily != AddressFamily.InterNetwork || remote.AddressFamily != AddressFamily.InterNetwork)
+                return;
+            var row = new MibTcpRow
+            {
+                State = MibTcpStateDeleteTcb,
+                LocalAddr = BitConverter.ToUInt32(local.GetAddressBytes(), 0),
+                LocalPort = (uint)(node.LocalPort >> 8 | (node.LocalPort & 0xFF) << 8),
+                RemoteAddr = BitConverter.ToUInt32(remote.GetAddressBytes(), 0),
+                RemotePort = (uint)(node.RemotePort >> 8 | (node.RemotePort & 0xFF) << 8)
+            };
+            SetTcpEntry(ref row);
         }
 
         /// <summary>A port of the Windows TCP table: network byte order in the low 16 bits.</summary>

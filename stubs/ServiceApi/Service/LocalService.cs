@@ -205,9 +205,11 @@ namespace NetLimiter.Service
                 }
                 _closedNodes.Clear();
 
+                // Killed connections stay closed while their endpoints are in the table.
+                _killed.IntersectWith(found.Keys);
                 foreach (var pair in found)
                 {
-                    if (_cnns.ContainsKey(pair.Key))
+                    if (_cnns.ContainsKey(pair.Key) || _killed.Contains(pair.Key))
                         continue;
                     var node = pair.Value.Item1;
                     node.Id = _nextNodeId++;
@@ -382,6 +384,7 @@ namespace NetLimiter.Service
             _nicOut = nic.Item2;
             if (first)
                 return;
+            RecordBytes(dIn, dOut);
 
             _top.Transferred.In += (ulong)dIn;
             _top.Transferred.Out += (ulong)dOut;
@@ -1084,6 +1087,10 @@ namespace NetLimiter.Service
                 return s.RemoteAddress != null && ((FFRemotePortInRange)fun).Values.Any(x => x != null && s.RemotePort >= x.Start && s.RemotePort <= x.End);
             if (fun is FFLocalPortInRange)
                 return ((FFLocalPortInRange)fun).Values.Any(x => x != null && s.LocalPort >= x.Start && s.LocalPort <= x.End);
+            if (fun is FFProcessIdEqual)
+                return ((FFProcessIdEqual)fun).Values.Any(x => x == s.ProcessId);
+            if (fun is FFConnectionNodeIdEquals)
+                return ((FFConnectionNodeIdEquals)fun).Values.Any(x => x == s.NodeId);
             if (fun is FFIsLoopbackTraffic)
                 return Classify(remote) == TrafficKind.Loopback;
             if (fun is FFIsLocalNetworkTraffic)
@@ -1211,15 +1218,18 @@ namespace NetLimiter.Service
         }
 
         /// <summary>
-        /// Closes the connections a quota counter counted: none can be counted here, so there is
-        /// nothing to close once the rule and counter are found.
+        /// Closes the connections a quota counter counts: the live ones its rule's filter matches.
         /// </summary>
         internal void KillCnnsByQuota(string quotaRuleId, long quotaPtr)
         {
+            List<ulong> ids;
             lock (_lock)
             {
-                GetCounter(FindQuotaRule(quotaRuleId), quotaPtr);
+                var stored = FindQuotaRule(quotaRuleId);
+                GetCounter(stored, quotaPtr);
+                ids = QuotaCnnIds(stored);
             }
+            KillCnns(ids);
         }
 
         private QuotaCounter GetCounter(QuotaRule stored, long quotaPtr)
@@ -1486,6 +1496,7 @@ namespace NetLimiter.Service
                 Type = node.ConnectionType;
                 AppId = node.Parent.Parent.AppId;
                 ProcessId = node.Parent.ProcessId;
+                NodeId = node.Id;
                 LocalAddress = node.LocalAddress;
                 LocalPort = node.LocalPort;
                 RemoteAddress = node.RemoteAddress;
@@ -1497,6 +1508,7 @@ namespace NetLimiter.Service
             public ConnectionType Type;
             public AppId AppId;
             public uint ProcessId;
+            public ulong NodeId;
             public CoreLib.Net.IPAddress LocalAddress;
             public ushort LocalPort;
             public CoreLib.Net.IPAddress RemoteAddress;
