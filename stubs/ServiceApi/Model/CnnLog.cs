@@ -47,6 +47,9 @@ namespace NetLimiter.Service
 
         /// <summary>For GetLogs: the time ranges to read from the log.</summary>
         public List<StatsTimeInterval> TimeInvervals { get; set; }
+
+        /// <summary>For GetLogs: only the events of the connections this filter matches; null for all.</summary>
+        public Filter Filter { get; set; }
     }
 
     /// <summary>

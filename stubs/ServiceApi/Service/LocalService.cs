@@ -98,7 +98,7 @@ namespace NetLimiter.Service
         internal LocalService(NLClient client)
         {
             _client = client;
-            StatsFolderName = Path.Combine(DataFolder, "Stats");
+            SetStatsFolder(Path.Combine(DataFolder, "Stats"));
 
             _top = new TopNode { Id = _nextNodeId++ };
             _rates.Add(_top.Id, new RateHistory(_top));
@@ -750,7 +750,7 @@ namespace NetLimiter.Service
                 appId = node.Parent.Parent.AppId,
                 type = node.ConnectionType == ConnectionType.Listen ? CnnEventType.Listen
                     : node.ConnectionType == ConnectionType.Incoming ? CnnEventType.Accept : CnnEventType.Cnn,
-                fwAction = FwAction.None,
+                fwAction = FwAction.Allow,
                 startTime = now,
                 endTime = now,
                 lAddr = node.LocalAddress,
@@ -831,7 +831,7 @@ namespace NetLimiter.Service
         /// <summary>
         /// Subscribe (the default) sends, from the next poll on, the events after the given time
         /// under the request's name; Unsubscribe stops that; GetLogs answers once, with the events
-        /// in the requested intervals.
+        /// in the requested intervals that match the request's filter, when it has one.
         /// </summary>
         internal void GetCnnLog(CnnLogEventFilter filter)
         {
@@ -851,6 +851,7 @@ namespace NetLimiter.Service
                             ? filter.TimeInvervals.Select(x => Tuple.Create(x.Start.ToUniversalTime(), x.End.ToUniversalTime())).ToList()
                             : new List<Tuple<DateTime, DateTime>> { Tuple.Create(filter.Time.ToUniversalTime(), DateTime.MaxValue) };
                         var events = _log.Where(x => intervals.Any(i => EventTime(x) >= i.Item1 && EventTime(x) <= i.Item2))
+                            .Where(x => filter.Filter == null || Matches(filter.Filter, new Session(x), 0))
                             .Select(CopyEvent).ToList();
                         var last = events.Count > 0 ? events.Max(x => EventTime(x)) : filter.Time;
                         var args = new CnnEventLogUpdateEventArgs(name, events, last, true);
@@ -1031,9 +1032,8 @@ namespace NetLimiter.Service
         }
 
         /// <summary>
-        /// True when the session passes every function of the filter and of its base filters.
-        /// Functions about things the stand-in can't see (domains, networks, forwarding) never
-        /// match.
+        /// True when the session (or log event) passes every function of the filter and of its base
+        /// filters. Functions about things the stand-in can't see (domains, forwarding) never match.
         /// </summary>
         private bool Matches(Filter filter, Session s, int depth)
         {
@@ -1074,6 +1074,8 @@ namespace NetLimiter.Service
             }
             if (fun is FFUserEqual)
                 return _userSid != null && ((FFUserEqual)fun).Values.Any(x => _userSid.Equals(x));
+            if (fun is FFNetworkIxEquals)
+                return ((FFNetworkIxEquals)fun).Values.Any(x => IsOnNetwork(x, s.LocalAddress));
             if (fun is FFProtocolEqual)
                 return ((FFProtocolEqual)fun).Values.Any(x => x == (ushort)ProtocolType.Tcp);
             if (fun is FFRemoteAddressInRange)
@@ -1477,7 +1479,7 @@ namespace NetLimiter.Service
         }
 
         /// <summary>A connection recorded for the statistics; End is MaxValue while it is open.</summary>
-        private sealed class Session
+        private sealed partial class Session
         {
             public Session(ConnectionNode node, DateTime start)
             {

@@ -333,7 +333,7 @@ namespace NetLimiter.Service
             {
                 if (string.IsNullOrWhiteSpace(value))
                     throw new NLException("The statistics folder must be given");
-                Svc.StatsFolderName = value;
+                Svc.SetStatsFolder(value);
             }
         }
 
