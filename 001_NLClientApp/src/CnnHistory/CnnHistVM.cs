@@ -72,9 +72,10 @@ namespace NLClientApp.CnnHistory
     }
 
     /// <summary>
-    /// The connection history of the node selected in the main window (all traffic when it is
-    /// not an application, instance or connection): the connection log of the selected time range
-    /// summed up per application, remote address and remote port.
+    /// The connection history of the node selected in the main window (an application, instance,
+    /// connection, or a node with a filter: a filter, zone or network; all traffic for the others):
+    /// the connection log of the selected time range summed up per application, remote address and
+    /// remote port.
     /// </summary>
     public class CnnHistVM : ViewModel
     {
@@ -90,6 +91,9 @@ namespace NLClientApp.CnnHistory
         /// <summary>Only connections with this remote address are shown, when set.</summary>
         public IPAddress AddressFilter { get; private set; }
 
+        /// <summary>Only connections this filter matches are asked for, when set.</summary>
+        public Filter NodeFilter { get; private set; }
+
         /// <summary>The name of the last connection-log request; replies under other names are old.</summary>
         public string RequestName { get; private set; }
 
@@ -100,6 +104,7 @@ namespace NLClientApp.CnnHistory
 
             AppFilter = null;
             AddressFilter = null;
+            NodeFilter = null;
             if (node is NLAppNodeVM appNode)
             {
                 if (!appNode.AppNode.IsForward)
@@ -119,6 +124,10 @@ namespace NLClientApp.CnnHistory
             {
                 AppFilter = app.AppId;
             }
+            else if (node is INodeWithFilter withFilter)
+            {
+                NodeFilter = withFilter.CreateNodeFilter()?.Model;
+            }
         }
 
         /// <summary>
@@ -137,7 +146,8 @@ namespace NLClientApp.CnnHistory
                 Name = RequestName,
                 Action = CnnLogAction.GetLogs,
                 Time = time.Start,
-                TimeInvervals = new List<StatsTimeInterval> { new StatsTimeInterval { Start = time.Start, End = time.End } }
+                TimeInvervals = new List<StatsTimeInterval> { new StatsTimeInterval { Start = time.Start, End = time.End } },
+                Filter = NodeFilter
             };
         }
 

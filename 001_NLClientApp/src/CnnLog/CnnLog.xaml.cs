@@ -473,6 +473,13 @@ namespace NLClientApp.CnnLog
 
         private void OnCnnEventLogUpdate(object sender, CnnEventLogUpdateEventArgs e)
         {
+            // The service raises this on its own thread; the lists and combo boxes are the UI's.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => OnCnnEventLogUpdate(sender, e)));
+                return;
+            }
+
             if (TimeSelector.SelectedItem == null)
                 return;
 

@@ -24,7 +24,7 @@ namespace NLClientApp.StatsManager
         {
             _values = values;
             InitializeComponent();
-            TbMessage.Text = GetRunningMessage(values.Type);
+            TbMessage.Text = GetRunningMessage(values);
             Loaded += OnLoaded;
             Closing += OnClosing;
         }
@@ -46,6 +46,21 @@ namespace NLClientApp.StatsManager
                         break;
                     case SMType.ChangeLocation:
                         await Task.Run(() => StatsManagerOperation.ChangeLocation(client, _values));
+                        break;
+                    case SMType.Delete:
+                        await Task.Run(() => StatsManagerOperation.Delete(client, _values));
+                        break;
+                    case SMType.Merge:
+                        await Task.Run(() => StatsManagerOperation.Merge(client, _values));
+                        break;
+                    case SMType.DeleteDatabase:
+                        await Task.Run(() => StatsManagerOperation.DeleteDatabase(client));
+                        break;
+                    case SMType.DeleteDataByTime:
+                        await Task.Run(() => StatsManagerOperation.DeleteDataByTime(client, _values));
+                        break;
+                    case SMType.ImportNL4DB:
+                        await Task.Run(() => StatsManagerOperation.ImportNL4Db(client, _values));
                         break;
                     default:
                         throw new NotSupportedException(LangExtension.GetString("StatsMngMsgOpNotSupported"));
@@ -82,16 +97,16 @@ namespace NLClientApp.StatsManager
             Close();
         }
 
-        private static string GetRunningMessage(SMType type)
+        private static string GetRunningMessage(StatsManagerValues values)
         {
-            switch (type)
+            switch (values.Type)
             {
                 case SMType.GetDBInfo: return LangExtension.GetString("StatsMngMsgGetDBInfo");
                 case SMType.Delete: return LangExtension.GetString("StatsMngMsgDeleting");
                 case SMType.Merge: return LangExtension.GetString("StatsMngMsgMerging");
                 case SMType.DeleteDatabase: return LangExtension.GetString("StatsMngMsgDeletingDB");
                 case SMType.DeleteDataByTime: return LangExtension.GetString("StatsMngMsgDeleteByTime");
-                case SMType.ImportNL4DB: return LangExtension.GetString("StatsMngMsgImportNL4");
+                case SMType.ImportNL4DB: return string.Format(LangExtension.GetString("StatsMngMsgImportNL4"), values.NL4DBLocation);
                 default: return LangExtension.GetString("StatsMngProgressWndTitle");
             }
         }

@@ -3,6 +3,7 @@ using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
 using NLClientApp.Core.ViewModels;
 using NLInterop;
+using CoreLib.Process;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -239,6 +240,8 @@ namespace NLClientApp.StatsManager
 
                 // Both pickers start at the first recorded data.
                 EndTime = StartTime = _dbInfo2.FirstData;
+                RaisePropertyChanged(nameof(StartTime));
+                RaisePropertyChanged(nameof(EndTime));
                 FirstTransfer.Text = _dbInfo2.FirstData.ToLongDateString();
                 LastTransfer.Text = _dbInfo2.LastData.ToLongDateString();
                 DbSize.Text = res;
@@ -466,6 +469,8 @@ namespace NLClientApp.StatsManager
             Page_2.Owner = Window.GetWindow(this);
             Page_2.WindowStartupLocation = Page_2.Owner.WindowStartupLocation;
             Page_2.ShowDialog();
+
+            GetStatsDbFileInfo();
         }
 
         private void BtnMergeStats_Click(object sender, RoutedEventArgs e)
@@ -511,6 +516,7 @@ namespace NLClientApp.StatsManager
             Page_2.WindowStartupLocation = Page_2.Owner.WindowStartupLocation;
             Page_2.ShowDialog();
 
+            GetStatsDbFileInfo();
         }
 
         private void lvAppList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -532,6 +538,7 @@ namespace NLClientApp.StatsManager
             Page_2.ShowDialog();
 #pragma warning restore CS0618 // Type or member is obsolete
 
+            GetStatsDbFileInfo();
 
         }
 
@@ -690,11 +697,10 @@ namespace NLClientApp.StatsManager
         {
             try
             {
-                // Opens the folder in the shell; only Win32Exception, for example a missing
-                // folder, is caught here.
-                Process.Start(MainVM.Current.ActiveClient.Model.StatsFolderName);
+                // Opens the folder in the shell.
+                ProcessHelper.RunLink(MainVM.Current.ActiveClient.Model.StatsFolderName);
             }
-            catch (Win32Exception xe)
+            catch (Exception xe)
             {
                 UIHelper.ShowError(this, xe);
             }
