@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using NetLimiter.Service;
 using NLClientApp.CnnHistory;
+using NLClientApp.Core.ViewModels;
 using NLClientApp.Stats;
 using NLClientApp.Stats.TimeSelector;
 using NLClientApp.StatsManager;
@@ -169,6 +173,123 @@ namespace NLClientApp.Tests
             finally
             {
                 Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>
+        /// Showing the history of a filter node asks the service for the connections the filter
+        /// matches: a loopback connection is in a loopback filter's history, not in the Internet
+        /// zone's.
+        /// </summary>
+        [Fact]
+        public void CnnHistory_OfAFilterNode_ListsOnlyTheConnectionsItMatches()
+        {
+            MainVM.Current.ConnectLocally(1, true);
+            NLClientVM client = MainVM.Current.ActiveClient;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var tcp = new TcpClient();
+            try
+            {
+                tcp.Connect(IPAddress.Loopback, port);
+                Assert.True(SpinWait.SpinUntil(() => client.Model.Nodes.OfType<ConnectionNode>().Any(x => x.RemotePort == port), 10000));
+                var loopFilter = new Filter("Loopback");
+                loopFilter.Functions.Add(new FFIsLoopbackTraffic());
+                string loopId = client.Model.AddFilter(loopFilter).Id;
+
+                var vm = new CnnHistVM();
+                vm.SetNode(client.Filters.Single(x => x.Model.Id == loopId));
+                Assert.Contains(LoadHistory(client.Model, vm), x => x.Port == port);
+                vm.SetNode(client.Filters.Single(x => x.Model.Name == "Internet"));
+                Assert.DoesNotContain(LoadHistory(client.Model, vm), x => x.Port == port);
+            }
+            finally
+            {
+                tcp.Close();
+                listener.Stop();
+                client.Model.Close();
+            }
+        }
+
+        static List<CnnHistItem> LoadHistory(NLClient client, CnnHistVM vm)
+        {
+            CnnLogEventFilter request = vm.NewRequest();
+            using (var done = new ManualResetEventSlim())
+            {
+                EventHandler<CnnEventLogUpdateEventArgs> onUpdate = (s, e) =>
+                {
+                    if (e.Name == request.Name)
+                    {
+                        vm.Add(e);
+                        done.Set();
+                    }
+                };
+                client.CnnEventLogUpdate += onUpdate;
+                client.GetCnnLog(request);
+                Assert.True(done.Wait(10000));
+                client.CnnEventLogUpdate -= onUpdate;
+            }
+            return vm.Items.ToList();
+        }
+
+        /// <summary>
+        /// A loopback connection of this process and one of a shell (two applications), opened
+        /// and closed; then each operation of the statistics manager, as Page2_Progress runs it.
+        /// </summary>
+        [Fact]
+        public void StatsManager_DeleteByTimeEmptiesTheRange_AndTheOtherOperationsChangeTheDbInfo()
+        {
+            DateTime start = DateTime.UtcNow;
+            MainVM.Current.ConnectLocally(1, true);
+            NLClient client = MainVM.Current.ActiveClient.Model;
+            client.StatsSaveLoopback = true;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            Func<IEnumerable<string>> apps = () => StatsManagerOperation.GetDbInfo(client).Apps.Select(x => x.Path).ToList();
+            try
+            {
+                using (var shell = Process.Start("bash", "-c \"exec 3<>/dev/tcp/127.0.0.1/" + port + "; read -t 10 <&3\""))
+                {
+                    Assert.True(SpinWait.SpinUntil(() => listener.Pending(), 10000));
+                    TcpClient accepted = listener.AcceptTcpClient();
+                    Assert.True(SpinWait.SpinUntil(() => apps().Count(x => x == Environment.ProcessPath || Path.GetFileName(x) == "bash") == 2, 10000));
+                    accepted.Close();
+                    Assert.True(shell.WaitForExit(10000));
+                }
+                Assert.True(SpinWait.SpinUntil(() => !client.Nodes.OfType<ConnectionNode>().Any(x => x.RemotePort == port && !x.IsClosed), 10000));
+                DateTime end = DateTime.UtcNow;
+
+                Stats2DbInfo info = StatsManagerOperation.GetDbInfo(client);
+                Stats2DbApp self = info.Apps.Single(x => x.Path == Environment.ProcessPath);
+                Stats2DbApp bash = info.Apps.Single(x => Path.GetFileName(x.Path) == "bash");
+                Assert.True(info.FirstData <= end.ToLocalTime());
+
+                StatsManagerOperation.Merge(client, new StatsManagerValues { Type = SMType.Merge, AppIdList = new List<long> { bash.Id, self.Id }, MergeAppId = self.Id });
+                Assert.DoesNotContain(bash.Path, apps());
+
+                StatsManagerOperation.DeleteDataByTime(client, new StatsManagerValues { Type = SMType.DeleteDataByTime, Start = start, End = end, DelTrnData = true, DelCnnData = true });
+                info = StatsManagerOperation.GetDbInfo(client);
+                Assert.True(info.FirstData > end.ToLocalTime(), "a record is left in the deleted range");
+                // The listener is still open: its connection goes on after the range.
+                Assert.Contains(self.Path, info.Apps.Select(x => x.Path));
+
+                StatsManagerOperation.Delete(client, new StatsManagerValues { Type = SMType.Delete, AppIdList = new List<long> { self.Id } });
+                Assert.DoesNotContain(self.Path, apps());
+
+                using (var tcp = new TcpClient())
+                {
+                    tcp.Connect(IPAddress.Loopback, port);
+                    Assert.True(SpinWait.SpinUntil(() => apps().Contains(self.Path), 10000));
+                    StatsManagerOperation.DeleteDatabase(client);
+                    Assert.DoesNotContain(self.Path, apps());
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                client.Close();
             }
         }
 
