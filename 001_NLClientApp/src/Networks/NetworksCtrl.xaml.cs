@@ -63,6 +63,16 @@ namespace NLClientApp.Networks
       }
     }
 
+    /// <summary>
+    /// The selected network becomes the selected node (the Info panel shows it); a cleared
+    /// selection leaves the selected node as it is.
+    /// </summary>
+    private void LNtw_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+      if (LNtw.SelectedItem is NetworkVM network)
+        MainVM.Current.SelectedNode = network;
+    }
+
     private void OnUserDeleteNetworks()
     {
       // Delete needs an active client; without one the key and the button do nothing.
