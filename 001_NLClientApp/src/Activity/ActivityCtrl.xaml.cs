@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 using Locktime.Wpf.Controls;
+using Locktime.Wpf.Theming;
 
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
@@ -17,7 +19,8 @@ namespace NLClientApp.Activity
     /// <summary>
     /// The activity panel: the live node tree of the active client (top node, applications,
     /// instances, connections), filtered by the main search text. Its columns, sorting, app name
-    /// kind and visibility come from ActivitySettings (options page ClientActivity).
+    /// kind and visibility come from ActivitySettings (options page ClientActivity), from its
+    /// active column profile, which the panel chooses.
     /// </summary>
     public partial class ActivityCtrl : UserControl, IModule
     {
@@ -42,6 +45,9 @@ namespace NLClientApp.Activity
 
             CBVisibility.ItemsSource = Enum.GetValues(typeof(ActivityVisibilityType));
             CBVisibility.SelectedItem = _settings.VisibilityType;
+            CBColProfile.ItemsSource = _settings.ColProfiles;
+            CBColProfile.SelectedIndex = _settings.ActiveColProfileIx;
+            InitHighlighters();
         }
 
         public void OnStarted()
@@ -51,6 +57,11 @@ namespace NLClientApp.Activity
             _settings.ColumnEnabledMapChange += Settings_ColumnEnabledMapChange;
             _settings.ColumnInfoChanged += Settings_ColumnInfoChanged;
             _settings.AppNameTypeChanged += Settings_AppNameTypeChanged;
+            _settings.HighlighterChange += Settings_HighlighterChange;
+            // Columns whose units are Default follow the units of Options, General.
+            GeneralSettings.Default.ByteUnitsChanged += Settings_ColumnInfoChanged;
+            ThemeManager.Instance.ThemeChanged += Settings_HighlighterChange;
+            InitHighlighters();
 
             // The tree filters by the search text of the main window.
             _vm.DataFilter.SearchString = MainVM.Current.SearchStringParser;
@@ -69,6 +80,9 @@ namespace NLClientApp.Activity
             _settings.ColumnEnabledMapChange -= Settings_ColumnEnabledMapChange;
             _settings.ColumnInfoChanged -= Settings_ColumnInfoChanged;
             _settings.AppNameTypeChanged -= Settings_AppNameTypeChanged;
+            _settings.HighlighterChange -= Settings_HighlighterChange;
+            GeneralSettings.Default.ByteUnitsChanged -= Settings_ColumnInfoChanged;
+            ThemeManager.Instance.ThemeChanged -= Settings_HighlighterChange;
 
             SaveColumnWidths();
             // Stops the loader of the client.
@@ -92,9 +106,18 @@ namespace NLClientApp.Activity
             InitColumns();
         }
 
+        /// <summary>
+        /// The cells are built again, so they show their values in the new units at once.
+        /// </summary>
         private void Settings_ColumnInfoChanged(object sender, EventArgs e)
         {
             InitByteUnits();
+            InitColumns();
+        }
+
+        private void Settings_HighlighterChange(object sender, EventArgs e)
+        {
+            InitHighlighters();
         }
 
         private void Settings_AppNameTypeChanged(object sender, EventArgs e)
@@ -114,6 +137,55 @@ namespace NLClientApp.Activity
             _vm.TotalOutByteUnitsSettings = profile.TotalOutColumnInfo.ByteUnitsSettings ?? new ByteUnitsSettings();
             _vm.LimitInByteUnitsSettings = profile.LimitInColumnInfo.ByteUnitsSettings ?? new ByteUnitsSettings { IsRate = true };
             _vm.LimitOutByteUnitsSettings = profile.LimitOutColumnInfo.ByteUnitsSettings ?? new ByteUnitsSettings { IsRate = true };
+        }
+
+        /// <summary>
+        /// The rate cells take the brushes of the highlighters chosen in the options.
+        /// </summary>
+        private void InitHighlighters()
+        {
+            SetHighlighter("RateInHigh", _settings.InHighlighterType);
+            SetHighlighter("RateOutHigh", _settings.OutHighlighterType);
+        }
+
+        /// <summary>
+        /// Sets the resources key + "Bg" and key + "Fg" to the background and text brushes the
+        /// highlighter type names: an alternate accent of the theme, a shade of gray behind the
+        /// text, the theme's red or green text, or nothing at all.
+        /// </summary>
+        private void SetHighlighter(string key, ValHighlighterType type)
+        {
+            Brush bg = Brushes.Transparent;
+            Brush fg = SystemColors.ControlTextBrush;
+            switch (type)
+            {
+                case ValHighlighterType.Accent1:
+                case ValHighlighterType.Accent2:
+                    var accent = type == ValHighlighterType.Accent1 ? ThemeManager.Instance.AltAccent1 : ThemeManager.Instance.AltAccent2;
+                    if (accent["Accent_Color_Bg"] is Color accentBg && accent["Accent_Color_Fg"] is Color accentFg)
+                    {
+                        bg = new SolidColorBrush(accentBg);
+                        fg = new SolidColorBrush(accentFg);
+                    }
+                    break;
+                case ValHighlighterType.Gray:
+                    bg = new SolidColorBrush(Color.FromArgb(0x60, 0x80, 0x80, 0x80));
+                    break;
+                case ValHighlighterType.GrayHigh:
+                    bg = new SolidColorBrush(Color.FromArgb(0xA0, 0x80, 0x80, 0x80));
+                    break;
+                case ValHighlighterType.GrayLow:
+                    bg = new SolidColorBrush(Color.FromArgb(0x30, 0x80, 0x80, 0x80));
+                    break;
+                case ValHighlighterType.Red:
+                    fg = TryFindResource("Accent_Brush_FgRed") as Brush ?? Brushes.Red;
+                    break;
+                case ValHighlighterType.Green:
+                    fg = TryFindResource("Accent_Brush_FgGreen") as Brush ?? Brushes.Green;
+                    break;
+            }
+            Resources[key + "Bg"] = bg;
+            Resources[key + "Fg"] = fg;
         }
 
         /// <summary>
@@ -199,9 +271,24 @@ namespace NLClientApp.Activity
             }
         }
 
+        /// <summary>
+        /// A choice of another column profile shows its columns in their units; the columns shown
+        /// so far keep their widths in their own profile.
+        /// </summary>
+        private void CBColProfile_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (CBColProfile.SelectedIndex < 0 || CBColProfile.SelectedIndex == _settings.ActiveColProfileIx)
+                return;
+
+            _settings.ActiveColProfileIx = CBColProfile.SelectedIndex;
+            InitByteUnits();
+            InitColumns();
+        }
+
         private void BtnResetTotals_Click(object sender, RoutedEventArgs e)
         {
-            if (!UIHelper.ShowConfirmation(this, LangExtension.GetString("ActivityResetTotalsMsg")))
+            int apps = _vm.Nodes.OfType<AppActivityNode>().Count();
+            if (!UIHelper.ShowConfirmation(this, string.Format(LangExtension.GetString("ActivityResetTotalsMsg"), apps)))
                 return;
 
             foreach (var top in _vm.RootNode.Children.OfType<ActivityNode>().Select(x => x.Node).OfType<NLTopNodeVM>())
@@ -238,8 +325,32 @@ namespace NLClientApp.Activity
 
             LVActivity.ContextMenu.Items.Clear();
             MainVM.Current.AddContextMenuItems(this, LVActivity.ContextMenu, targets);
+
+            // Applications, packages and filters move to the Hidden view and back.
+            var hidable = LVActivity.SelectedItems.OfType<ActivityNode>().Where(x => x.IsHidable).ToList();
+            var toHide = hidable.Where(x => !x.IsInHidden).ToList();
+            var toShow = hidable.Where(x => x.IsInHidden).ToList();
+            if (LVActivity.ContextMenu.Items.Count > 0 && (toHide.Count > 0 || toShow.Count > 0))
+                LVActivity.ContextMenu.Items.Add(new Separator());
+            AddHiddenMenuItem("ActivityMoveToHidden", toHide, true);
+            AddHiddenMenuItem("ActivityRemoveFromHidden", toShow, false);
+
             if (LVActivity.ContextMenu.Items.Count == 0)
                 e.Handled = true;
+        }
+
+        private void AddHiddenMenuItem(string key, List<ActivityNode> rows, bool isInHidden)
+        {
+            if (rows.Count == 0)
+                return;
+
+            var item = new MenuItem { Header = LangExtension.GetString(key) };
+            item.Click += (s, e) =>
+            {
+                foreach (var row in rows)
+                    row.IsInHidden = isInHidden;
+            };
+            LVActivity.ContextMenu.Items.Add(item);
         }
     }
 }

@@ -35,7 +35,7 @@ namespace NLClientApp.Activity
 
 
         public static readonly DependencyProperty ForegroundHighProperty =
-           DependencyProperty.Register("Fore", typeof(Brush), typeof(DataValCtrl), new PropertyMetadata());
+           DependencyProperty.Register("ForegroundHigh", typeof(Brush), typeof(DataValCtrl), new PropertyMetadata());
         public Brush ForegroundHigh
         {
             get { return (Brush)GetValue(ForegroundHighProperty); }

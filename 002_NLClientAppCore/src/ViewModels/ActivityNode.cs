@@ -53,8 +53,8 @@ namespace NLClientApp.Core.ViewModels
         public double IndentSize { get { return this._indentSize; } }
         public int TypeOrder { get { return this._typeOrder; } }
 
-        public string TotalIn { get { return ConvertTr(this.Node.TotalIn, this._activity.TotalInByteUnitsSettings); } }
-        public string TotalOut { get { return ConvertTr(this.Node.TotalOut, this._activity.TotalOutByteUnitsSettings); } }
+        public virtual string TotalIn { get { return ConvertTr(this.Node.TotalIn, this._activity.TotalInByteUnitsSettings); } }
+        public virtual string TotalOut { get { return ConvertTr(this.Node.TotalOut, this._activity.TotalOutByteUnitsSettings); } }
         public string RateIn { get { return ConvertTr(this.Node.RateIn, this._activity.RateInByteUnitsSettings); } }
         public string RateOut { get { return ConvertTr(this.Node.RateOut, this._activity.RateOutByteUnitsSettings); } }
 

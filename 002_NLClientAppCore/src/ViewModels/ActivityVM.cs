@@ -170,11 +170,12 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// Node values change with every poll, so an active filter is applied again.
+        /// Node values change with every poll, so an active filter is applied again while auto
+        /// refresh (Options, Activity) is on; when it is off, only a change of the filter applies it.
         /// </summary>
         public void OnProgressUpdated(ActivityLoader loader, NodeLoaderProgressEventArgs e)
         {
-            if (IsFilterActive)
+            if (IsFilterActive && GeneralSettings.Default.AutoRefresh)
                 ApplyFilter();
         }
 
