@@ -127,5 +127,85 @@ namespace NLClientApp.Tests
                 client.Model.Close();
             }
         }
+
+        /// <summary>
+        /// The panel's filter options and its Hidden view, on rows of the service's own nodes: its
+        /// top node, its filters' nodes and the three connections of a loopback connection made
+        /// here. The loader can't be started in this host (its application and instance node
+        /// view models need WPF), so the nodes of the other kinds are made as it makes them and
+        /// the connections sit right under the top row.
+        /// </summary>
+        [Fact]
+        public void FilterOptionsAndTheHiddenView_PickTheRowsOfTheServiceNodes()
+        {
+            MainVM.Current.ConnectLocally(1, true);
+            var client = MainVM.Current.ActiveClient;
+            var listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var tcp = new TcpClient();
+            try
+            {
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                tcp.Connect(System.Net.IPAddress.Loopback, port);
+                Assert.True(SpinWait.SpinUntil(() => client.Model.Nodes.OfType<ConnectionNode>()
+                    .Count(x => x.LocalPort == port || x.RemotePort == port) == 3, 10000));
+
+                var vm = new ActivityVM();
+                var loader = new ActivityLoader(client, vm);
+                foreach (var node in client.Model.Nodes)
+                {
+                    if (node is TopNode top)
+                        vm.OnNodeCreated(loader, new NLTopNodeVM(loader, top));
+                    else if (node is FilterNode flt)
+                        vm.OnNodeCreated(loader, new NLFltNodeVM(loader, flt));
+                    else if (node is ConnectionNode cnn)
+                        vm.OnNodeCreated(loader, new NLCnnNodeVM(loader, cnn));
+                }
+                Func<ConnectionType[]> cnnRows = () => vm.Nodes.OfType<CnnActivityNode>().Select(x => x.CnnNode.CnnType).OrderBy(x => x).ToArray();
+                Func<string[]> fltRows = () => vm.Nodes.OfType<FltActivityNode>().Select(x => x.Name).OrderBy(x => x).ToArray();
+
+                vm.DataFilter.SearchString.Update(port.ToString());
+                vm.DataFilter.CnnType_Listen = true;
+                Assert.Equal(new[] { ConnectionType.Listen }, cnnRows());
+
+                vm.DataFilter.CnnType_Listen = false;
+                vm.DataFilter.CnnType_Accept = true;
+                vm.DataFilter.CnnType_Connect = true;
+                Assert.Equal(new[] { ConnectionType.Incoming, ConnectionType.Outgoing }, cnnRows());
+
+                // Online rows are those with connections: the filters' rows have none.
+                vm.DataFilter.Clear();
+                vm.DataFilter.HasCnns_True = true;
+                Assert.Empty(fltRows());
+                Assert.Contains(ConnectionType.Listen, cnnRows());
+
+                vm.DataFilter.HasCnns_True = false;
+                vm.DataFilter.AppNodeType_Filter = true;
+                Assert.Equal(new[] { "Any", "Internet", "Local network" }, fltRows());
+                Assert.Empty(cnnRows());
+
+                vm.DataFilter.Clear();
+                var internet = vm.Nodes.OfType<FltActivityNode>().Single(x => x.Name == "Internet");
+                internet.IsInHidden = true;
+                try
+                {
+                    Assert.Equal(new[] { "Any", "Local network" }, fltRows());
+
+                    vm.VisibilityType = ActivityVisibilityType.Hidden;
+                    Assert.Equal(new[] { "Internet" }, fltRows());
+                }
+                finally
+                {
+                    internet.IsInHidden = false;
+                }
+                Assert.Empty(fltRows());
+            }
+            finally
+            {
+                tcp.Close();
+                listener.Stop();
+                client.Model.Close();
+            }
+        }
     }
 }

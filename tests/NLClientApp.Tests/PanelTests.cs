@@ -139,5 +139,27 @@ namespace NLClientApp.Tests
             Assert.Equal("Limiter", settings.ActiveColProfile.Name);
             Assert.False(settings.RemoveColProfile(new ColProfile()));
         }
+
+        /// <summary>
+        /// The panel's profile chooser sets the active index; the columns shown and the ones the
+        /// options page edits are then the chosen profile's.
+        /// </summary>
+        [Fact]
+        public void ChoosingAColProfile_ShowsAndEditsItsColumns()
+        {
+            var settings = new ActivitySettings { ActiveColProfileIx = 1 };
+
+            Assert.Equal(new[] { ActivityColumnId.Name, ActivityColumnId.RateIn, ActivityColumnId.RateOut,
+                ActivityColumnId.LimitIn, ActivityColumnId.LimitOut, ActivityColumnId.Priority },
+                settings.ColumnInfos.Where(x => x.IsEnabled).Select(x => x.ColumnId));
+            settings.GetColumnInfo(ActivityColumnId.TotalIn).IsEnabled = true;
+
+            settings.ActiveColProfileIx = 2;
+
+            Assert.Equal(new[] { ActivityColumnId.Name, ActivityColumnId.RateIn, ActivityColumnId.RateOut,
+                ActivityColumnId.FwIn, ActivityColumnId.FwOut },
+                settings.ColumnInfos.Where(x => x.IsEnabled).Select(x => x.ColumnId));
+            Assert.True(settings.ColProfiles[1].TotalInColumnInfo.IsEnabled);
+        }
     }
 }
