@@ -117,7 +117,7 @@ namespace NLClientApp
 			get
 			{
 				if (_perTypes == null)
-					_perTypes = Enum.GetValues(typeof(FilterPerType)).Cast<FilterPerType>().ToList();
+					_perTypes = Enum.GetValues(typeof(FilterPerType)).Cast<FilterPerType>().Distinct().ToList();
 				return _perTypes;
 			}
 		}
@@ -221,7 +221,8 @@ namespace NLClientApp
 						// If the current filter can't take the new type, it is rebuilt with that
 						// type, keeping only the name.
 						_filter.Type = value;
-						OnPropertyChanged("Type");
+						// The setter rebuilds the base-filter list for a filter turned composite.
+						Filter = _filter;
 					}
 					catch (Exception)
 					{

@@ -6,13 +6,22 @@ using System.Text.RegularExpressions;
 namespace NetLimiter
 {
     /// <summary>
-    /// Links the client opens for help. They are settings; no address is built in.
+    /// Links the client opens for help: a placeholder product address unless the environment
+    /// variable named beside it gives another.
     /// </summary>
     public static class Common
     {
-        public static string FltEdPathHelpLink { get; set; }
+        public static string FltEdPathHelpLink { get; set; } =
+            Link("NLCLIENT_FLTED_PATH_HELP_URL", "https://product.example/docs/filters/path-equals");
 
-        public static string FltEdDnsNameHelpLink { get; set; }
+        public static string FltEdDnsNameHelpLink { get; set; } =
+            Link("NLCLIENT_FLTED_DNSNAME_HELP_URL", "https://product.example/docs/filters/domain-name");
+
+        private static string Link(string variable, string defaultLink)
+        {
+            string link = Environment.GetEnvironmentVariable(variable);
+            return string.IsNullOrWhiteSpace(link) ? defaultLink : link.Trim();
+        }
     }
 
     /// <summary>

@@ -517,20 +517,6 @@ namespace NetLimiter.Service
             return Svc.GetSidName(sid);
         }
 
-        /// <summary>None can be listed here: empty.</summary>
-        public Task<IEnumerable<AppList.AppListSvcItem>> GetInstalledServicesAsync()
-        {
-            CheckOpened();
-            return Task.FromResult<IEnumerable<AppList.AppListSvcItem>>(new AppList.AppListSvcItem[0]);
-        }
-
-        /// <summary>None can be listed here: empty.</summary>
-        public Task<IEnumerable<AppList.AppListStoreItem>> GetInstalledStoreAppsAsync()
-        {
-            CheckOpened();
-            return Task.FromResult<IEnumerable<AppList.AppListStoreItem>>(new AppList.AppListStoreItem[0]);
-        }
-
         public IEnumerable<NetworkInfo> Networks
         {
             get { return Svc.GetNetworks(); }
