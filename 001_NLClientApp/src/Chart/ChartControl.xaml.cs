@@ -340,15 +340,15 @@ namespace NLClientApp.Chart
         // Both series are disabled first, then re-enabled below by type.
         ULDataSeries.Enabled = DLDataSeries.Enabled = false; // Disable all
 
-        if (type == ChartStreamType.Both)
+        if (type == ChartStreamType.Both && !ChartSettings.Default.SingleYAxis)
         {
             _chart.AxesY[1].Enabled = true;
 
             _chart.AxesY[0].Title = LangExtension.GetString("TrafficChartStreamDL");
             _chart.AxesY[1].Title = LangExtension.GetString("TrafficChartStreamUL");
 
-            // With both streams the upload series gets its own secondary axis; otherwise it shares
-            // the primary one.
+            // With both streams the upload series gets its own secondary axis unless the settings
+            // ask for a single one; otherwise it shares the primary one.
             _chart.Series[1].AxisYType = AxisTypes.Secondary;
         }
         else

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
@@ -7,6 +8,7 @@ using CoreLib.Net;
 using NetLimiter.Service;
 using NLClientApp.Core;
 using NLClientApp.Core.MarkupExtensions;
+using NLClientApp.Core.Properties;
 using NLClientApp.Core.ViewModels;
 
 namespace NLClientApp.Modules.QuotaAlert
@@ -274,6 +276,38 @@ namespace NLClientApp.Modules.QuotaAlert
                 {
                     _quotaRule = value;
                     OnPropertyChanged(nameof(QuotaRule));
+                    OnPropertyChanged(nameof(TimePeriod));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The quota's period: its reset condition (the first time condition whose action is
+        /// Matched) as its type and when it falls, e.g. "Day of month: 1, 00:00"; "Never" when the
+        /// quota has none.
+        /// </summary>
+        public string TimePeriod
+        {
+            get
+            {
+                var cond = QuotaRule.Model.Conditions.OfType<TimeCondition>().FirstOrDefault(x => x.Action == RuleConditionAction.Matched);
+                if (cond == null)
+                    return Strings.RuleEdQuotaResetTimeCondNever;
+
+                string type = Strings.ResourceManager.GetString("RuleConditionTimeType" + cond.TimeConditionType);
+                DateTime time = cond.Time.ToLocalTime();
+                switch (cond.TimeConditionType)
+                {
+                    case TimeConditionType.Ever:
+                    case TimeConditionType.TimeSpan:
+                        return type;
+                    case TimeConditionType.Days:
+                    case TimeConditionType.Weekly:
+                        return type + ": " + string.Join(", ", cond.Days.Select(d => CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedDayName(d))) + " " + time.ToShortTimeString();
+                    case TimeConditionType.DayOfMonth:
+                        return type + ": " + cond.DayOfMonth + ", " + time.ToShortTimeString();
+                    default:
+                        return type + ": " + time.ToString("g");
                 }
             }
         }
