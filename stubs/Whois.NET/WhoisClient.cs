@@ -1,6 +1,6 @@
 // Stand-in for Whois.NET, which can't be had here; written from its callers. Sends a WHOIS query
 // (RFC 3912: the query and CRLF over TCP, the answer until the server closes) to a server and
-// returns its answer.
+// returns its answer; with no server given, it follows the referrals the answers name.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -18,14 +18,31 @@ namespace Whois.NET
         };
 
         /// <summary>
+        /// The keys of the lines that name the server to ask next ("refer:" and "whois:" of the
+        /// referral server, "ReferralServer: whois://…" of a regional registry, a registry's
+        /// "Registrar WHOIS Server:").
+        /// </summary>
+        private static readonly string[] ReferralKeys = new string[]
+        {
+            "refer", "whois", "ReferralServer", "Registrar WHOIS Server"
+        };
+
+        /// <summary>
+        /// The most referrals followed from the first answer.
+        /// </summary>
+        private const int MaxReferrals = 3;
+
+        /// <summary>
         /// The server asked when a caller passes none: by default the public referral server.
         /// </summary>
         public static string DefaultServer { get; set; } = "whois.iana.org";
 
         /// <summary>
-        /// Asks server (DefaultServer when null) on port about query. Each attempt may take
-        /// timeout seconds; a failed attempt is tried again up to retries times, and the last
-        /// failure is thrown. The answer is decoded with encoding (UTF-8 when null).
+        /// Asks server on port about query. When server is null, DefaultServer is asked and the
+        /// referral each answer names is followed, MaxReferrals hops at most; the last answer is
+        /// returned. Each attempt may take timeout seconds; a failed attempt is tried again up to
+        /// retries times, and the last failure is thrown. The answer is decoded with encoding
+        /// (UTF-8 when null).
         /// </summary>
         public static async Task<WhoisResponse> QueryAsync(string query, string server = null, int port = 43,
             Encoding encoding = null, int timeout = 600, int retries = 10, CancellationToken token = default(CancellationToken))
@@ -33,16 +50,33 @@ namespace Whois.NET
             if (string.IsNullOrWhiteSpace(query))
                 throw new ArgumentException("The WHOIS query is empty.", nameof(query));
 
-            string host = string.IsNullOrWhiteSpace(server) ? DefaultServer : server;
+            bool follow = string.IsNullOrWhiteSpace(server);
+            string host = follow ? DefaultServer : server;
             Encoding textEncoding = encoding ?? Encoding.UTF8;
+            string raw = await AskAsync(query.Trim(), host, port, textEncoding, timeout, retries, token);
+            for (int hop = 0; follow && hop < MaxReferrals; hop++)
+            {
+                int nextPort = port;
+                string next = FindReferral(raw, ref nextPort);
+                if (next == null || (string.Equals(next, host, StringComparison.OrdinalIgnoreCase) && nextPort == port))
+                    break;
+
+                host = next;
+                port = nextPort;
+                raw = await AskAsync(query.Trim(), host, port, textEncoding, timeout, retries, token);
+            }
+            return new WhoisResponse(raw, FindOrganizationName(raw));
+        }
+
+        private static async Task<string> AskAsync(string query, string host, int port, Encoding textEncoding, int timeout, int retries, CancellationToken token)
+        {
             int attempt = 0;
             while (true)
             {
                 token.ThrowIfCancellationRequested();
                 try
                 {
-                    string raw = await QueryOnceAsync(query.Trim(), host, port, textEncoding, timeout, token);
-                    return new WhoisResponse(raw, FindOrganizationName(raw));
+                    return await QueryOnceAsync(query, host, port, textEncoding, timeout, token);
                 }
                 catch (Exception ex) when ((ex is SocketException || ex is IOException || ex is TimeoutException) && attempt < retries)
                 {
@@ -79,6 +113,37 @@ namespace Whois.NET
                     throw new TimeoutException("The WHOIS server " + host + ":" + port + " did not answer within " + timeout + " seconds.");
                 }
             }
+        }
+
+        /// <summary>
+        /// The server the first referral line of raw names (a "whois://" address may carry a port,
+        /// which then replaces port); null when there is none. Other schemes (rwhois://, http://)
+        /// name no WHOIS server and are passed over.
+        /// </summary>
+        private static string FindReferral(string raw, ref int port)
+        {
+            foreach (string line in raw.Split('\n'))
+            {
+                int colon = line.IndexOf(':');
+                if (colon <= 0 || Array.FindIndex(ReferralKeys, k => string.Equals(k, line.Substring(0, colon).Trim(), StringComparison.OrdinalIgnoreCase)) < 0)
+                    continue;
+
+                string value = line.Substring(colon + 1).Trim();
+                if (value.StartsWith("whois://", StringComparison.OrdinalIgnoreCase))
+                    value = value.Substring("whois://".Length).TrimEnd('/');
+                else if (value.Contains("://"))
+                    continue;
+
+                int portColon = value.LastIndexOf(':');
+                if (portColon > 0 && portColon == value.IndexOf(':') && int.TryParse(value.Substring(portColon + 1), out int valuePort))
+                {
+                    port = valuePort;
+                    value = value.Substring(0, portColon);
+                }
+                if (value.Length > 0)
+                    return value;
+            }
+            return null;
         }
 
         /// <summary>
