@@ -24,12 +24,12 @@ namespace NetLimiter.Service
         public Task<IEnumerable<AppListSvcItem>> GetInstalledServicesAsync()
         {
             CheckOpened();
+            if (!OperatingSystem.IsWindows())
+                return Task.FromResult<IEnumerable<AppListSvcItem>>(new AppListSvcItem[0]);
+
             return Task.Run<IEnumerable<AppListSvcItem>>(() =>
             {
                 var res = new List<AppListSvcItem>();
-                if (!OperatingSystem.IsWindows())
-                    return res;
-
                 using (RegistryKey services = Registry.LocalMachine.OpenSubKey(ServicesKey))
                 {
                     if (services == null)
@@ -64,12 +64,12 @@ namespace NetLimiter.Service
         public Task<IEnumerable<AppListStoreItem>> GetInstalledStoreAppsAsync()
         {
             CheckOpened();
+            if (!OperatingSystem.IsWindows())
+                return Task.FromResult<IEnumerable<AppListStoreItem>>(new AppListStoreItem[0]);
+
             return Task.Run<IEnumerable<AppListStoreItem>>(() =>
             {
                 var res = new List<AppListStoreItem>();
-                if (!OperatingSystem.IsWindows())
-                    return res;
-
                 using (RegistryKey mappings = Registry.CurrentUser.OpenSubKey(StoreAppsKey))
                 {
                     if (mappings == null)
