@@ -1,8 +1,8 @@
 // Stand-in for the service client API library (the firewall requests of the in-process host),
 // written from its callers in 00*/src. There is no driver to hold a connection: a new connection
-// whose direction's default action is Ask, while the firewall is on, is recorded as a pending
-// request and the client is told; the answer is written on the connection's log event and the
-// request is dropped.
+// that no firewall rule answers and whose direction's default action is Ask, while the firewall
+// is on, is recorded as a pending request and the client is told; the answer is written on the
+// connection's log event and the request is dropped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,11 +13,35 @@ namespace NetLimiter.Service
     {
         private readonly List<PendingFwRequest> _fwRequests = new List<PendingFwRequest>();
 
-        /// <summary>Records a request for a new connection when the firewall is to ask about it.</summary>
+        /// <summary>
+        /// With the firewall on, an enabled firewall rule of the new connection's direction on a
+        /// filter that matches it (the heaviest filter first) answers it on its log event;
+        /// without one, a request is recorded when the direction's default action is Ask.
+        /// </summary>
         private void AskFirewall(ConnectionNode node, List<Action> pending)
         {
-            var action = node.ConnectionType == ConnectionType.Outgoing ? _defFwaOut : _defFwaIn;
-            if (!IsFwEnabled || action != FwAction.Ask)
+            if (!IsFwEnabled)
+                return;
+            var dir = node.ConnectionType == ConnectionType.Outgoing ? RuleDir.Out : RuleDir.In;
+            var session = new Session(node, DateTime.MinValue);
+            var filter = _filters.Where(x => Matches(x, session, 0)).OrderByDescending(x => x.EffectiveWeight)
+                .FirstOrDefault(x => _rules[x.Id].Any(r => IsFwRuleFor(r, dir)));
+            CnnLogEvent evt;
+            _openEvents.TryGetValue(node, out evt);
+            if (filter != null)
+            {
+                var rule = (FwRule)_rules[filter.Id].First(r => IsFwRuleFor(r, dir));
+                if (evt != null)
+                {
+                    evt.fwAction = rule.Action;
+                    evt.filterId = filter.InternalId;
+                    evt.filterGuid = filter.Id;
+                    evt.ruleId = rule.InternalId;
+                    evt.ruleGuid = rule.Id;
+                }
+                return;
+            }
+            if ((dir == RuleDir.Out ? _defFwaOut : _defFwaIn) != FwAction.Ask)
                 return;
 
             var request = new FirewallRequest
@@ -31,11 +55,14 @@ namespace NetLimiter.Service
                 ConnectionType = node.ConnectionType,
                 Protocol = node.Protocol
             };
-            CnnLogEvent evt;
-            _openEvents.TryGetValue(node, out evt);
             _fwRequests.Add(new PendingFwRequest { Request = request, Event = evt });
             var copy = CopyRequest(request);
             pending.Add(() => _client.RaiseFirewallRequestAdded(copy));
+        }
+
+        private static bool IsFwRuleFor(Rule rule, RuleDir dir)
+        {
+            return rule is FwRule && rule.IsEnabled && (rule.Dir == dir || rule.Dir == RuleDir.Both);
         }
 
         internal List<FirewallRequest> GetFirewallRequests()
