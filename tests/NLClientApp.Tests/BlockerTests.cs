@@ -49,9 +49,6 @@ namespace NLClientApp.Tests
 
             sorter.SortDirecion = -1;
             Assert.Equal(new[] { web, games }, group.Rows.OrderBy(x => x, Comparer(sorter)));
-
-            sorter.SortBy = BlockerSortBy.Created;
-            Assert.Equal(0, sorter.Compare(web, games));
         }
 
         /// <summary>

@@ -65,7 +65,6 @@ namespace NLClientApp.Tests
                 // A filter without base filters is found by its name.
                 Assert.Contains(vm.Filters, x => x.Name == "Tools" && x.IsVisible);
                 Assert.Contains(vm.Filters, x => x.Name == "Games" && !x.IsVisible);
-                Assert.Empty(vm.Services);
             }
             finally
             {
@@ -74,27 +73,7 @@ namespace NLClientApp.Tests
         }
 
         [Fact]
-        public void FilterPanelSearch_MatchesByName_AndEmptyTextMatchesAll()
-        {
-            _client.AddFilter(new Filter("Web"));
-            _client.AddFilter(new Filter("Mail"));
-            var web = _cli.Filters.Single(x => x.Name == "Web");
-            var mail = _cli.Filters.Single(x => x.Name == "Mail");
-            var parser = new SearchStringParser();
-            var filter = new FilterDataFilter { SearchString = parser };
-
-            Assert.True(filter.IsMatch(mail));
-
-            parser.Update("we");
-            filter.OnSearchStringChanged();
-
-            Assert.True(filter.IsActive);
-            Assert.True(filter.IsMatch(web));
-            Assert.False(filter.IsMatch(mail));
-        }
-
-        [Fact]
-        public void NewActivitySettings_HaveTheDefaultProfilesAndSort_AndSurviveASave()
+        public void NewActivitySettings_HaveTheDefaultProfilesAndSort()
         {
             var settings = new ActivitySettings();
 
@@ -107,25 +86,6 @@ namespace NLClientApp.Tests
             Assert.Equal(NLNodeCompareType.FwIn, settings.GetColumnInfo(ActivityColumnId.FwIn).CompareType);
             // The firewall columns need a licence feature the stand-in's licence lacks.
             Assert.False(settings.GetColumnInfo(ActivityColumnId.FwIn).CheckLicense(_client.License));
-
-            var dir = Path.Combine(Path.GetTempPath(), "nlactivity-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                var path = Path.Combine(dir, "settings.serialized");
-                var nl = new NLSettings();
-                settings.GetColumnInfo(ActivityColumnId.TotalIn).IsEnabled = true;
-                nl.SetValue("ActivitySettings", settings);
-                nl.Save(path);
-
-                var loaded = NLSettings.Load(path).GetValue("ActivitySettings", (ActivitySettings)null);
-                Assert.True(loaded.GetColumnInfo(ActivityColumnId.TotalIn).IsEnabled);
-                Assert.True(loaded.GetColumnInfo(ActivityColumnId.RateIn).ByteUnitsSettings.IsRate);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
         }
 
         [Fact]

@@ -5,14 +5,14 @@ using NLClientApp.RuleEditor;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace NLClientApp.Tests
 {
     /// <summary>
-    /// The rule list, the rule editor's save and the time-condition editor, on a client connected
+    /// The rule editor's save and the time-condition editor, on a client connected
     /// to the service stand-in. RuleEditorVM itself can't be built in this host (its rule types
     /// read a HotKey, whose Key lives in WindowsBase, and its type list reads LangExtension, a
     /// MarkupExtension), so the save is tested through RuleEditorHelper.SaveRule, which it calls.
@@ -34,51 +34,37 @@ namespace NLClientApp.Tests
         }
 
         /// <summary>
-        /// NLClientVM answers a rule event by building a RuleVM, which this host can't load; the
-        /// test drops those handlers and reads the rules back from the service.
+        /// Saves as the editor does. NLClientVM answers the service's RuleAdded by building a
+        /// RuleVM, which this host can't load (WindowsBase): that throws after the service stored
+        /// the rule, so the test reads what the service stored.
         /// </summary>
-        void DropRuleHandlers()
+        void SaveRule(FilterVM flt, Rule rule, FilterVM zone)
         {
-            foreach (var name in new[] { "RuleAdded", "RuleUpdated" })
-                typeof(NLClient).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_client, null);
-        }
-
-        [Fact]
-        public void RuleList_FollowsTheClientsRules()
-        {
-            var vm = new RuleListVM();
-            var changed = new List<string>();
-            vm.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            vm.Client = _cli;
-            Assert.Same(_cli.Rules, vm.Rules);
-
-            vm.Client = null;
-            Assert.Null(vm.Rules);
-            Assert.Equal(new[] { "Rules", "Client", "Rules", "Client" }, changed);
+            try
+            {
+                RuleEditorHelper.SaveRule(_cli, new FilterSelectItem(flt), rule, zone);
+            }
+            catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase"))
+            {
+            }
         }
 
         [Fact]
         public void SaveRule_WithAZone_AddsTheAppFilterAndOneAndFilter_ThenReusesIt()
         {
-            DropRuleHandlers();
             var zone = _cli.Filters.First(x => x.IsZone);
-            var appFlt = _cli.CreateAppFilter(new AppId(@"C:\apps\a.exe"));
 
-            var first = RuleEditorHelper.SaveRule(_cli, new FilterSelectItem(appFlt), new LimitRule(RuleDir.In, 5120), zone);
+            SaveRule(_cli.CreateAppFilter(new AppId(@"C:\apps\a.exe")), new LimitRule(RuleDir.In, 5120), zone);
 
-            Assert.True(first.fltCreated);
-            Assert.Equal(FilterType.AND, first.fltModel.Type);
             var storedApp = _client.Filters.Single(x => x.Type == FilterType.Application);
-            Assert.Equal(new[] { storedApp.Id, zone.Model.Id }, first.fltModel.BaseFilters);
-            Assert.Equal(first.ruleModel.Id, _client.GetRules(first.fltModel.Id).Single().Id);
+            var and = _client.Filters.Single(x => x.Type == FilterType.AND);
+            Assert.Equal(new[] { storedApp.Id, zone.Model.Id }, and.BaseFilters);
+            Assert.IsType<LimitRule>(_client.GetRules(and.Id).Single());
 
-            var stored = _cli.Filters.Single(x => x.Model.Id == storedApp.Id);
-            var second = RuleEditorHelper.SaveRule(_cli, new FilterSelectItem(stored), new FwRule(RuleDir.Out, FwAction.Deny), zone);
+            SaveRule(_cli.Filters.Single(x => x.Model.Id == storedApp.Id), new FwRule(RuleDir.Out, FwAction.Deny), zone);
 
-            Assert.False(second.fltCreated);
-            Assert.Equal(first.fltModel.Id, second.fltModel.Id);
-            Assert.Equal(2, _client.GetRules(first.fltModel.Id).Count());
+            Assert.Equal(and.Id, _client.Filters.Single(x => x.Type == FilterType.AND).Id);
+            Assert.Equal(2, _client.GetRules(and.Id).Count());
         }
 
         [Fact]

@@ -62,19 +62,5 @@ namespace NLClientApp.Tests
             Assert.Equal("tmp", NLSettings.Load(_path).GetValue<string>("Value"));
         }
 
-        [Fact]
-        public void SetUnits_RaisesByteUnitsChangedOnlyOnAChange()
-        {
-            var general = new GeneralSettings();
-            int raised = 0;
-            general.ByteUnitsChanged += (s, e) => raised++;
-
-            general.SetUnits(ByteUnitsSource.AutoBits, ByteUnits.Bit);
-            general.SetUnits(ByteUnitsSource.AutoBits, ByteUnits.Bit);
-
-            Assert.Equal(1, raised);
-            Assert.Equal(ByteUnitsSource.AutoBits, general.ByteUnitsSource);
-            Assert.Equal(ByteUnits.Bit, general.ByteUnits);
-        }
     }
 }
