@@ -3,6 +3,7 @@ using NLClientApp.Core.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -147,8 +148,8 @@ namespace NLClientApp.Tests
         }
 
         /// <summary>
-        /// Installed as the version checker installs its download; the stand-in's database folder
-        /// is set aside meanwhile.
+        /// Installed as the version checker installs its download (a ZIP archive holding the CSV);
+        /// the stand-in's database folder is set aside meanwhile.
         /// </summary>
         [Fact]
         public void InstalledLocationDb_GivesTheCountryOfAConnection()
@@ -156,17 +157,18 @@ namespace NLClientApp.Tests
             _main.ConnectLocally(1, true);
             var client = _main.ActiveClient;
             string dbFolder = client.Model.Ip2LocFolderName, saved = dbFolder + "." + Guid.NewGuid().ToString("N");
-            string file = Path.Combine(Path.GetTempPath(), "ip2location-2024.5.csv.download");
+            string file = Path.Combine(Path.GetTempPath(), "ip2location-2024.5.zip.download");
             if (Directory.Exists(dbFolder))
                 Directory.Move(dbFolder, saved);
             try
             {
-                File.WriteAllLines(file, new[]
+                using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+                using (var csv = new StreamWriter(zip.CreateEntry("IP2LOCATION-LITE-DB1.CSV").Open()))
                 {
-                    "\"0\",\"16777215\",\"-\",\"-\"",
-                    "\"3405803776\",\"3405804031\",\"AU\",\"Australia\"",
-                    "\"3221225984\",\"3221226239\",\"XX\",\"Bonaire, Sint Eustatius and Saba\"",
-                });
+                    csv.WriteLine("\"0\",\"16777215\",\"-\",\"-\"");
+                    csv.WriteLine("\"3405803776\",\"3405804031\",\"AU\",\"Australia\"");
+                    csv.WriteLine("\"3221225984\",\"3221226239\",\"XX\",\"Bonaire, Sint Eustatius and Saba\"");
+                }
                 Assert.Null(client.Model.GetIp2LocVersion());
 
                 Assert.Null(client.Model.InstallIp2LocDB(file));

@@ -1,13 +1,14 @@
 // Stand-in for the service client API library: the IP-location database of the in-process
 // service (NLClient's Ip2Loc members), written from their callers (the version checker, the
-// connection and statistics lists, the WHOIS panel). It installs and reads IP2Location's LITE DB1
-// CSV: one "from","to","country code","country name" row per address range, the addresses as
+// connection and statistics lists, the WHOIS panel). It installs (from the CSV or the ZIP archive
+// it comes in) and reads IP2Location's LITE DB1 CSV: one "from","to","country code","country name" row per address range, the addresses as
 // numbers. The installed file and its version live in Ip2LocFolderName.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -71,30 +72,56 @@ namespace NetLimiter.Service
         }
 
         /// <summary>
-        /// Checks that the file is a LITE DB1 CSV, copies it into Ip2LocFolderName and records
-        /// its version. Returns the error text, or null when it was installed.
+        /// Checks that the file is a LITE DB1 CSV (or a ZIP archive holding one, as the download
+        /// comes), copies the CSV into Ip2LocFolderName and records its version. Returns the error
+        /// text, or null when it was installed.
         /// </summary>
         public string InstallIp2LocDB(string filePath)
         {
             var folder = Ip2LocFolderName;
             if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
                 return string.Format("File not found: {0}", filePath);
+            string csv = filePath;
             try
             {
-                Ip2LocDb.Load(filePath, DateTime.MinValue);
+                if (IsZip(filePath))
+                {
+                    csv = Path.GetTempFileName();
+                    using (var zip = ZipFile.OpenRead(filePath))
+                    {
+                        var entry = zip.Entries.FirstOrDefault(x => x.Name.EndsWith(".csv", StringComparison.OrdinalIgnoreCase));
+                        if (entry == null)
+                            throw new FormatException(string.Format("No CSV file in {0}", filePath));
+                        entry.ExtractToFile(csv, true);
+                    }
+                }
+                Ip2LocDb.Load(csv, DateTime.MinValue);
                 Directory.CreateDirectory(folder);
                 lock (_ip2LocLock)
                 {
-                    File.Copy(filePath, Path.Combine(folder, Ip2LocFileName), true);
+                    File.Copy(csv, Path.Combine(folder, Ip2LocFileName), true);
                     File.WriteAllText(Path.Combine(folder, Ip2LocVersionFileName), Ip2LocVersionOf(filePath).ToString());
                     _ip2Loc = null;
                 }
                 return null;
             }
-            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is FormatException || ex is OverflowException)
+            catch (Exception ex) when (ex is IOException || ex is InvalidDataException || ex is UnauthorizedAccessException || ex is FormatException || ex is OverflowException)
             {
                 return ex.Message;
             }
+            finally
+            {
+                if (csv != filePath)
+                    File.Delete(csv);
+            }
+        }
+
+        /// <summary>True when the file starts as a ZIP archive does ("PK\x03\x04").</summary>
+        private static bool IsZip(string path)
+        {
+            var head = new byte[4];
+            using (var stream = File.OpenRead(path))
+                return stream.Read(head, 0, 4) == 4 && head[0] == 0x50 && head[1] == 0x4B && head[2] == 3 && head[3] == 4;
         }
 
         /// <summary>
