@@ -906,7 +906,8 @@ namespace NetLimiter.Service
         /// <summary>
         /// Answers a query on a pool thread from the connections recorded while statistics were
         /// on: which app, user, ports and remote addresses had traffic in the time range, and the
-        /// time bars. Byte counts can't be measured here, so every In and Out is 0.
+        /// time bars. Only the machine's whole traffic is measured: the time bars and totals of a
+        /// query for all traffic (no filter, or the Any filter) hold it, every other In and Out is 0.
         /// </summary>
         internal void StatsQuery(Stats2Query query)
         {
@@ -957,12 +958,21 @@ namespace NetLimiter.Service
 
             if (query.ResultTypes.Contains(StatsQueryResultType.TimePeriodDataList))
             {
+                bool machine = query.Filter == null || query.Filter.Id == AnyFilterId;
                 var start = time.Start;
                 int count = 0;
                 while (start < time.End && count++ < 10000)
                 {
                     var end = NextStep(start, time.Step, query.FirstDayOfMonth);
-                    res.TimePeriods.Add(new Stats2ResultDataTime { Start = start, End = end });
+                    var period = new Stats2ResultDataTime { Start = start, End = end };
+                    foreach (var record in _byteRecords.Where(x => machine && x.Time >= start.ToUniversalTime() && x.Time < end.ToUniversalTime()))
+                    {
+                        period.In += (ulong)record.In;
+                        period.Out += (ulong)record.Out;
+                    }
+                    res.TotalIn += period.In;
+                    res.TotalOut += period.Out;
+                    res.TimePeriods.Add(period);
                     start = end;
                 }
             }
