@@ -299,8 +299,6 @@ namespace NetLimiter.Service
     /// <summary>The account name a SID resolves to.</summary>
     public class SidName
     {
-        public Sid Sid { get; set; }
-
         /// <summary>"DOMAIN\name" or just "name".</summary>
         public string Name { get; set; }
     }

@@ -189,10 +189,6 @@ namespace NetLimiter.Service
     [Serializable]
     public class FFProcessIdEqual : FilterFunctionT<ulong>
     {
-        public FFProcessIdEqual()
-        {
-        }
-
         public FFProcessIdEqual(ulong processId)
             : base(processId)
         {
@@ -203,10 +199,6 @@ namespace NetLimiter.Service
     [Serializable]
     public class FFConnectionNodeIdEquals : FilterFunctionT<ulong>
     {
-        public FFConnectionNodeIdEquals()
-        {
-        }
-
         public FFConnectionNodeIdEquals(ulong nodeId)
             : base(nodeId)
         {

@@ -31,12 +31,6 @@ namespace NetLimiter
     {
         public interface ILogger
         {
-            void Debug(string message);
-
-            void Info(string message);
-
-            void Warn(string message);
-
             void Error(Exception ex, string message);
         }
 
@@ -72,21 +66,6 @@ namespace NetLimiter
             public NLogLogger(NLog.Logger logger)
             {
                 _logger = logger;
-            }
-
-            public void Debug(string message)
-            {
-                _logger.Debug(message);
-            }
-
-            public void Info(string message)
-            {
-                _logger.Info(message);
-            }
-
-            public void Warn(string message)
-            {
-                _logger.Warn(message);
             }
 
             public void Error(Exception ex, string message)

@@ -255,9 +255,6 @@ namespace NetLimiter.Service
     /// </summary>
     public class StatsDbFileInfo
     {
-        public string Path { get; set; }
-
-        public ulong FileSize { get; set; }
     }
 
     /// <summary>
@@ -265,32 +262,16 @@ namespace NetLimiter.Service
     /// </summary>
     public class StatsResultList
     {
-        public StatsResultList()
-        {
-            Results = new List<StatsResult>();
-        }
-
-        public List<StatsResult> Results { get; private set; }
+        public List<StatsResult> Results { get; }
     }
 
     public class StatsResult
     {
-        public StatsResult()
-        {
-            Values = new List<StatsResultValue>();
-        }
-
-        public List<StatsResultValue> Values { get; private set; }
+        public List<StatsResultValue> Values { get; }
     }
 
     public class StatsResultValue
     {
-        public StatsResultValue()
-        {
-            X = new StatsResultKey();
-            Y = new StatsResultData();
-        }
-
         public StatsResultKey X { get; set; }
 
         public StatsResultData Y { get; set; }
@@ -302,11 +283,6 @@ namespace NetLimiter.Service
 
     public class StatsResultKey
     {
-        public StatsResultKey()
-        {
-            Description = new StatsResultDescription();
-        }
-
         public StatsResultDescription Description { get; set; }
     }
 

@@ -1325,13 +1325,13 @@ namespace NetLimiter.Service
             if (sid == null)
                 return null;
             if (sid.Equals(_userSid))
-                return new SidName { Sid = sid, Name = CurrentUserName() };
+                return new SidName { Name = CurrentUserName() };
             if (OperatingSystem.IsWindows())
             {
                 try
                 {
                     var account = new SecurityIdentifier(sid.ToString()).Translate(typeof(NTAccount));
-                    return new SidName { Sid = sid, Name = account.Value };
+                    return new SidName { Name = account.Value };
                 }
                 catch (IdentityNotMappedException)
                 {
