@@ -6,18 +6,15 @@ namespace ScottPlot.Renderable
 {
     public class Axis
     {
-        internal Axis(int axisIndex, bool isHorizontal)
+        internal Axis(int axisIndex)
         {
             AxisIndex = axisIndex;
-            IsHorizontal = isHorizontal;
         }
 
         /// <summary>
         /// 0 for the bottom and left axes, 1 for the top and right ones.
         /// </summary>
         public int AxisIndex { get; }
-
-        internal bool IsHorizontal { get; }
 
         public bool IsVisible { get; set; } = true;
 

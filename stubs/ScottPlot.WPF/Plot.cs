@@ -13,10 +13,10 @@ namespace ScottPlot
 
         public Plot()
         {
-            XAxis = new Axis(0, true);
-            XAxis2 = new Axis(1, true);
-            YAxis = new Axis(0, false);
-            YAxis2 = new Axis(1, false);
+            XAxis = new Axis(0);
+            XAxis2 = new Axis(1);
+            YAxis = new Axis(0);
+            YAxis2 = new Axis(1);
         }
 
         public Axis XAxis { get; }
