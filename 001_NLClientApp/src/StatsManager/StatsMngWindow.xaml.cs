@@ -99,7 +99,7 @@ namespace NLClientApp.StatsManager
                 }
                 else
                 {
-                    TxtBoxNL4StatsLocation.Text = LangExtension.GetString("StatsMngNL4LocationMsg");
+                    TxtBoxNL4StatsLocation.Text = string.Format(LangExtension.GetString("StatsMngNL4LocationMsg"), LangExtension.GetString("GlobalNA"));
                 }
                 
                 TxtBoxStatsLocation.Text = MainVM.Current.ActiveClient.Model.StatsFolderName;

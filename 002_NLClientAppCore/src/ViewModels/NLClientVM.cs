@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 
 namespace NLClientApp.Core.ViewModels
 {
@@ -15,6 +16,11 @@ namespace NLClientApp.Core.ViewModels
     public class NLClientVM : ViewModel
     {
         NLLicenseVM _license;
+
+        // The UI thread the client was made on and its context (none off an STA thread). A rule
+        // change the service raises on its own thread (a quota overflow) is posted there.
+        readonly Thread _uiThread = Thread.CurrentThread;
+        readonly SynchronizationContext _uiContext = Thread.CurrentThread.GetApartmentState() == ApartmentState.STA ? SynchronizationContext.Current : null;
 
         /// <summary>
         /// The panel registrations are kept for the whole program by MainVM; this is where the
@@ -283,6 +289,12 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         private void Model_RuleUpdated(object sender, RuleUpdateEventArgs e)
         {
+            if (_uiContext != null && Thread.CurrentThread != _uiThread)
+            {
+                _uiContext.Post(x => Model_RuleUpdated(sender, e), null);
+                return;
+            }
+
             var flt = FindFilter(e.Info.FilterId);
             var rule = RuleVM.Create(e.Info.Rule, flt);
             var old = Rules.FirstOrDefault(x => x.Model.Id == e.Info.Rule.Id);
