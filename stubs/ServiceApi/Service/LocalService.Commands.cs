@@ -84,13 +84,7 @@ namespace NetLimiter.Service
                 var records = filterId == AnyFilterId ? _byteRecords.Where(x => x.Time >= start).ToList() : new List<ByteRecord>();
                 counter.Total = stored.Dir == RuleDir.In ? records.Sum(x => x.In)
                     : stored.Dir == RuleDir.Out ? records.Sum(x => x.Out) : records.Sum(x => x.In + x.Out);
-                counter.IsOverflow = !ignore && counter.Total >= stored.Quota;
-                if (stored.IsOverflow != counter.IsOverflow)
-                {
-                    stored.IsOverflow = counter.IsOverflow;
-                    var info = new RuleUpdateInfo(filterId, stored.Clone());
-                    pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
-                }
+                SetOverflow(stored, counter, !ignore && counter.Total >= stored.Quota, pending);
             }
             Run(pending);
         }

@@ -397,11 +397,8 @@ namespace NetLimiter.Service
             {
                 var counter = _quotas[rule.Id];
                 counter.Total += rule.Dir == RuleDir.In ? dIn : rule.Dir == RuleDir.Out ? dOut : dIn + dOut;
-                if (counter.IsOverflow || counter.Total < rule.Quota)
-                    continue;
-                counter.IsOverflow = rule.IsOverflow = true;
-                var info = new RuleUpdateInfo(AnyFilterId, rule.Clone());
-                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+                if (!counter.IsOverflow && counter.Total >= rule.Quota)
+                    SetOverflow(rule, counter, true, pending);
             }
         }
 
@@ -1219,16 +1216,23 @@ namespace NetLimiter.Service
                 var counter = GetCounter(stored, quotaPtr);
                 if (!ignore)
                     counter.Total = 0;
-                counter.IsOverflow = false;
-                if (stored.IsOverflow)
-                {
-                    stored.IsOverflow = false;
-                    var filterId = _rules.First(x => x.Value.Contains(stored)).Key;
-                    var info = new RuleUpdateInfo(filterId, stored.Clone());
-                    pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
-                }
+                SetOverflow(stored, counter, false, pending);
             }
             Run(pending);
+        }
+
+        /// <summary>
+        /// Sets the overflow of a quota counter and of its rule; a change of the rule's state
+        /// raises the rule's update.
+        /// </summary>
+        private void SetOverflow(QuotaRule stored, QuotaCounter counter, bool overflow, List<Action> pending)
+        {
+            counter.IsOverflow = overflow;
+            if (stored.IsOverflow == overflow)
+                return;
+            stored.IsOverflow = overflow;
+            var info = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(stored)).Key, stored.Clone());
+            pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
         }
 
         /// <summary>
