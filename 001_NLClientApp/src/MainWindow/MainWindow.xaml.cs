@@ -362,8 +362,8 @@ namespace NLClientApp.MainWindow
         }
 
         /// <summary>
-        /// Window ▸ Open lists every offered panel (a new window each); Window ▸ Dock lists them
-        /// checked when the main layout holds them. Panels that ask for it are listed directly.
+        /// Window ▸ Dock lists every offered panel, checked when the main layout holds it; below
+        /// it Window lists an Open "…" item for each panel (a new window each).
         /// </summary>
         private void MenuWindow_SubmenuOpened(object sender, RoutedEventArgs e)
         {
@@ -373,27 +373,23 @@ namespace NLClientApp.MainWindow
             var plugins = MainVM.Current.PluginRegistrations.ToList();
             var docked = GetDockedIds(GetLayoutModel());
 
-            MenuWindowOpen.Items.Clear();
             MenuWindowDock.Items.Clear();
-            while (MenuWindow.Items.Count > 2)
-                MenuWindow.Items.RemoveAt(2);
+            while (MenuWindow.Items.Count > 1)
+                MenuWindow.Items.RemoveAt(1);
+
+            if (plugins.Any())
+                MenuWindow.Items.Add(new Separator());
 
             foreach (var plugin in plugins)
             {
-                MenuWindowOpen.Items.Add(CreatePluginMenuItem(plugin, OpenPlugin_Click));
+                var openItem = CreatePluginMenuItem(plugin, OpenPlugin_Click);
+                openItem.Header = string.Format(LangExtension.GetString("MenuItemWindowOpen"), plugin.ShortName);
+                MenuWindow.Items.Add(openItem);
 
                 var dockItem = CreatePluginMenuItem(plugin, DockPlugin_Click);
                 dockItem.IsCheckable = true;
                 dockItem.IsChecked = docked.Contains(plugin.Id);
                 MenuWindowDock.Items.Add(dockItem);
-            }
-
-            var direct = plugins.Where(x => x.ShowInWindowMenu).ToList();
-            if (direct.Any())
-            {
-                MenuWindow.Items.Add(new Separator());
-                foreach (var plugin in direct)
-                    MenuWindow.Items.Add(CreatePluginMenuItem(plugin, OpenPlugin_Click));
             }
         }
 
