@@ -163,21 +163,23 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// A new filter for the process, not yet added to the service and without a name.
+        /// A new filter for the process, not yet added to the service, named as the Activity tree
+        /// names the process ("Process {pid}").
         /// </summary>
         public FilterVM CreatePidFilter(ulong processId)
         {
-            var model = new Filter(FilterType.Application);
+            var model = new Filter(FilterType.Application, "Process " + processId);
             model.Functions.Add(new FFProcessIdEqual(processId));
             return FilterVM.Create(this, model);
         }
 
         /// <summary>
-        /// A new filter for the connection's node, not yet added to the service and without a name.
+        /// A new filter for the connection's node, not yet added to the service, named as the
+        /// connection's node.
         /// </summary>
         public FilterVM CreateCnnFilter(NLCnnNodeVM cnn)
         {
-            var model = new Filter(FilterType.Application);
+            var model = new Filter(FilterType.Application, cnn.Name);
             model.Functions.Add(new FFConnectionNodeIdEquals(cnn.Model.Id));
             return FilterVM.Create(this, model);
         }
