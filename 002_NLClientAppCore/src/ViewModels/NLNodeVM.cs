@@ -276,6 +276,9 @@ namespace NLClientApp.Core.ViewModels
                         if (res == 0)
                             res = node1.Name.CompareTo(node2.Name);
                         break;
+                    case NLNodeCompareType.Priority:
+                        res = node1.RuleInfo.Priority.CompareTo(node2.RuleInfo.Priority);
+                        break;
                     case NLNodeCompareType.Status:
                         res = node1.RuleInfo.RuleCount.CompareTo(node2.RuleInfo.RuleCount);
                         if (res == 0)
