@@ -502,24 +502,24 @@ namespace NLClientApp.AppDb
 			{
 				//Count how many tags should be added for this app
 				int NumberOfTagsToBeAdded = 0;
+				// A new list, the earlier tags and the added ones, is given to the app once filled, so
+				// the app raises the change of its tags.
+				List<string> tags = new(item.Model.AppInNL.Tags ?? new());
 				foreach (var tag in item.ExistingTags)
 				{
 					if (tag.IsNotExisting == true)
 					{
-						if (item.Model.AppInNL.Tags == null)
-						{
-							item.Model.AppInNL.Tags = new();
-						}
 						// Marks the tag as saved, so it can no longer be moved back and is not
 						// added to the app a second time.
 						tag.IsNotExisting = false;
-						item.Model.AppInNL.Tags.Add(tag.TagName);
+						tags.Add(tag.TagName);
 						NumberOfTagsToBeAdded++;
 					}
 				}
 				//Update the app info
 				if (NumberOfTagsToBeAdded != 0)
 				{
+					item.Model.AppInNL.Tags = tags;
 					//Save the values in the first appInfo (the one coming from NL service)
 					//This is required since NL adds additional tags from their appdb, which would be deleted here
 					AppInfo appInfoNew = new(item.Model.AppInNL.AppId)
