@@ -293,7 +293,12 @@ namespace NLClientApp.Core.ViewModels
         {
             if (_uiContext != null && Thread.CurrentThread != _uiThread)
             {
-                _uiContext.Post(x => Model_RuleUpdated(sender, e), null);
+                // A rule removed before the posted run is not brought back by its update.
+                _uiContext.Post(x =>
+                {
+                    if (Rules.Any(r => r.Model.Id == e.Info.Rule.Id))
+                        Model_RuleUpdated(sender, e);
+                }, null);
                 return;
             }
 
