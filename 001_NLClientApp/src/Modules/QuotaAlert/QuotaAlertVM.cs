@@ -302,8 +302,9 @@ namespace NLClientApp.Modules.QuotaAlert
                     case TimeConditionType.TimeSpan:
                         return type;
                     case TimeConditionType.Days:
-                    case TimeConditionType.Weekly:
                         return type + ": " + string.Join(", ", cond.Days.Select(d => CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedDayName(d))) + " " + time.ToShortTimeString();
+                    case TimeConditionType.Weekly:
+                        return type + ": " + CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedDayName(time.DayOfWeek) + " " + time.ToShortTimeString();
                     case TimeConditionType.DayOfMonth:
                         return type + ": " + cond.DayOfMonth + ", " + time.ToShortTimeString();
                     default:
