@@ -470,7 +470,7 @@ namespace NLClientApp.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to default units.
+        ///   Looks up a localized string similar to default units ({units}).
         /// </summary>
         public static string ActivityColDefaultUnits {
             get {
@@ -1361,7 +1361,7 @@ namespace NLClientApp.Core.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to priority.
+        ///   Looks up a localized string similar to priority {weight}.
         /// </summary>
         public static string BlockerWeightTitle {
             get {
