@@ -88,7 +88,8 @@ namespace NLClientApp.FwrManager
                 flt = client.GetOrCreateAppFilter(appId);
 
             var model = flt.Model;
-            string name = fwr.App != null ? fwr.App.Name : fwr.FileName;
+            // A process filter comes named after its process ("Process {pid}"); the narrowing is added to that name.
+            string name = fwr.CreateForPid ? model.Name : fwr.App != null ? fwr.App.Name : fwr.FileName;
             if (fwr.CreateForAddr)
             {
                 var addr = fwr.IsOutgoing ? fwr.RemoteAddress : fwr.LocalAddress;
@@ -119,7 +120,7 @@ namespace NLClientApp.FwrManager
             // A filter with InternalId 0 is not stored yet.
             if (model.InternalId == 0)
             {
-                if (string.IsNullOrEmpty(model.Name))
+                if (string.IsNullOrEmpty(model.Name) || fwr.CreateForPid)
                     model.Name = name;
                 model = client.Model.AddFilter(model);
             }
