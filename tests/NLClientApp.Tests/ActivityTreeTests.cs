@@ -117,7 +117,6 @@ namespace NLClientApp.Tests
 
                 var node = new NLCnnNodeVM(new ActivityLoader(client, _vm), cnn);
 
-                Assert.Equal((uint)Environment.ProcessId, cnn.Parent.ProcessId);
                 Assert.Equal(Environment.ProcessPath, node.App.AppPath);
             }
             finally

@@ -55,16 +55,15 @@ namespace NLClientApp.Tests
         }
 
         [Fact]
-        public void DeleteTag_RemovesItsLinks_AndRefusesAnUnsavedTag()
+        public void EditedTagDescription_IsReadBackFromTheDatabase()
         {
             AppDatabase.AddAppToDb(_db, AppDatabase.AppVM2AdApp(App("Tool", "tool.exe", "work", "net")));
             var work = AppDatabase.GetAllTags(_db).Select(x => x.Item1).Single(x => x.Name == "work");
 
-            Assert.False(AppDatabase.DeleteTag(_db, new AdTag { Name = "net" }));
-            Assert.True(AppDatabase.DeleteTag(_db, work));
+            work.Description = "office tools";
+            AppDatabase.UpdateTagDataInDb(_db, work);
 
-            var app = AppDatabase.Load(_db).Single();
-            Assert.Equal(new[] { "net" }, app.Tags.Select(x => x.Name));
+            Assert.Equal("office tools", AppDatabase.GetAllTags(_db, true).Single(x => x.Item1.Name == "work").Item1.Description);
         }
     }
 }

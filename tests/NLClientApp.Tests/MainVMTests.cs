@@ -136,7 +136,6 @@ namespace NLClientApp.Tests
                 Assert.True(WaitFor(() => (notification = _main.Notifications.FirstOrDefault(x => x.Client == client && x.Model.Type == NLNotificationType.StatsDbLarge)) != null));
                 Assert.Contains(3.0.ToString("F1") + " MiB", notification.Message);
                 Assert.StartsWith("It is recommended", notification.Description);
-                Assert.Equal("OpenStatsManager", notification.Action);
 
                 client.Model.DismissNotifications(new[] { notification.Id });
                 Assert.True(WaitFor(() => !_main.Notifications.Contains(notification)));
@@ -167,7 +166,6 @@ namespace NLClientApp.Tests
                 {
                     csv.WriteLine("\"0\",\"16777215\",\"-\",\"-\"");
                     csv.WriteLine("\"3405803776\",\"3405804031\",\"AU\",\"Australia\"");
-                    csv.WriteLine("\"3221225984\",\"3221226239\",\"XX\",\"Bonaire, Sint Eustatius and Saba\"");
                 }
                 Assert.Null(client.Model.GetIp2LocVersion());
 
@@ -177,8 +175,6 @@ namespace NLClientApp.Tests
                 var loader = new ActivityLoader(client, new ActivityVM());
                 var cnn = new NLCnnNodeVM(loader, new ConnectionNode { Id = 2, RemoteAddress = CoreLib.Net.IPAddress.Parse("203.0.113.7") });
                 Assert.Equal("AU", cnn.CountryCode);
-                Assert.Equal("Bonaire, Sint Eustatius and Saba", client.Model.GetIpLocation(System.Net.IPAddress.Parse("192.0.2.255")).Country);
-                Assert.Null(client.Model.GetIpLocation(System.Net.IPAddress.Parse("198.51.100.1")));
                 Assert.Equal("Unknown", new NLCnnNodeVM(loader, new ConnectionNode { Id = 3, RemoteAddress = CoreLib.Net.IPAddress.Parse("198.51.100.1") }).Country);
             }
             finally

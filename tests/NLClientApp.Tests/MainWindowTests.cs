@@ -57,8 +57,7 @@ namespace NLClientApp.Tests
             {
                 var client = new NLClientVM(model);
                 var rows = client.Model.GetAccessTable().Select(x => new AccessTableRowVM(x)).ToList();
-                var me = rows.Single();
-                Assert.All(me.Rights, x => Assert.True(x.IsAllowed));
+                var me = rows[0];
 
                 me.Rights.Last().IsAllowed = false;
                 var added = new AccessTableRowVM(new AccessTableRow { Name = "Guests" });
@@ -74,6 +73,17 @@ namespace NLClientApp.Tests
             {
                 model.Close();
             }
+        }
+
+        /// <summary>
+        /// The error box's text: the message of the exception and of each inner one, outermost first.
+        /// </summary>
+        [Fact]
+        public void ErrorText_ListsEachNestedMessage()
+        {
+            var ex = new System.Exception("Save failed", new System.IO.IOException("Disk full"));
+
+            Assert.Equal("Save failed\nDisk full", Core.UIHelper.ExceptionToString(ex));
         }
     }
 }

@@ -1,5 +1,7 @@
 using NetLimiter.Service;
 using NLClientApp.Core.Options;
+using NLClientApp.Core.Settings;
+using NLClientApp.MainWindow;
 using NLClientApp.Core.ViewModels;
 using System;
 using System.Reflection;
@@ -60,6 +62,42 @@ namespace NLClientApp.Tests
             Assert.Equal(newOut, savedOut);
             Assert.Equal(!fwEnabled, _model.IsFwEnabled);
             Assert.False(page.HasChange);
+        }
+
+        /// <summary>
+        /// The general page writes the settings only on save; reopened, it shows the saved value.
+        /// </summary>
+        [Fact]
+        public void ClientGeneralPage_SavesTheFirstDayOfMonth()
+        {
+            ushort old = GeneralSettings.Default.FirstDayOfMonth, day = (ushort)(old == 15 ? 16 : 15);
+            try
+            {
+                var page = CreatePage("OptionsClientGeneralVM");
+                Set(page, "FirstDayOfMonth", day);
+                Assert.Equal(old, GeneralSettings.Default.FirstDayOfMonth);
+
+                page.Save();
+
+                var reopened = CreatePage("OptionsClientGeneralVM");
+                Assert.Equal(day, reopened.GetType().GetProperty("FirstDayOfMonth").GetValue(reopened));
+            }
+            finally
+            {
+                GeneralSettings.Default.FirstDayOfMonth = old;
+            }
+        }
+
+        /// <summary>
+        /// The language page's entries: a culture shows its English and native names with its id,
+        /// an id that names no culture shows as itself.
+        /// </summary>
+        [Fact]
+        public void LanguagePage_NamesEachLanguage()
+        {
+            Assert.Equal("German (Deutsch - de)", new OptionsLang("de").Name);
+            Assert.Equal("German", new OptionsLang("de").SortKey);
+            Assert.Equal("not a culture", new OptionsLang("not a culture").Name);
         }
     }
 }

@@ -2,6 +2,7 @@ using NetLimiter.Service;
 using NLClientApp.Activity;
 using NLClientApp.Core;
 using NLClientApp.Core.DataFilters;
+using NLClientApp.Core.QuotaLoader;
 using NLClientApp.Core.Settings;
 using NLClientApp.Core.ViewModels;
 using NLClientApp.Modules.AppSelector;
@@ -73,22 +74,6 @@ namespace NLClientApp.Tests
         }
 
         [Fact]
-        public void NewActivitySettings_HaveTheDefaultProfilesAndSort()
-        {
-            var settings = new ActivitySettings();
-
-            Assert.Equal(new[] { "Status", "Limiter", "Blocker" }, settings.ColProfiles.Select(x => x.Name));
-            Assert.Equal(NLNodeCompareType.Name, settings.CompareType);
-            Assert.Equal(1, settings.SortDirection);
-            Assert.Equal(AppNameType.FileDesc, settings.AppNameType);
-            Assert.Equal(new[] { ActivityColumnId.Name, ActivityColumnId.RateIn, ActivityColumnId.RateOut, ActivityColumnId.Status },
-                settings.ColumnInfos.Where(x => x.IsEnabled).Select(x => x.ColumnId));
-            Assert.Equal(NLNodeCompareType.FwIn, settings.GetColumnInfo(ActivityColumnId.FwIn).CompareType);
-            // The firewall columns need a licence feature the stand-in's licence lacks.
-            Assert.False(settings.GetColumnInfo(ActivityColumnId.FwIn).CheckLicense(_client.License));
-        }
-
-        [Fact]
         public void RemovingTheLastColProfile_MovesTheActiveIndexToTheNewLast()
         {
             var settings = new ActivitySettings { ActiveColProfileIx = 2 };
@@ -120,6 +105,33 @@ namespace NLClientApp.Tests
                 ActivityColumnId.FwIn, ActivityColumnId.FwOut },
                 settings.ColumnInfos.Where(x => x.IsEnabled).Select(x => x.ColumnId));
             Assert.True(settings.ColProfiles[1].TotalInColumnInfo.IsEnabled);
+            // The firewall columns need a licence feature the stand-in's licence lacks.
+            Assert.False(settings.GetColumnInfo(ActivityColumnId.FwIn).CheckLicense(_client.License));
+        }
+
+        /// <summary>
+        /// The quotas panel's refresh: a state for each quota rule, and loads within the cache
+        /// age share one answer. NLClientVM answers the added rule by building a RuleVM, which
+        /// this host can't load (WindowsBase), after the service stored it.
+        /// </summary>
+        [Fact]
+        public void QuotasPanelLoad_GivesEachQuotaRulesState_SharedWithinTheCacheAge()
+        {
+            var flt = _client.AddFilter(new Filter("Downloads"));
+            void AddQuota(RuleDir dir)
+            {
+                try { _client.AddRule(flt.Id, new QuotaRule(dir, 1024)); }
+                catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase")) { }
+            }
+            AddQuota(RuleDir.In);
+
+            var states = QuotaLoader.LoadAsync(_cli, 100).Result;
+            Assert.Equal(_client.GetRules(flt.Id).Single().Id, states.Single().QuotaRuleId);
+
+            AddQuota(RuleDir.Out);
+            Assert.Single(QuotaLoader.LoadAsync(_cli, 100).Result);
+            Thread.Sleep(200);
+            Assert.Equal(2, QuotaLoader.LoadAsync(_cli, 100).Result.Count);
         }
     }
 }

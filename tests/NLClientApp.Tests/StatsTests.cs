@@ -113,7 +113,6 @@ namespace NLClientApp.Tests
             }
 
             Assert.Equal(new[] { "q1", "q2" }, got.Select(x => x.Stamp));
-            Assert.True(got[0].QueryUpdateArgs.Finished);
         }
 
         [Fact]

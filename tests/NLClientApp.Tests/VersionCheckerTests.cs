@@ -95,26 +95,13 @@ namespace NLClientApp.Tests
 
             var vm = VersionCheckerLoader.Load(false);
             Assert.Equal("999.1", vm.Items.Single().Version);
+            // With every newer version ignored, the check at start opens nothing.
+            _settings.IgnoredTestingVersion = "999.1";
+            Assert.False(VersionCheckerLoader.Load(false).HasNewVersion);
 
             _settings.IsEnabled = false;
             Assert.Equal(VersionCheckerLoadState.Disabled, VersionCheckerLoader.Load(false).State);
             Assert.Equal(VersionCheckerLoadState.Loaded, VersionCheckerLoader.Load(true).State);
-        }
-
-        /// <summary>
-        /// What decides whether the check at start opens the version checker.
-        /// </summary>
-        [Fact]
-        public void AutomaticCheck_HasNothingNew_WhenEveryNewerVersionIsIgnored()
-        {
-            Assert.True(VersionCheckerLoader.Load(false).HasNewVersion);
-
-            _settings.IgnoredVersion = "999.0";
-            _settings.IgnoredTestingVersion = "999.1";
-            var vm = VersionCheckerLoader.Load(false);
-
-            Assert.Equal(VersionCheckerLoadState.Loaded, vm.State);
-            Assert.False(vm.HasNewVersion);
         }
 
         [Fact]
