@@ -1,6 +1,7 @@
 // Stand-in for the service's statistics database (not rebuilt): its summary and the statistics
-// manager's operations, on the connections (sessions) and the connection log the stand-in
-// recorded; its folder is created when it is set. A database of the old format can't be read here.
+// manager's operations, on the connections (sessions), the machine's bytes and the connection log
+// the stand-in recorded; its folder is created when it is set. A database of the old format can't
+// be read here.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,13 +83,14 @@ namespace NetLimiter.Service
             {
                 _sessions.Clear();
                 _log.Clear();
+                _byteRecords.Clear();
             }
         }
 
         /// <summary>
-        /// Deletes the transfer data (recorded connections) and the connection data (log events)
-        /// of a time range: a connection that reaches out of the range keeps only the parts
-        /// outside it.
+        /// Deletes the transfer data (recorded connections and the machine's bytes per minute)
+        /// and the connection data (log events) of a time range: a connection that reaches out of
+        /// the range keeps only the parts outside it.
         /// </summary>
         internal void StatsDeleteByTime(DateTime start, DateTime end, bool transferData, bool cnnData)
         {
@@ -102,6 +104,7 @@ namespace NetLimiter.Service
                     _log.RemoveAll(x => EventTime(x) >= start && EventTime(x) <= end);
                 if (!transferData)
                     return;
+                _byteRecords.RemoveAll(x => x.Time >= start && x.Time <= end);
                 foreach (var session in _sessions.Where(x => x.Start < start && x.End > end).ToList())
                 {
                     var head = session.Copy();
