@@ -904,7 +904,10 @@ namespace NetLimiter.Service
         /// Answers a query on a pool thread from the connections recorded while statistics were
         /// on: which app, user, ports and remote addresses had traffic in the time range, and the
         /// time bars. Only the machine's whole traffic is measured: the time bars and totals of a
-        /// query for all traffic (no filter, or the Any filter) hold it, every other In and Out is 0.
+        /// query for all traffic (no filter, or the Any filter, with at most the statistics panel's
+        /// network selection added) hold it, every other In and Out is 0. The interface counters
+        /// hold the non-loopback traffic and can't tell Internet from local-network traffic: a
+        /// selection of any of these gets all of it, loopback alone none.
         /// </summary>
         internal void StatsQuery(Stats2Query query)
         {
@@ -955,7 +958,8 @@ namespace NetLimiter.Service
 
             if (query.ResultTypes.Contains(StatsQueryResultType.TimePeriodDataList))
             {
-                bool machine = query.Filter == null || query.Filter.Id == AnyFilterId;
+                bool machine = query.Filter == null || (query.Filter.Id == null || query.Filter.Id == AnyFilterId)
+                    && query.Filter.Functions.All(x => x is FFIsInternetTraffic || x is FFIsLocalNetworkTraffic || x is FFIsLoopbackTraffic && !x.IsMatch);
                 var start = time.Start;
                 int count = 0;
                 while (start < time.End && count++ < 10000)
