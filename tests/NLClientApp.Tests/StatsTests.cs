@@ -149,8 +149,8 @@ namespace NLClientApp.Tests
 
         /// <summary>
         /// Showing the history of a filter node asks the service for the connections the filter
-        /// matches: a loopback connection is in a loopback filter's history, not in the Internet
-        /// zone's.
+        /// matches: a loopback connection is in a loopback filter's history and in its process's,
+        /// not in the Internet zone's.
         /// </summary>
         [Fact]
         public void CnnHistory_OfAFilterNode_ListsOnlyTheConnectionsItMatches()
@@ -174,6 +174,9 @@ namespace NLClientApp.Tests
                 Assert.Contains(LoadHistory(client.Model, vm), x => x.Port == port);
                 vm.SetNode(client.Filters.Single(x => x.Model.Name == "Internet"));
                 Assert.DoesNotContain(LoadHistory(client.Model, vm), x => x.Port == port);
+                string pidId = client.Model.AddFilter(client.CreatePidFilter((ulong)Environment.ProcessId).Model).Id;
+                vm.SetNode(client.Filters.Single(x => x.Model.Id == pidId));
+                Assert.Contains(LoadHistory(client.Model, vm), x => x.Port == port);
             }
             finally
             {

@@ -97,6 +97,11 @@ namespace NetLimiter.Service
         public ulong dataOut;
 
         public Location remLocation;
+
+        /// <summary>The process and node of the event's connection, kept by the in-process host for a log request's filter.</summary>
+        internal uint processId;
+
+        internal ulong nodeId;
     }
 
     public class CnnEventLogUpdateEventArgs : EventArgs

@@ -205,6 +205,8 @@ namespace NetLimiter.Service
                 Type = evt.type == CnnEventType.Accept ? ConnectionType.Incoming
                     : evt.type == CnnEventType.Listen || evt.rAddr == null ? ConnectionType.Listen : ConnectionType.Outgoing;
                 AppId = evt.appId;
+                ProcessId = evt.processId;
+                NodeId = evt.nodeId;
                 LocalAddress = evt.lAddr;
                 LocalPort = evt.lPort;
                 RemoteAddress = evt.rAddr;

@@ -758,7 +758,9 @@ namespace NetLimiter.Service
                 lAddr = node.LocalAddress,
                 lPort = node.LocalPort,
                 rAddr = node.RemoteAddress,
-                rPort = node.RemotePort
+                rPort = node.RemotePort,
+                processId = node.Parent.ProcessId,
+                nodeId = node.Id
             };
             _openEvents.Add(node, evt);
             AddLogEvent(evt);
@@ -826,7 +828,9 @@ namespace NetLimiter.Service
                 rAddrName = evt.rAddrName,
                 dataIn = evt.dataIn,
                 dataOut = evt.dataOut,
-                remLocation = evt.remLocation
+                remLocation = evt.remLocation,
+                processId = evt.processId,
+                nodeId = evt.nodeId
             };
         }
 
