@@ -760,7 +760,8 @@ namespace NetLimiter.Service
                 rAddr = node.RemoteAddress,
                 rPort = node.RemotePort,
                 processId = node.Parent.ProcessId,
-                nodeId = node.Id
+                nodeId = node.Id,
+                remLocation = node.RemoteAddress == null || node.RemoteAddress.IsLoopback ? null : _client.FindIpLocation(node.RemoteAddress.ToSystemNetAddress())
             };
             _openEvents.Add(node, evt);
             AddLogEvent(evt);

@@ -21,6 +21,7 @@ namespace NetLimiter.Service
         private const string Ip2LocFileName = "IP2LOCATION-LITE-DB1.CSV";
         private const string Ip2LocVersionFileName = "version.txt";
         private const string Ip2LocType = "LITE DB1";
+        private const string Ip2LocFolder = "IP2Location";
 
         private readonly object _ip2LocLock = new object();
         private Ip2LocDb _ip2Loc;
@@ -31,7 +32,14 @@ namespace NetLimiter.Service
         /// </summary>
         public NLInfoTools.Location GetIpLocation(IPAddress address)
         {
-            var path = Path.Combine(Ip2LocFolderName, Ip2LocFileName);
+            CheckOpened();
+            return FindIpLocation(address);
+        }
+
+        /// <summary>GetIpLocation for the host's log events, also while the client connects.</summary>
+        internal NLInfoTools.Location FindIpLocation(IPAddress address)
+        {
+            var path = Path.Combine(LocalService.DataFolder, Ip2LocFolder, Ip2LocFileName);
             if (address == null)
                 return null;
             lock (_ip2LocLock)
@@ -67,7 +75,7 @@ namespace NetLimiter.Service
             get
             {
                 CheckOpened();
-                return Path.Combine(LocalService.DataFolder, "IP2Location");
+                return Path.Combine(LocalService.DataFolder, Ip2LocFolder);
             }
         }
 
