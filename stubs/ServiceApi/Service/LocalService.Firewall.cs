@@ -15,8 +15,9 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// With the firewall on, an enabled firewall rule of the new connection's direction on a
-        /// filter that matches it (the heaviest filter first) answers it on its log event;
-        /// without one, a request is recorded when the direction's default action is Ask.
+        /// filter that matches it (the heaviest filter first) answers it on its log event (a
+        /// denial as Block); without one, a request is recorded when the direction's default
+        /// action is Ask.
         /// </summary>
         private void AskFirewall(ConnectionNode node, List<Action> pending)
         {
@@ -33,7 +34,7 @@ namespace NetLimiter.Service
                 var rule = (FwRule)_rules[filter.Id].First(r => IsFwRuleFor(r, dir));
                 if (evt != null)
                 {
-                    evt.fwAction = rule.Action;
+                    evt.fwAction = rule.Action == FwAction.Deny ? FwAction.Block : rule.Action;
                     evt.filterId = filter.InternalId;
                     evt.filterGuid = filter.Id;
                     evt.ruleId = rule.InternalId;
@@ -73,7 +74,10 @@ namespace NetLimiter.Service
             }
         }
 
-        /// <summary>Answers the pending request for the same connection with Allow or Deny and drops it.</summary>
+        /// <summary>
+        /// Answers the pending request for the same connection with Allow or Deny (logged as
+        /// Block) and drops it.
+        /// </summary>
         internal void AnswerFirewallRequest(FirewallRequest request, FwAction action)
         {
             if (request == null)
@@ -87,7 +91,7 @@ namespace NetLimiter.Service
                     throw new NLException("The firewall request is not pending");
                 _fwRequests.Remove(stored);
                 if (stored.Event != null)
-                    stored.Event.fwAction = action;
+                    stored.Event.fwAction = action == FwAction.Deny ? FwAction.Block : action;
             }
         }
 
