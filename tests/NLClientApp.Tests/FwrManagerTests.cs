@@ -13,9 +13,10 @@ namespace NLClientApp.Tests
     /// <summary>
     /// Firewall requests for loopback connections of this test reach the FwrManager of the
     /// active client. No licence is set: the firewall and its default actions are set as the
-    /// options page sets them. Answering stores the rule, but its RuleAdded makes the client
-    /// build a FwRuleVM, which this host can't load (WindowsBase): that throws, so the answer to
-    /// the service and the removal from the list that follow are not reached here.
+    /// options page sets them. Storing a firewall rule makes the client build a FwRuleVM in its
+    /// RuleAdded, which this host can't load (WindowsBase): that throws after the rule is stored,
+    /// so when answering, the answer to the service and the removal from the list that follow
+    /// are not reached here.
     /// </summary>
     public class FwrManagerTests : IDisposable
     {
@@ -62,7 +63,14 @@ namespace NLClientApp.Tests
         [Fact]
         public void AnAskedConnection_IsListed_AndDenyWithARuleForTheApp_AddsTheFwRule()
         {
-            _client.Model.SetDefaultFwAction(FwAction.Allow, FwAction.Ask);
+            // The default actions allow; an Ask rule of all traffic asks.
+            try
+            {
+                _client.Model.AddRule(_client.Model.Filters.Single(x => x.Name == "Any").Id, new FwRule(RuleDir.Out, FwAction.Ask));
+            }
+            catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase"))
+            {
+            }
             var fwr = Connect(x => x.LocalPort == ((IPEndPoint)_tcp.Client.LocalEndPoint).Port);
             Assert.Single(_manager.Requests.ToArray(), x => x.ProcessId == Environment.ProcessId);
 

@@ -1,8 +1,8 @@
 // Stand-in for the service client API library (the firewall requests of the in-process host),
 // written from its callers in 00*/src. There is no driver to hold a connection: a new connection
-// that no firewall rule answers and whose direction's default action is Ask, while the firewall
-// is on, is recorded as a pending request and the client is told; the answer is written on the
-// connection's log event and the request is dropped.
+// whose deciding firewall rule asks, or that no firewall rule answers and whose direction's
+// default action is Ask, while the firewall is on, is recorded as a pending request and the client
+// is told; the answer is written on the connection's log event and the request is dropped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +14,10 @@ namespace NetLimiter.Service
         private readonly List<PendingFwRequest> _fwRequests = new List<PendingFwRequest>();
 
         /// <summary>
-        /// With the firewall on, an enabled firewall rule of the new connection's direction on a
-        /// filter that matches it (the heaviest filter first) answers it on its log event (a
-        /// denial as Block); without one, a request is recorded when the direction's default
-        /// action is Ask.
+        /// With the firewall on, the enabled firewall rule of the new connection's direction on a
+        /// filter that matches it with the highest effective weight (its own weight, else its
+        /// filter's) answers it on its log event, a denial as Block; where that rule asks, or
+        /// there is none and the direction's default action is Ask, a request is recorded.
         /// </summary>
         private void AskFirewall(ConnectionNode node, List<Action> pending)
         {
@@ -25,13 +25,15 @@ namespace NetLimiter.Service
                 return;
             var dir = node.ConnectionType == ConnectionType.Outgoing ? RuleDir.Out : RuleDir.In;
             var session = new Session(node, DateTime.MinValue);
-            var filter = _filters.Where(x => Matches(x, session, 0)).OrderByDescending(x => x.EffectiveWeight)
-                .FirstOrDefault(x => _rules[x.Id].Any(r => IsFwRuleFor(r, dir)));
+            var best = _filters.Where(x => Matches(x, session, 0))
+                .SelectMany(x => _rules[x.Id].Where(r => IsFwRuleFor(r, dir)).Select(r => Tuple.Create(x, (FwRule)r)))
+                .OrderByDescending(x => x.Item2.Weight != 0 ? x.Item2.Weight : x.Item1.EffectiveWeight).FirstOrDefault();
+            var filter = best?.Item1;
+            var rule = best?.Item2;
             CnnLogEvent evt;
             _openEvents.TryGetValue(node, out evt);
-            if (filter != null)
+            if (filter != null && rule.Action != FwAction.Ask)
             {
-                var rule = (FwRule)_rules[filter.Id].First(r => IsFwRuleFor(r, dir));
                 if (evt != null)
                 {
                     evt.fwAction = rule.Action == FwAction.Deny ? FwAction.Block : rule.Action;
@@ -42,7 +44,7 @@ namespace NetLimiter.Service
                 }
                 return;
             }
-            if ((dir == RuleDir.Out ? _defFwaOut : _defFwaIn) != FwAction.Ask)
+            if (filter == null && (dir == RuleDir.Out ? _defFwaOut : _defFwaIn) != FwAction.Ask)
                 return;
 
             var request = new FirewallRequest
