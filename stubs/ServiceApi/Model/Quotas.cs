@@ -77,8 +77,5 @@ namespace NetLimiter.Service
         public ushort RemotePort { get; set; }
 
         public ConnectionType ConnectionType { get; set; }
-
-        /// <summary>An IP protocol number (System.Net.Sockets.ProtocolType), e.g. 6 for TCP.</summary>
-        public int Protocol { get; set; }
     }
 }

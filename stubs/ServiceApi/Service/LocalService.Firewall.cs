@@ -55,8 +55,7 @@ namespace NetLimiter.Service
                 LocalPort = node.LocalPort,
                 RemoteAddress = node.RemoteAddress,
                 RemotePort = node.RemotePort,
-                ConnectionType = node.ConnectionType,
-                Protocol = node.Protocol
+                ConnectionType = node.ConnectionType
             };
             _fwRequests.Add(new PendingFwRequest { Request = request, Event = evt });
             var copy = CopyRequest(request);
@@ -114,8 +113,7 @@ namespace NetLimiter.Service
                 LocalPort = request.LocalPort,
                 RemoteAddress = request.RemoteAddress,
                 RemotePort = request.RemotePort,
-                ConnectionType = request.ConnectionType,
-                Protocol = request.Protocol
+                ConnectionType = request.ConnectionType
             };
         }
 
