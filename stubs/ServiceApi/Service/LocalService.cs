@@ -376,7 +376,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Adds what the interfaces moved since the last poll to the top node's totals and rates
-        /// and to the enabled quotas of the Any filter, marking a quota overflowed when it is full.
+        /// and to the enabled quotas of the Any filter, marking a quota overflowed when it is full
+        /// (unless its overflow was ignored in the current period).
         /// </summary>
         private void CountBytes(Tuple<long, long> nic, double seconds, List<Action> pending)
         {
@@ -397,7 +398,7 @@ namespace NetLimiter.Service
             {
                 var counter = _quotas[rule.Id];
                 counter.Total += rule.Dir == RuleDir.In ? dIn : rule.Dir == RuleDir.Out ? dOut : dIn + dOut;
-                if (!counter.IsOverflow && counter.Total >= rule.Quota)
+                if (!counter.IsOverflow && counter.Total >= rule.Quota && counter.IgnoredPeriod != QuotaPeriodStart(rule, _lastPollTime))
                     SetOverflow(rule, counter, true, pending);
             }
         }
@@ -1212,7 +1213,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Clears the overflow of a quota counter; a reset also starts its count again from 0,
-        /// while ignore keeps the count. A quotaPtr of 0 means every counter of the rule.
+        /// while ignore keeps the count and sets no overflow again until the quota is reset or
+        /// its period restarts. A quotaPtr of 0 means every counter of the rule.
         /// </summary>
         internal void ResetQuota(QuotaRule rule, long quotaPtr, bool ignore)
         {
@@ -1225,6 +1227,7 @@ namespace NetLimiter.Service
                 var counter = GetCounter(stored, quotaPtr);
                 if (!ignore)
                     counter.Total = 0;
+                counter.IgnoredPeriod = ignore ? QuotaPeriodStart(stored, DateTime.UtcNow) : (DateTime?)null;
                 SetOverflow(stored, counter, false, pending);
             }
             Run(pending);
@@ -1505,6 +1508,9 @@ namespace NetLimiter.Service
             public long Ptr;
             public long Total;
             public bool IsOverflow;
+
+            /// <summary>The start of the quota's period whose overflow was ignored; null when none was.</summary>
+            public DateTime? IgnoredPeriod;
         }
 
         private sealed class LogSubscriber
