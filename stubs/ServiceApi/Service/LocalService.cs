@@ -1235,7 +1235,7 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Sets the overflow of a quota counter and of its rule; a change of the rule's state
-        /// raises the rule's update.
+        /// raises the rule's update. A new overflow is not yet answered.
         /// </summary>
         private void SetOverflow(QuotaRule stored, QuotaCounter counter, bool overflow, List<Action> pending)
         {
@@ -1243,6 +1243,8 @@ namespace NetLimiter.Service
             if (stored.IsOverflow == overflow)
                 return;
             stored.IsOverflow = overflow;
+            if (overflow)
+                stored.IsAnswered = false;
             var info = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(stored)).Key, stored.Clone());
             pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
         }
