@@ -1235,7 +1235,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Sets the overflow of a quota counter and of its rule; a change of the rule's state
-        /// raises the rule's update. A new overflow is not yet answered.
+        /// raises the rule's update. A new overflow is not yet answered, and with RunActions it
+        /// enables the rules of OnOverflowRules, raising their updates as an edit does.
         /// </summary>
         private void SetOverflow(QuotaRule stored, QuotaCounter counter, bool overflow, List<Action> pending)
         {
@@ -1247,6 +1248,15 @@ namespace NetLimiter.Service
                 stored.IsAnswered = false;
             var info = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(stored)).Key, stored.Clone());
             pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+            if (!overflow || !stored.RunActions)
+                return;
+            foreach (var rule in _rules.Values.SelectMany(x => x).Where(x => stored.OnOverflowRules.Contains(x.Id)))
+            {
+                rule.IsEnabled = rule.IsActive = true;
+                rule.UpdatedTime = DateTime.UtcNow;
+                var ruleInfo = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(rule)).Key, rule.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, ruleInfo));
+            }
         }
 
         /// <summary>
