@@ -19,8 +19,9 @@ namespace NetLimiter.Service
         private readonly List<ByteRecord> _byteRecords = new List<ByteRecord>();
 
         /// <summary>
-        /// Closes every connection node that is one of the ids or lies under one, as a poll closes
-        /// a vanished one, and asks the system to drop its TCP connection where it can.
+        /// Closes every connection node that is one of the ids or lies under one, or that the
+        /// filter of a filter node among the ids matches, as a poll closes a vanished one, and
+        /// asks the system to drop its TCP connection where it can.
         /// </summary>
         internal void KillCnns(IEnumerable<ulong> nodeIds)
         {
@@ -31,6 +32,8 @@ namespace NetLimiter.Service
             var killed = new List<ConnectionNode>();
             lock (_lock)
             {
+                foreach (var node in _filterNodes.Values.Where(x => ids.Contains(x.Id)).ToList())
+                    ids.UnionWith(CnnIds(_filters.First(x => x.InternalId == node.FilterId)));
                 var now = DateTime.UtcNow;
                 foreach (var pair in _cnns.Where(x => IsUnder(x.Value, ids)).ToList())
                 {
@@ -56,10 +59,9 @@ namespace NetLimiter.Service
             return false;
         }
 
-        /// <summary>The ids of the live connections the filter of a quota rule matches.</summary>
-        private List<ulong> QuotaCnnIds(QuotaRule stored)
+        /// <summary>The ids of the live connections the filter matches.</summary>
+        private List<ulong> CnnIds(Filter filter)
         {
-            var filter = _filters.First(x => _rules[x.Id].Contains(stored));
             var now = DateTime.UtcNow;
             return _cnns.Values.Where(x => Matches(filter, new Session(x, now), 0)).Select(x => x.Id).ToList();
         }

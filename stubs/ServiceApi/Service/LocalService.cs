@@ -1269,7 +1269,7 @@ namespace NetLimiter.Service
             {
                 var stored = FindQuotaRule(quotaRuleId);
                 GetCounter(stored, quotaPtr);
-                ids = QuotaCnnIds(stored);
+                ids = CnnIds(_filters.First(x => _rules[x.Id].Contains(stored)));
             }
             KillCnns(ids);
         }
