@@ -18,7 +18,8 @@ namespace NLClientApp.Core.ViewModels
         NLLicenseVM _license;
 
         // The UI thread the client was made on and its context (none off an STA thread). A rule
-        // change the service raises on its own thread (a quota overflow) is posted there.
+        // change or a filter the service raises on its own thread (a quota overflow, a store
+        // package's filter) is posted there.
         readonly Thread _uiThread = Thread.CurrentThread;
         readonly SynchronizationContext _uiContext = Thread.CurrentThread.GetApartmentState() == ApartmentState.STA ? SynchronizationContext.Current : null;
 
@@ -254,6 +255,12 @@ namespace NLClientApp.Core.ViewModels
 
         private void Model_FilterAdded(object sender, FilterUpdateEventArgs e)
         {
+            if (_uiContext != null && Thread.CurrentThread != _uiThread)
+            {
+                _uiContext.Post(x => Model_FilterAdded(sender, e), null);
+                return;
+            }
+
             AddFilter(e.Info.Filter);
         }
 
