@@ -290,6 +290,8 @@ namespace NetLimiter.Service
                 if (!_apps.ContainsKey(appId))
                     _apps.Add(appId, CreateAppInfo(appId));
                 pending.Add(() => _client.RaiseNodeCreated(app));
+                if (OperatingSystem.IsWindows())
+                    AddStorePackageFilter(appId, pending);
             }
 
             inst = new InstanceNode { Id = _nextNodeId++, Parent = app, ProcessId = pid };
@@ -433,7 +435,7 @@ namespace NetLimiter.Service
 
         #region Filters and rules
 
-        private void AddPredefined(Filter flt, string id)
+        private FilterNode AddPredefined(Filter flt, string id)
         {
             flt.Id = id;
             flt.InternalId = _nextInternalId++;
@@ -441,7 +443,25 @@ namespace NetLimiter.Service
             flt.EffectiveWeight = DefaultFilterWeight;
             _filters.Add(flt);
             _rules.Add(flt.Id, new List<Rule>());
-            AddFilterNode(flt);
+            return AddFilterNode(flt);
+        }
+
+        /// <summary>
+        /// Adds a predefined store package filter, named after the package folder, for an
+        /// application under a WindowsApps folder that has none yet.
+        /// </summary>
+        private void AddStorePackageFilter(AppId appId, List<Action> pending)
+        {
+            var parts = appId.Path.Split('\\');
+            int ix = Array.FindIndex(parts, x => x.Equals("WindowsApps", StringComparison.OrdinalIgnoreCase));
+            if (ix < 0 || ix + 2 >= parts.Length || _filters.OfType<StorePackageFilter>().Any(x => x.Functions.OfType<FFAppIdEqual>().Any(f => f.Values.Contains(appId))))
+                return;
+            var flt = new StorePackageFilter(parts[ix + 1]);
+            flt.Functions.Add(new FFAppIdEqual(appId));
+            var node = AddPredefined(flt, Guid.NewGuid().ToString("B"));
+            var info = new FilterUpdateInfo(flt.Clone());
+            pending.Add(() => _client.RaiseFilterChange(ChangeKind.Added, info));
+            pending.Add(() => _client.RaiseNodeCreated(node));
         }
 
         private FilterNode AddFilterNode(Filter flt)
