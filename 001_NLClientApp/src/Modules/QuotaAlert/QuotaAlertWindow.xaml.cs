@@ -37,8 +37,9 @@ namespace NLClientApp.Modules.QuotaAlert
         private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             // Closing counts as answering the alert. IsAnswered is sent to the service once, which
-            // stops OnNewRule from reopening the window for this rule. If the update fails, the
-            // error is shown and the window still closes.
+            // stops OnNewRule from reopening the window for this overflow (the service clears it
+            // when the quota overflows again). If the update fails, the error is shown and the
+            // window still closes.
             if (!ViewModel.QuotaRule.Model.IsAnswered)
             {
                 ViewModel.QuotaRule.Model.IsAnswered = true;
