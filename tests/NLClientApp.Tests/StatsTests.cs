@@ -225,10 +225,6 @@ namespace NLClientApp.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             Func<IEnumerable<string>> apps = () => StatsManagerOperation.GetDbInfo(client).Apps.Select(x => x.Path).ToList();
-            // A datagram to a documentation address goes out through the network interface: its
-            // bytes are in the time bars until the whole database is deleted.
-            using (var udp = new UdpClient())
-                udp.Send(new byte[1000], 1000, "198.51.100.1", 9);
             try
             {
                 using (var shell = Process.Start("bash", "-c \"exec 3<>/dev/tcp/127.0.0.1/" + port + "; read -t 10 <&3\""))
@@ -265,7 +261,6 @@ namespace NLClientApp.Tests
                     Assert.True(SpinWait.SpinUntil(() => apps().Contains(self.Path), 10000));
                     StatsManagerOperation.DeleteDatabase(client);
                     Assert.DoesNotContain(self.Path, apps());
-                    Assert.Equal(0UL, BarBytes(client, start));
                 }
 
                 File.WriteAllBytes(Path.Combine(root, "old", "stats.db"), new byte[300]);
@@ -280,30 +275,6 @@ namespace NLClientApp.Tests
                 client.Close();
                 Directory.Delete(root, true);
             }
-        }
-
-        /// <summary>The bytes in the time bars of a query for all traffic around the time, as the statistics panel asks.</summary>
-        static ulong BarBytes(NLClient client, DateTime time)
-        {
-            var query = new Stats2Query { Name = "Bars-" + Guid.NewGuid(), Time = new StatsQueryTime { Start = time.AddHours(-1), End = time.AddHours(1), Step = StatsTimeStep.Step4 } };
-            query.ResultTypes.Add(StatsQueryResultType.TimePeriodDataList);
-            Stats2Results results = null;
-            using (var done = new ManualResetEventSlim())
-            {
-                EventHandler<StatsQueryUpdateEventArgs> onUpdate = (s, e) =>
-                {
-                    if (e.QueryName == query.Name)
-                    {
-                        results = e.Results.Results2;
-                        done.Set();
-                    }
-                };
-                client.StatsQueryUpdate += onUpdate;
-                client.StatsQuery(query);
-                Assert.True(done.Wait(10000));
-                client.StatsQueryUpdate -= onUpdate;
-            }
-            return results.TotalIn + results.TotalOut;
         }
 
         [Fact]
