@@ -290,6 +290,8 @@ namespace NetLimiter.Service
                 if (!_apps.ContainsKey(appId))
                     _apps.Add(appId, CreateAppInfo(appId));
                 pending.Add(() => _client.RaiseNodeCreated(app));
+                if (OperatingSystem.IsWindows())
+                    AddStorePackageFilter(appId, pending);
             }
 
             inst = new InstanceNode { Id = _nextNodeId++, Parent = app, ProcessId = pid };
@@ -376,7 +378,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Adds what the interfaces moved since the last poll to the top node's totals and rates
-        /// and to the enabled quotas of the Any filter, marking a quota overflowed when it is full.
+        /// and to the enabled quotas of the Any filter, marking a quota overflowed when it is full
+        /// (unless its overflow was ignored in the current period).
         /// </summary>
         private void CountBytes(Tuple<long, long> nic, double seconds, List<Action> pending)
         {
@@ -397,7 +400,7 @@ namespace NetLimiter.Service
             {
                 var counter = _quotas[rule.Id];
                 counter.Total += rule.Dir == RuleDir.In ? dIn : rule.Dir == RuleDir.Out ? dOut : dIn + dOut;
-                if (!counter.IsOverflow && counter.Total >= rule.Quota)
+                if (!counter.IsOverflow && counter.Total >= rule.Quota && counter.IgnoredPeriod != QuotaPeriodStart(rule, _lastPollTime))
                     SetOverflow(rule, counter, true, pending);
             }
         }
@@ -432,7 +435,7 @@ namespace NetLimiter.Service
 
         #region Filters and rules
 
-        private void AddPredefined(Filter flt, string id)
+        private FilterNode AddPredefined(Filter flt, string id)
         {
             flt.Id = id;
             flt.InternalId = _nextInternalId++;
@@ -440,7 +443,25 @@ namespace NetLimiter.Service
             flt.EffectiveWeight = DefaultFilterWeight;
             _filters.Add(flt);
             _rules.Add(flt.Id, new List<Rule>());
-            AddFilterNode(flt);
+            return AddFilterNode(flt);
+        }
+
+        /// <summary>
+        /// Adds a predefined store package filter, named after the package folder, for an
+        /// application under a WindowsApps folder that has none yet.
+        /// </summary>
+        private void AddStorePackageFilter(AppId appId, List<Action> pending)
+        {
+            var parts = appId.Path.Split('\\');
+            int ix = Array.FindIndex(parts, x => x.Equals("WindowsApps", StringComparison.OrdinalIgnoreCase));
+            if (ix < 0 || ix + 2 >= parts.Length || _filters.OfType<StorePackageFilter>().Any(x => x.Functions.OfType<FFAppIdEqual>().Any(f => f.Values.Contains(appId))))
+                return;
+            var flt = new StorePackageFilter(parts[ix + 1]);
+            flt.Functions.Add(new FFAppIdEqual(appId));
+            var node = AddPredefined(flt, Guid.NewGuid().ToString("B"));
+            var info = new FilterUpdateInfo(flt.Clone());
+            pending.Add(() => _client.RaiseFilterChange(ChangeKind.Added, info));
+            pending.Add(() => _client.RaiseNodeCreated(node));
         }
 
         private FilterNode AddFilterNode(Filter flt)
@@ -758,7 +779,10 @@ namespace NetLimiter.Service
                 lAddr = node.LocalAddress,
                 lPort = node.LocalPort,
                 rAddr = node.RemoteAddress,
-                rPort = node.RemotePort
+                rPort = node.RemotePort,
+                processId = node.Parent.ProcessId,
+                nodeId = node.Id,
+                remLocation = node.RemoteAddress == null || node.RemoteAddress.IsLoopback ? null : _client.FindIpLocation(node.RemoteAddress.ToSystemNetAddress())
             };
             _openEvents.Add(node, evt);
             AddLogEvent(evt);
@@ -826,7 +850,9 @@ namespace NetLimiter.Service
                 rAddrName = evt.rAddrName,
                 dataIn = evt.dataIn,
                 dataOut = evt.dataOut,
-                remLocation = evt.remLocation
+                remLocation = evt.remLocation,
+                processId = evt.processId,
+                nodeId = evt.nodeId
             };
         }
 
@@ -904,7 +930,10 @@ namespace NetLimiter.Service
         /// Answers a query on a pool thread from the connections recorded while statistics were
         /// on: which app, user, ports and remote addresses had traffic in the time range, and the
         /// time bars. Only the machine's whole traffic is measured: the time bars and totals of a
-        /// query for all traffic (no filter, or the Any filter) hold it, every other In and Out is 0.
+        /// query for all traffic (no filter, or the Any filter, with at most the statistics panel's
+        /// network selection added) hold it, every other In and Out is 0. The interface counters
+        /// hold the non-loopback traffic and can't tell Internet from local-network traffic: a
+        /// selection of any of these gets all of it, loopback alone none.
         /// </summary>
         internal void StatsQuery(Stats2Query query)
         {
@@ -955,7 +984,8 @@ namespace NetLimiter.Service
 
             if (query.ResultTypes.Contains(StatsQueryResultType.TimePeriodDataList))
             {
-                bool machine = query.Filter == null || query.Filter.Id == AnyFilterId;
+                bool machine = query.Filter == null || (query.Filter.Id == null || query.Filter.Id == AnyFilterId)
+                    && query.Filter.Functions.All(x => x is FFIsInternetTraffic || x is FFIsLocalNetworkTraffic || x is FFIsLoopbackTraffic && !x.IsMatch);
                 var start = time.Start;
                 int count = 0;
                 while (start < time.End && count++ < 10000)
@@ -1203,7 +1233,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Clears the overflow of a quota counter; a reset also starts its count again from 0,
-        /// while ignore keeps the count. A quotaPtr of 0 means every counter of the rule.
+        /// while ignore keeps the count and sets no overflow again until the quota is reset or
+        /// its period restarts. A quotaPtr of 0 means every counter of the rule.
         /// </summary>
         internal void ResetQuota(QuotaRule rule, long quotaPtr, bool ignore)
         {
@@ -1216,6 +1247,7 @@ namespace NetLimiter.Service
                 var counter = GetCounter(stored, quotaPtr);
                 if (!ignore)
                     counter.Total = 0;
+                counter.IgnoredPeriod = ignore ? QuotaPeriodStart(stored, DateTime.UtcNow) : (DateTime?)null;
                 SetOverflow(stored, counter, false, pending);
             }
             Run(pending);
@@ -1223,7 +1255,8 @@ namespace NetLimiter.Service
 
         /// <summary>
         /// Sets the overflow of a quota counter and of its rule; a change of the rule's state
-        /// raises the rule's update.
+        /// raises the rule's update. A new overflow is not yet answered, and with RunActions it
+        /// enables the rules of OnOverflowRules, raising their updates as an edit does.
         /// </summary>
         private void SetOverflow(QuotaRule stored, QuotaCounter counter, bool overflow, List<Action> pending)
         {
@@ -1231,8 +1264,19 @@ namespace NetLimiter.Service
             if (stored.IsOverflow == overflow)
                 return;
             stored.IsOverflow = overflow;
+            if (overflow)
+                stored.IsAnswered = false;
             var info = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(stored)).Key, stored.Clone());
             pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
+            if (!overflow || !stored.RunActions)
+                return;
+            foreach (var rule in _rules.Values.SelectMany(x => x).Where(x => stored.OnOverflowRules.Contains(x.Id)))
+            {
+                rule.IsEnabled = rule.IsActive = true;
+                rule.UpdatedTime = DateTime.UtcNow;
+                var ruleInfo = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(rule)).Key, rule.Clone());
+                pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, ruleInfo));
+            }
         }
 
         /// <summary>
@@ -1245,7 +1289,7 @@ namespace NetLimiter.Service
             {
                 var stored = FindQuotaRule(quotaRuleId);
                 GetCounter(stored, quotaPtr);
-                ids = QuotaCnnIds(stored);
+                ids = CnnIds(_filters.First(x => _rules[x.Id].Contains(stored)));
             }
             KillCnns(ids);
         }
@@ -1496,6 +1540,9 @@ namespace NetLimiter.Service
             public long Ptr;
             public long Total;
             public bool IsOverflow;
+
+            /// <summary>The start of the quota's period whose overflow was ignored; null when none was.</summary>
+            public DateTime? IgnoredPeriod;
         }
 
         private sealed class LogSubscriber
