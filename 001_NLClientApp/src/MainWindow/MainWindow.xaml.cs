@@ -363,7 +363,8 @@ namespace NLClientApp.MainWindow
 
         /// <summary>
         /// Window ▸ Dock lists every offered panel, checked when the main layout holds it; below
-        /// it Window lists an Open "…" item for each panel (a new window each).
+        /// it Window lists an Open "…" item (a new window each) for each panel that asks to be
+        /// shown there (ShowInWindowMenu).
         /// </summary>
         private void MenuWindow_SubmenuOpened(object sender, RoutedEventArgs e)
         {
@@ -377,14 +378,17 @@ namespace NLClientApp.MainWindow
             while (MenuWindow.Items.Count > 1)
                 MenuWindow.Items.RemoveAt(1);
 
-            if (plugins.Any())
+            if (plugins.Any(p => p.ShowInWindowMenu))
                 MenuWindow.Items.Add(new Separator());
 
             foreach (var plugin in plugins)
             {
-                var openItem = CreatePluginMenuItem(plugin, OpenPlugin_Click);
-                openItem.Header = string.Format(LangExtension.GetString("MenuItemWindowOpen"), plugin.ShortName);
-                MenuWindow.Items.Add(openItem);
+                if (plugin.ShowInWindowMenu)
+                {
+                    var openItem = CreatePluginMenuItem(plugin, OpenPlugin_Click);
+                    openItem.Header = string.Format(LangExtension.GetString("MenuItemWindowOpen"), plugin.ShortName);
+                    MenuWindow.Items.Add(openItem);
+                }
 
                 var dockItem = CreatePluginMenuItem(plugin, DockPlugin_Click);
                 dockItem.IsCheckable = true;
