@@ -36,7 +36,7 @@ namespace NetLimiter.Service
         /// </summary>
         internal Stats2DbInfo GetStatsDbInfo()
         {
-            var info = new Stats2DbInfo { Path = StatsFolderName, FileSize = GetFolderSize(StatsFolderName), FirstData = DateTime.Today, LastData = DateTime.Today };
+            var info = new Stats2DbInfo { Path = StatsFolderName, FileSize = (ulong)FolderSize(StatsFolderName), FirstData = DateTime.Today, LastData = DateTime.Today };
             lock (_lock)
             {
                 var now = DateTime.UtcNow;
@@ -153,16 +153,6 @@ namespace NetLimiter.Service
                 res.Add(app);
             }
             return res;
-        }
-
-        private static ulong GetFolderSize(string folder)
-        {
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
-                return 0;
-            ulong size = 0;
-            foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
-                size += (ulong)new FileInfo(file).Length;
-            return size;
         }
 
         /// <summary>

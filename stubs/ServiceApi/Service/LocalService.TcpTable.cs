@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -193,10 +194,62 @@ namespace NetLimiter.Service
         };
 
         /// <summary>
+        /// The owning process of each socket inode of the last table read (0 when none was
+        /// found); the descriptors are scanned again only when the table holds a new inode.
+        /// </summary>
+        private static Dictionary<string, uint> _procOwners = new Dictionary<string, uint>();
+        private static readonly object ProcOwnersLock = new object();
+
+        /// <summary>
         /// Reads /proc/net/tcp and tcp6 and finds each socket's process by its inode among the
         /// descriptors in /proc/&lt;pid&gt;/fd (only the processes this user may read).
         /// </summary>
         private static void ReadProcTable(List<TcpRow> res)
+        {
+            var lines = new List<string[]>();
+            foreach (var file in new[] { "/proc/net/tcp", "/proc/net/tcp6" })
+            {
+                if (!File.Exists(file))
+                    continue;
+                foreach (var line in File.ReadLines(file))
+                {
+                    var f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (f.Length >= 10 && f[0] != "sl")
+                        lines.Add(f);
+                }
+            }
+
+            lock (ProcOwnersLock)
+            {
+                if (lines.Any(f => !_procOwners.ContainsKey(f[9])))
+                {
+                    var owners = ReadProcOwners();
+                    _procOwners = new Dictionary<string, uint>();
+                    foreach (var f in lines)
+                    {
+                        uint owner;
+                        owners.TryGetValue(f[9], out owner);
+                        _procOwners[f[9]] = owner;
+                    }
+                }
+                foreach (var f in lines)
+                {
+                    int st;
+                    if (!int.TryParse(f[3], NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out st))
+                        continue;
+                    res.Add(new TcpRow
+                    {
+                        Local = ProcEndPoint(f[1]),
+                        Remote = ProcEndPoint(f[2]),
+                        State = st < ProcStates.Length ? ProcStates[st] : TcpState.Unknown,
+                        Pid = _procOwners[f[9]]
+                    });
+                }
+            }
+        }
+
+        /// <summary>The process of each socket inode in the descriptors this user may read.</summary>
+        private static Dictionary<string, uint> ReadProcOwners()
         {
             var owners = new Dictionary<string, uint>();
             foreach (var dir in Directory.EnumerateDirectories("/proc"))
@@ -217,28 +270,7 @@ namespace NetLimiter.Service
                 {
                 }
             }
-
-            foreach (var file in new[] { "/proc/net/tcp", "/proc/net/tcp6" })
-            {
-                if (!File.Exists(file))
-                    continue;
-                foreach (var line in File.ReadLines(file))
-                {
-                    var f = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    int st;
-                    if (f.Length < 10 || f[0] == "sl" || !int.TryParse(f[3], NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out st))
-                        continue;
-                    uint pid;
-                    owners.TryGetValue(f[9], out pid);
-                    res.Add(new TcpRow
-                    {
-                        Local = ProcEndPoint(f[1]),
-                        Remote = ProcEndPoint(f[2]),
-                        State = st < ProcStates.Length ? ProcStates[st] : TcpState.Unknown,
-                        Pid = pid
-                    });
-                }
-            }
+            return owners;
         }
 
         /// <summary>"0100007F:1F90": the address as 32-bit words in host order, the port in hex.</summary>

@@ -230,12 +230,14 @@ namespace NetLimiter.Service
                 }
 
                 // An instance goes with its last connection, an application with its last instance.
-                foreach (var inst in _instNodes.Values.Where(x => !_cnns.Values.Any(c => c.Parent == x)).ToList())
+                var usedInsts = new HashSet<NLNode>(_cnns.Values.Select(x => x.Parent));
+                foreach (var inst in _instNodes.Values.Where(x => !usedInsts.Contains(x)).ToList())
                 {
                     _instNodes.Remove(inst.ProcessId);
                     CloseNode(inst, pending);
                 }
-                foreach (var app in _appNodes.Values.Where(x => !_instNodes.Values.Any(i => i.Parent == x)).ToList())
+                var usedApps = new HashSet<NLNode>(_instNodes.Values.Select(x => x.Parent));
+                foreach (var app in _appNodes.Values.Where(x => !usedApps.Contains(x)).ToList())
                 {
                     _appNodes.Remove(app.FilePath);
                     CloseNode(app, pending);
@@ -986,13 +988,16 @@ namespace NetLimiter.Service
             {
                 bool machine = query.Filter == null || (query.Filter.Id == null || query.Filter.Id == AnyFilterId)
                     && query.Filter.Functions.All(x => x is FFIsInternetTraffic || x is FFIsLocalNetworkTraffic || x is FFIsLoopbackTraffic && !x.IsMatch);
+                var records = machine ? _byteRecords : new List<ByteRecord>();
                 var start = time.Start;
                 int count = 0;
                 while (start < time.End && count++ < 10000)
                 {
                     var end = NextStep(start, time.Step, query.FirstDayOfMonth);
                     var period = new Stats2ResultDataTime { Start = start, End = end };
-                    foreach (var record in _byteRecords.Where(x => machine && x.Time >= start.ToUniversalTime() && x.Time < end.ToUniversalTime()))
+                    var from = start.ToUniversalTime();
+                    var to = end.ToUniversalTime();
+                    foreach (var record in records.Where(x => x.Time >= from && x.Time < to))
                     {
                         period.In += (ulong)record.In;
                         period.Out += (ulong)record.Out;

@@ -42,11 +42,10 @@ namespace NetLimiter.Service
                             var path = svc?.GetValue("ImagePath") as string;
                             if (string.IsNullOrWhiteSpace(path) || !(svc.GetValue("Type") is int type) || (type & 0x30) == 0)
                                 continue;
-                            var display = svc.GetValue("DisplayName") as string;
                             res.Add(new AppListSvcItem
                             {
                                 Name = name,
-                                DisplayName = string.IsNullOrEmpty(display) ? name : IndirectString.Translate(display, name),
+                                DisplayName = IndirectString.Translate(svc.GetValue("DisplayName") as string, name),
                                 Path = path,
                                 Sid = ServiceSid(name)
                             });
