@@ -2,6 +2,7 @@
 // (RFC 3912: the query and CRLF over TCP, the answer until the server closes) to a server and
 // returns its answer; with no server given, it follows the referrals the answers name.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -50,10 +51,11 @@ namespace Whois.NET
             if (string.IsNullOrWhiteSpace(query))
                 throw new ArgumentException("The WHOIS query is empty.", nameof(query));
 
+            query = query.Trim();
             bool follow = string.IsNullOrWhiteSpace(server);
             string host = follow ? DefaultServer : server;
             Encoding textEncoding = encoding ?? Encoding.UTF8;
-            string raw = await AskAsync(query.Trim(), host, port, textEncoding, timeout, retries, token);
+            string raw = await AskAsync(query, host, port, textEncoding, timeout, retries, token);
             for (int hop = 0; follow && hop < MaxReferrals; hop++)
             {
                 int nextPort = port;
@@ -63,7 +65,7 @@ namespace Whois.NET
 
                 host = next;
                 port = nextPort;
-                raw = await AskAsync(query.Trim(), host, port, textEncoding, timeout, retries, token);
+                raw = await AskAsync(query, host, port, textEncoding, timeout, retries, token);
             }
             return new WhoisResponse(raw, FindOrganizationName(raw));
         }
@@ -122,13 +124,12 @@ namespace Whois.NET
         /// </summary>
         private static string FindReferral(string raw, ref int port)
         {
-            foreach (string line in raw.Split('\n'))
+            foreach (var field in Fields(raw))
             {
-                int colon = line.IndexOf(':');
-                if (colon <= 0 || Array.FindIndex(ReferralKeys, k => string.Equals(k, line.Substring(0, colon).Trim(), StringComparison.OrdinalIgnoreCase)) < 0)
+                if (Array.FindIndex(ReferralKeys, k => string.Equals(k, field.Key, StringComparison.OrdinalIgnoreCase)) < 0)
                     continue;
 
-                string value = line.Substring(colon + 1).Trim();
+                string value = field.Value;
                 if (value.StartsWith("whois://", StringComparison.OrdinalIgnoreCase))
                     value = value.Substring("whois://".Length).TrimEnd('/');
                 else if (value.Contains("://"))
@@ -151,24 +152,32 @@ namespace Whois.NET
         /// </summary>
         private static string FindOrganizationName(string raw)
         {
+            foreach (var field in Fields(raw))
+            {
+                foreach (string organizationKey in OrganizationKeys)
+                {
+                    if (string.Equals(field.Key, organizationKey, StringComparison.OrdinalIgnoreCase))
+                        return field.Value;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The trimmed key and value of each "key: value" line of raw that has both.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<string, string>> Fields(string raw)
+        {
             foreach (string line in raw.Split('\n'))
             {
                 int colon = line.IndexOf(':');
                 if (colon <= 0)
                     continue;
 
-                string key = line.Substring(0, colon).Trim();
                 string value = line.Substring(colon + 1).Trim();
-                if (value.Length == 0)
-                    continue;
-
-                foreach (string organizationKey in OrganizationKeys)
-                {
-                    if (string.Equals(key, organizationKey, StringComparison.OrdinalIgnoreCase))
-                        return value;
-                }
+                if (value.Length > 0)
+                    yield return new KeyValuePair<string, string>(line.Substring(0, colon).Trim(), value);
             }
-            return null;
         }
     }
 }
