@@ -298,9 +298,7 @@ namespace NLClientApp.Activity
         private void BtnOptions_Click(object sender, RoutedEventArgs e)
         {
             var win = new OptionsWindow { Owner = Window.GetWindow(this) };
-            var item = win.ViewModel.RootItem.All.FirstOrDefault(x => x.Id == "ClientActivity");
-            if (item != null)
-                item.IsSelected = true;
+            win.ViewModel.Select("ClientActivity");
             win.ShowDialog();
         }
 

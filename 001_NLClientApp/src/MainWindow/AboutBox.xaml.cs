@@ -31,9 +31,17 @@ namespace NLClientApp.MainWindow
 
         public string AppVerName => MainVM.Current.NLAppVerName;
 
-        public string StatusText => Client != null
-            ? LangExtension.GetString("AboutBoxStatus") + ": " + Client.HostName
-            : LangExtension.GetString("AboutBoxFailedToConnectMessage");
+        public string StatusText => GetStatusText(Client);
+
+        /// <summary>
+        /// The status line for an opened client, or for none.
+        /// </summary>
+        internal static string GetStatusText(NLClientVM openedClient)
+        {
+            return openedClient != null
+                ? LangExtension.GetString("AboutBoxStatus") + ": " + openedClient.HostName
+                : LangExtension.GetString("AboutBoxFailedToConnectMessage");
+        }
 
         /// <summary>
         /// A new view model on each read, so a registration shows at once.

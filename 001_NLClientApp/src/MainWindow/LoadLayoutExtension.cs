@@ -28,10 +28,7 @@ namespace NLClientApp.MainWindow
             if (DesignerProperties.GetIsInDesignMode(fe))
                 return Layout.FromModel(((Locktime.Wpf.Models.LayoutModel)fe.FindResource("DefaultLayout")).ContentModel);
 
-            var profile = MainWindowSettings.Default.ActiveLayoutProfile;
-            if (profile.Layout == null)
-                profile.Layout = (Locktime.Wpf.Models.LayoutModel)fe.FindResource("DefaultLayout");
-            return Layout.FromModel(profile.Layout.ContentModel);
+            return Layout.FromModel(MainWindow.GetLayoutModel(fe).ContentModel);
         }
     }
 }

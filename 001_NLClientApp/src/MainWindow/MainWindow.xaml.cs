@@ -139,9 +139,7 @@ namespace NLClientApp.MainWindow
             var opened = client != null && client.Model.State == NLServiceState.Opened;
 
             Title = MainVM.Current.NLAppVerName + (client != null ? " - " + client.HostName : "");
-            TxtStatus.Text = opened
-                ? LangExtension.GetString("AboutBoxStatus") + ": " + client.HostName
-                : LangExtension.GetString("AboutBoxFailedToConnectMessage");
+            TxtStatus.Text = AboutBox.GetStatusText(opened ? client : null);
             MenuDisconnect.IsEnabled = client != null;
             MenuStatsManager.IsEnabled = opened && client.Model.License.SupporetedFeatures.IsSupported(ProductFeatures.TrafficStatistics);
 
@@ -372,7 +370,7 @@ namespace NLClientApp.MainWindow
                 return;
 
             var plugins = MainVM.Current.PluginRegistrations.ToList();
-            var docked = GetDockedIds(GetLayoutModel());
+            var docked = GetDockedIds(GetLayoutModel(this));
 
             MenuWindowDock.Items.Clear();
             while (MenuWindow.Items.Count > 1)
@@ -441,11 +439,11 @@ namespace NLClientApp.MainWindow
         /// </summary>
         public LayoutWindow CreateWindow(string id)
         {
-            var plgReg = MainVM.Current.PluginRegistrations.FirstOrDefault(x => x.Id == id);
-            if (plgReg == null)
+            var content = Layout.ContentHandler.Create(id);
+            if (content == null)
                 throw new InvalidOperationException("No panel is registered as " + id);
 
-            return new LayoutWindow(new LayoutContentObject(plgReg));
+            return new LayoutWindow(content);
         }
 
         /// <summary>
@@ -453,24 +451,30 @@ namespace NLClientApp.MainWindow
         /// </summary>
         internal bool IsDocked(string id)
         {
-            return GetDockedIds(GetLayoutModel()).Contains(id);
+            return GetDockedIds(GetLayoutModel(this)).Contains(id);
         }
 
         /// <summary>
-        /// The active layout profile's layout; a profile without one gets a copy of the default.
+        /// The active layout profile's layout; a profile without one gets a copy of the default
+        /// (the DefaultLayout resource reachable from the element).
         /// </summary>
-        LayoutModel GetLayoutModel()
+        internal static LayoutModel GetLayoutModel(FrameworkElement resources)
         {
             var profile = MainWindowSettings.Default.ActiveLayoutProfile;
-            return profile.Layout ?? (profile.Layout = (LayoutModel)FindResource("DefaultLayout"));
+            return profile.Layout ?? (profile.Layout = (LayoutModel)resources.FindResource("DefaultLayout"));
         }
 
         static HashSet<string> GetDockedIds(LayoutModel model)
         {
-            return new HashSet<string>(GetPanes(model.ContentModel)
-                .SelectMany(x => (x.Modules ?? "").Split(','))
-                .Select(x => x.Trim())
-                .Where(x => x.Length > 0));
+            return new HashSet<string>(GetPanes(model.ContentModel).SelectMany(ModuleIds));
+        }
+
+        /// <summary>
+        /// The panel ids of a pane (its Modules, comma separated).
+        /// </summary>
+        static IEnumerable<string> ModuleIds(LayoutPaneModel pane)
+        {
+            return (pane.Modules ?? "").Split(',').Select(x => x.Trim()).Where(x => x.Length > 0);
         }
 
         static IEnumerable<LayoutPaneModel> GetPanes(LayoutContentModel model)
@@ -488,14 +492,14 @@ namespace NLClientApp.MainWindow
         /// </summary>
         void SetDocked(string id, bool docked)
         {
-            var model = GetLayoutModel();
+            var model = GetLayoutModel(this);
             var panes = GetPanes(model.ContentModel).ToList();
             if (!panes.Any())
                 return;
 
             foreach (var pane in panes)
             {
-                var ids = (pane.Modules ?? "").Split(',').Select(x => x.Trim()).Where(x => x.Length > 0 && x != id).ToList();
+                var ids = ModuleIds(pane).Where(x => x != id).ToList();
                 if (docked && pane == panes[0])
                     ids.Add(id);
                 pane.Modules = string.Join(",", ids);
@@ -511,7 +515,7 @@ namespace NLClientApp.MainWindow
         void ShowLayout()
         {
             var old = LayoutHost.Content as DependencyObject;
-            LayoutHost.Content = Layout.FromModel(GetLayoutModel().ContentModel);
+            LayoutHost.Content = Layout.FromModel(GetLayoutModel(this).ContentModel);
             if (old != null)
                 StopModules(old);
         }
@@ -608,10 +612,7 @@ namespace NLClientApp.MainWindow
         /// </summary>
         public void TrayShow()
         {
-            Show();
-            if (WindowState == WindowState.Minimized)
-                WindowState = WindowState.Normal;
-            Activate();
+            Modules.DefaultCommands.ShowWindow(this);
         }
 
         protected override void OnStateChanged(EventArgs e)

@@ -119,7 +119,7 @@ namespace NLClientApp.Modules
             return LayoutWindow.All.FirstOrDefault(x => x.Module?.ContentObject.Id == id) ?? MainWindow.MainWindow.Current.CreateWindow(id);
         }
 
-        static void ShowWindow(Window win)
+        internal static void ShowWindow(Window win)
         {
             win.Show();
             if (win.WindowState == WindowState.Minimized)
@@ -212,18 +212,11 @@ namespace NLClientApp.Modules
 
         /// <summary>
         /// Lets the user set or delete the rule's global hot key; the hot keys are registered
-        /// again afterwards.
+        /// again when the selector closes.
         /// </summary>
         public static void EditHotKey(UIElement sender, RuleVM rule)
         {
-            try
-            {
-                new HotKeySelector.HotKeySelector(rule) { Owner = UIHelper.GetMsgBoxOwner(sender) }.ShowDialog();
-            }
-            finally
-            {
-                MainWindow.MainWindow.Current.EnableHotkeys(true);
-            }
+            new HotKeySelector.HotKeySelector(rule) { Owner = UIHelper.GetMsgBoxOwner(sender) }.ShowDialog();
         }
 
         #endregion
@@ -236,19 +229,7 @@ namespace NLClientApp.Modules
         /// </summary>
         public static void ResetQuotas(UIElement sender, IEnumerable<QuotaRuleVM> quotas, bool ignore)
         {
-            var list = quotas.Where(x => x.IsEnabled).ToList();
-            if (!list.Any() || !UIHelper.ShowConfirmation(sender, LangExtension.GetString("CmdResetQuotaMsg")))
-                return;
-
-            try
-            {
-                foreach (var quota in list)
-                    quota.Filter.Client.Model.ResetQuota((QuotaRule)quota.Model, 0, ignore);
-            }
-            catch (Exception ex)
-            {
-                UIHelper.ShowError(sender, ex);
-            }
+            RunOnEnabledQuotas(sender, quotas, "CmdResetQuotaMsg", x => x.Filter.Client.Model.ResetQuota((QuotaRule)x.Model, 0, ignore));
         }
 
         /// <summary>
@@ -257,14 +238,22 @@ namespace NLClientApp.Modules
         /// </summary>
         public static void InitQuotas(UIElement sender, IEnumerable<QuotaRuleVM> quotas, bool ignore)
         {
+            RunOnEnabledQuotas(sender, quotas, "CmdInitQuotaFromStatsMsg", x => x.Filter.Client.Model.InitQuota((QuotaRule)x.Model, 0, ignore));
+        }
+
+        /// <summary>
+        /// Runs the action on each enabled quota once the user confirms the message.
+        /// </summary>
+        static void RunOnEnabledQuotas(UIElement sender, IEnumerable<QuotaRuleVM> quotas, string confirmKey, Action<QuotaRuleVM> action)
+        {
             var list = quotas.Where(x => x.IsEnabled).ToList();
-            if (!list.Any() || !UIHelper.ShowConfirmation(sender, LangExtension.GetString("CmdInitQuotaFromStatsMsg")))
+            if (!list.Any() || !UIHelper.ShowConfirmation(sender, LangExtension.GetString(confirmKey)))
                 return;
 
             try
             {
                 foreach (var quota in list)
-                    quota.Filter.Client.Model.InitQuota((QuotaRule)quota.Model, 0, ignore);
+                    action(quota);
             }
             catch (Exception ex)
             {

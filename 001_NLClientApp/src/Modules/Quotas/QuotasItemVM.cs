@@ -15,7 +15,6 @@ namespace NLClientApp.Modules.Quotas
         QuotaRuleVM _rule;
         long _total;
         bool _isOverflow;
-        int _count;
 
         public QuotasItemVM(QuotaRuleVM rule)
         {
@@ -53,10 +52,6 @@ namespace NLClientApp.Modules.Quotas
 
         public bool IsOverflow => _isOverflow;
 
-        public int Count => _count;
-
-        public bool IsEnabled => _rule.IsEnabled;
-
         public void Update(QuotaState state)
         {
             if (state == null)
@@ -68,7 +63,6 @@ namespace NLClientApp.Modules.Quotas
                 OnPropertyChanged(nameof(Percent));
             }
             SetProperty(ref _isOverflow, state.IsOverflow, nameof(IsOverflow));
-            SetProperty(ref _count, state.Count, nameof(Count));
         }
 
         /// <summary>
@@ -86,7 +80,6 @@ namespace NLClientApp.Modules.Quotas
             OnPropertyChanged(nameof(Quota));
             OnPropertyChanged(nameof(Remaining));
             OnPropertyChanged(nameof(Percent));
-            OnPropertyChanged(nameof(IsEnabled));
         }
     }
 }
