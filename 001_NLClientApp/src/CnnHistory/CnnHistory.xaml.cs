@@ -17,9 +17,6 @@ namespace NLClientApp.CnnHistory
     /// </summary>
     public partial class CnnHistory : UserControl, IModule
     {
-        /// <summary>The CnnHistItem property of each CnnHistColumn, in the enum's order.</summary>
-        private static readonly string[] ColumnPaths = { "AppName", "Ip", "Port", "PortDesc", "DataIn", "DataOut", "FirstTransfer", "LastTransfer", "Location", "Hostname" };
-
         private readonly IpDataUpdater _updater = new IpDataUpdater(2);
         private NLClientVM _client;
 
@@ -101,11 +98,12 @@ namespace NLClientApp.CnnHistory
                 var added = ViewModel.Add(e);
                 if (added == null)
                     return;
-                foreach (CnnHistItem row in added)
+                // A result fills every row of its address, so each address is looked up once.
+                foreach (var rows in added.GroupBy(x => x.Ip))
                 {
-                    _updater.AddTask(0, row.Ip, null, IpDataUpdaterTaskType.Location, e.Name);
-                    if (row.Hostname == null)
-                        _updater.AddTask(0, row.Ip, null, IpDataUpdaterTaskType.Hostname, e.Name);
+                    _updater.AddTask(0, rows.Key, null, IpDataUpdaterTaskType.Location, e.Name);
+                    if (rows.Any(x => x.Hostname == null))
+                        _updater.AddTask(0, rows.Key, null, IpDataUpdaterTaskType.Hostname, e.Name);
                 }
                 AutoResizeColumns();
             }));
@@ -157,7 +155,7 @@ namespace NLClientApp.CnnHistory
             for (CnnHistColumn col = 0; col < CnnHistColumn.ColumnNum; col++)
             {
                 if (CnnHistSettings.Default.IsColumnVisible(col))
-                    gvHistory.Columns.Add(new GridViewColumn { Header = CnnHistVM.GetColumnName(col), DisplayMemberBinding = new Binding(ColumnPaths[(int)col]) });
+                    gvHistory.Columns.Add(new GridViewColumn { Header = CnnHistVM.GetColumnName(col), DisplayMemberBinding = new Binding(col.ToString()) });
             }
         }
 

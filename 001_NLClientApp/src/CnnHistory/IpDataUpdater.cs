@@ -144,7 +144,7 @@ namespace NLClientApp.CnnHistory
             }
         }
 
-        private static void Run(IpDataUpdaterEventArgs task)
+        private void Run(IpDataUpdaterEventArgs task)
         {
             switch (task.Type)
             {
@@ -159,10 +159,11 @@ namespace NLClientApp.CnnHistory
                     bool dns = task.Type == IpDataUpdaterTaskType.Hostname;
                     IPInfo info = null;
                     System.Threading.Tasks.Task resolving;
-                    // The resolver's cache is not thread safe; its waiting runs outside the lock.
+                    // The resolver's cache is not thread safe; its waiting runs outside the lock. The
+                    // updater asks under one request id, so the cached addresses don't collect stamps.
                     lock (Resolver)
                     {
-                        resolving = Resolver.Resolve(task.Stamp, MainVM.Current.ActiveClient?.Model, CoreLib.Net.IPAddress.Create(task.Ip), x => info = x, dns);
+                        resolving = Resolver.Resolve(this, MainVM.Current.ActiveClient?.Model, CoreLib.Net.IPAddress.Create(task.Ip), x => info = x, dns);
                     }
                     resolving.Wait();
 

@@ -16,14 +16,6 @@ namespace NLClientApp.RuleEditor
         public RuleEditorVM ViewModel => DataContext as RuleEditorVM;
 
         /// <summary>
-        /// Adds a rule on the active client; the filter is chosen in the window.
-        /// </summary>
-        public RuleEditor()
-            : this(new RuleEditorVM())
-        {
-        }
-
-        /// <summary>
         /// Edits a clone of the rule; the rule itself changes only through the service.
         /// </summary>
         public RuleEditor(RuleVM ruleToEdit)

@@ -149,17 +149,8 @@ namespace NLClientApp.Rules
 
         private void BtnAddNew_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                // Throws when no client is connected.
-                var window = new RuleEditor.RuleEditor() as Window;
-                window.Owner = Window.GetWindow(this);
-                window.ShowDialog();
-            }
-            catch (Exception ex)
-            {
-                Core.UIHelper.ShowError(this, ex);
-            }
+            // A rule on the active client; the filter is chosen in the editor.
+            Modules.DefaultCommands.AddRule(this, null);
         }
 
         private void BtnEdit_Click(object sender, RoutedEventArgs e)
