@@ -3,23 +3,17 @@ using NLClientApp.Core.ViewModels;
 namespace NLClientApp.Core.DataFilters
 {
     /// <summary>
-    /// Filters applications by the search text, which is looked for in the app's name, file name
-    /// and path.
+    /// Filters applications by the search text, which is looked for in the app's name and path
+    /// (which holds its file name).
     /// </summary>
     public class AppDataFilter : DataFilter
     {
-        protected override bool GetIsFiltered()
-        {
-            return SearchString?.IsEmpty == false;
-        }
-
         public static bool IsMatch(AppVM app, SearchStringParser searchString)
         {
             if (app == null || searchString == null || searchString.IsEmpty)
                 return false;
 
             return searchString.Search(app.AppName)
-                || searchString.Search(app.FileName)
                 || searchString.Search(app.AppPath);
         }
     }

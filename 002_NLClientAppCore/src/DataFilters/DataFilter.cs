@@ -108,7 +108,13 @@ namespace NLClientApp.Core.DataFilters
       Changed?.Invoke(this, EventArgs.Empty);
     }
 
-    protected abstract bool GetIsFiltered();
+    /// <summary>
+    /// True while the search text holds a term.
+    /// </summary>
+    protected virtual bool GetIsFiltered()
+    {
+      return SearchString?.IsEmpty == false;
+    }
 
     SearchStringParser _searchString;
   }

@@ -8,11 +8,6 @@ namespace NLClientApp.Core.DataFilters
     /// </summary>
     public class FilterDataFilter : DataFilter
     {
-        protected override bool GetIsFiltered()
-        {
-            return SearchString?.IsEmpty == false;
-        }
-
         /// <summary>
         /// Every filter matches while no search text is set.
         /// </summary>

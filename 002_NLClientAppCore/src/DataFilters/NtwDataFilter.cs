@@ -8,11 +8,6 @@ namespace NLClientApp.Core.DataFilters
     /// </summary>
     public class NtwDataFilter : DataFilter
     {
-        protected override bool GetIsFiltered()
-        {
-            return SearchString?.IsEmpty == false;
-        }
-
         /// <summary>
         /// Every network matches while no search text is set.
         /// </summary>

@@ -8,11 +8,6 @@ namespace NLClientApp.Core.DataFilters
     /// </summary>
     public class RuleDataFilter : DataFilter
     {
-        protected override bool GetIsFiltered()
-        {
-            return SearchString?.IsEmpty == false;
-        }
-
         /// <summary>
         /// Every rule matches while no search text is set.
         /// </summary>

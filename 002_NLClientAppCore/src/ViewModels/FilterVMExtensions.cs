@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using NetLimiter.Service;
 
@@ -14,13 +15,7 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         public static bool IsAppFilter(this FilterVM flt, AppId appId)
         {
-            var model = flt.Model;
-            return appId != null
-                && model.IsAppFilter()
-                && model.Functions.Count == 1
-                && model.Functions[0] is FFAppIdEqual ff
-                && ff.Values.Count == 1
-                && appId.Equals(ff.Values[0]);
+            return appId != null && HasOnlyValue<FFAppIdEqual, AppId>(flt.Model, appId);
         }
 
         /// <summary>
@@ -29,7 +24,7 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         public static bool IsProcessFilter(this FilterVM flt, ulong processId)
         {
-            return HasOnlyValue<FFProcessIdEqual>(flt.Model, processId);
+            return HasOnlyValue<FFProcessIdEqual, ulong>(flt.Model, processId);
         }
 
         /// <summary>
@@ -39,10 +34,13 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         public static bool IsCnnFilter(this FilterVM flt, ulong cnnId)
         {
-            return HasOnlyValue<FFConnectionNodeIdEquals>(flt.Model, cnnId);
+            return HasOnlyValue<FFConnectionNodeIdEquals, ulong>(flt.Model, cnnId);
         }
 
-        static bool HasOnlyValue<TFunction>(Filter model, ulong value) where TFunction : FilterFunctionT<ulong>
+        /// <summary>
+        /// True for a filter with no base filters and one matching TFunction holding only value.
+        /// </summary>
+        internal static bool HasOnlyValue<TFunction, T>(Filter model, T value) where TFunction : FilterFunctionT<T>
         {
             return (model.BaseFilters == null || model.BaseFilters.Count == 0)
                 && model.Functions != null
@@ -50,7 +48,7 @@ namespace NLClientApp.Core.ViewModels
                 && model.Functions[0] is TFunction ff
                 && ff.IsMatch
                 && ff.Values.Count == 1
-                && ff.Values[0] == value;
+                && EqualityComparer<T>.Default.Equals(value, ff.Values[0]);
         }
 
         /// <summary>

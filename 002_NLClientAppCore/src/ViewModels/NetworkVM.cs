@@ -86,14 +86,7 @@ namespace NLClientApp.Core.ViewModels
         /// </summary>
         public bool HasFilter(FilterVM flt)
         {
-            var model = flt.Model;
-            if (model.BaseFilters != null && model.BaseFilters.Count > 0)
-                return false;
-            if (model.Functions == null || model.Functions.Count != 1)
-                return false;
-
-            var fn = model.Functions[0] as FFNetworkIxEquals;
-            return fn != null && fn.IsMatch && fn.Values.Count == 1 && fn.Values[0] == Model.Index;
+            return FilterVMExtensions.HasOnlyValue<FFNetworkIxEquals, ushort>(flt.Model, Model.Index);
         }
 
         public IEnumerable<FilterVM> NodeFilters
