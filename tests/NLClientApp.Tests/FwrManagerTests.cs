@@ -1,7 +1,6 @@
 using NetLimiter.Service;
 using NLClientApp.Core.ViewModels;
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -51,26 +50,14 @@ namespace NLClientApp.Tests
 
         void Answer(FwrVM fwr, FwAction action)
         {
-            try
-            {
-                _manager.Answer(fwr, action);
-            }
-            catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase"))
-            {
-            }
+            TestHost.IgnoringWindowsBase(() => _manager.Answer(fwr, action));
         }
 
         [Fact]
         public void AnAskedConnection_IsListed_AndDenyWithARuleForTheApp_AddsTheFwRule()
         {
             // The default actions allow; an Ask rule of all traffic asks.
-            try
-            {
-                _client.Model.AddRule(_client.Model.Filters.Single(x => x.Name == "Any").Id, new FwRule(RuleDir.Out, FwAction.Ask));
-            }
-            catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase"))
-            {
-            }
+            TestHost.IgnoringWindowsBase(() => _client.Model.AddRule(_client.Model.Filters.Single(x => x.Name == "Any").Id, new FwRule(RuleDir.Out, FwAction.Ask)));
             var fwr = Connect(x => x.LocalPort == ((IPEndPoint)_tcp.Client.LocalEndPoint).Port);
             Assert.Single(_manager.Requests.ToArray(), x => x.ProcessId == Environment.ProcessId);
 

@@ -108,13 +108,6 @@ namespace NLClientApp.Tests
             Assert.Equal("open", NLClientVM.Current.PluginRegistrations.Single(x => x.Id == "TestOpen").CreateInstance());
         }
 
-        static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-                Thread.Sleep(50);
-            return done();
-        }
-
         /// <summary>
         /// The stand-in checks its statistics folder when StatsDbSizeNotif changes; the
         /// notification reaches MainVM through NLClientVM.
@@ -133,12 +126,12 @@ namespace NLClientApp.Tests
                 client.Model.StatsDbSizeNotif = 2;
 
                 NotificationVM notification = null;
-                Assert.True(WaitFor(() => (notification = _main.Notifications.FirstOrDefault(x => x.Client == client && x.Model.Type == NLNotificationType.StatsDbLarge)) != null));
+                Assert.True(SpinWait.SpinUntil(() => (notification = _main.Notifications.FirstOrDefault(x => x.Client == client && x.Model.Type == NLNotificationType.StatsDbLarge)) != null, 10000));
                 Assert.Contains(3.0.ToString("F1") + " MiB", notification.Message);
                 Assert.StartsWith("It is recommended", notification.Description);
 
                 client.Model.DismissNotifications(new[] { notification.Id });
-                Assert.True(WaitFor(() => !_main.Notifications.Contains(notification)));
+                Assert.True(SpinWait.SpinUntil(() => !_main.Notifications.Contains(notification), 10000));
             }
             finally
             {

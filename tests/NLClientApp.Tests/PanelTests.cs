@@ -118,11 +118,7 @@ namespace NLClientApp.Tests
         public void QuotasPanelLoad_GivesEachQuotaRulesState_SharedWithinTheCacheAge()
         {
             var flt = _client.AddFilter(new Filter("Downloads"));
-            void AddQuota(RuleDir dir)
-            {
-                try { _client.AddRule(flt.Id, new QuotaRule(dir, 1024)); }
-                catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase")) { }
-            }
+            void AddQuota(RuleDir dir) => TestHost.IgnoringWindowsBase(() => _client.AddRule(flt.Id, new QuotaRule(dir, 1024)));
             AddQuota(RuleDir.In);
 
             var states = QuotaLoader.LoadAsync(_cli, 100).Result;

@@ -5,7 +5,6 @@ using NLClientApp.RuleEditor;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -40,13 +39,7 @@ namespace NLClientApp.Tests
         /// </summary>
         void SaveRule(FilterVM flt, Rule rule, FilterVM zone)
         {
-            try
-            {
-                RuleEditorHelper.SaveRule(_cli, new FilterSelectItem(flt), rule, zone);
-            }
-            catch (FileNotFoundException ex) when (ex.FileName.StartsWith("WindowsBase"))
-            {
-            }
+            TestHost.IgnoringWindowsBase(() => RuleEditorHelper.SaveRule(_cli, new FilterSelectItem(flt), rule, zone));
         }
 
         [Fact]
