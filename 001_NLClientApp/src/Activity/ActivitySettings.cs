@@ -228,13 +228,16 @@ namespace NLClientApp.Activity
         }
 
         /// <summary>
-        /// Keeps the active index valid by moving it to the last remaining profile; with an empty
-        /// list it becomes 0, which ActiveColProfile cannot index.
+        /// Keeps the active profile active when one before it is removed. When the active index
+        /// runs past the end, it moves to the last remaining profile; with an empty list it
+        /// becomes 0, which ActiveColProfile cannot index.
         /// </summary>
         public bool RemoveColProfile(ColProfile profile)
         {
+            var removedIx = _colProfiles.IndexOf(profile);
             if (_colProfiles.Remove(profile))
             {
+                if (removedIx < ActiveColProfileIx) ActiveColProfileIx--;
                 if (ActiveColProfileIx >= _colProfiles.Count)
                 {
                     ActiveColProfileIx = _colProfiles.Count - 1;
