@@ -498,7 +498,7 @@ namespace NLClientApp.AppDb
 		private void BtnSave_Click(object sender, RoutedEventArgs e)
 		{
 			//Incase that there are still tags which should be added...Updated the app object and send to NLService
-			foreach (var item in UpdateAppList)
+			foreach (var item in AllUpdateAppList)
 			{
 				//Count how many tags should be added for this app
 				int NumberOfTagsToBeAdded = 0;
