@@ -82,7 +82,8 @@ namespace NLClientApp.Chart
         if (TimePeriodInSeconds != ChartTimePeriod.TimeInSeconds(ChartSettings.Default.TimePerType))
         {
             TimePeriodInSeconds = ChartTimePeriod.TimeInSeconds(ChartSettings.Default.TimePerType);
-            ClearDataPointList();
+            _selectedNodeChanged = true;
+            _threadWainEvent.Set();
         }
 
         SetStreamType(ChartSettings.Default.StreamType);
