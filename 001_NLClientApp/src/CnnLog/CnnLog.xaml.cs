@@ -537,7 +537,7 @@ namespace NLClientApp.CnnLog
                 AdjustScroll();
 
                 // In live mode each received batch sends Subscribe again under the current name.
-                MainVM.Current.ActiveClient.Model.GetCnnLog(new CnnLogEventFilter() { Name = CnnLogName, Action = CnnLogAction.Subscribe });
+                MainVM.Current.ActiveClient.Model.GetCnnLog(new CnnLogEventFilter() { Name = CnnLogName, Time = LastBatchTime, Action = CnnLogAction.Subscribe });
             }
             else if(e.Finished == true)
             {
