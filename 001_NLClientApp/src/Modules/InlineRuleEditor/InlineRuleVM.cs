@@ -134,7 +134,8 @@ namespace NLClientApp.Modules.InlineRuleEditor
                 // is attached to it.
                 if (filter.Model.InternalId == 0)
                 {
-                    filter = FilterVM.Create(Editor.Node.Client, Editor.Node.Client.Model.AddFilter(filter.Model));
+                    var client = filter.Client ?? Editor.Node.Client;
+                    filter = FilterVM.Create(client, client.Model.AddFilter(filter.Model));
                 }
 
                 var r = Rule.Model;
