@@ -30,6 +30,8 @@ namespace NLClientApp.Modules.QuotaAlert
 
         public void Stop()
         {
+            MainVM.Current.RuleUpdated -= OnRuleUpdated;
+            MainVM.Current.ClientStateChange -= OnServiceStateChange;
             Current = null;
         }
 
