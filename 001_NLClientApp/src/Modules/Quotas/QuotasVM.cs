@@ -185,7 +185,7 @@ namespace NLClientApp.Modules.Quotas
                     var rule = Client.Rules.FirstOrDefault(x => x.Model.Id == state.QuotaRuleId) as QuotaRuleVM;
                     if (rule != null)
                         item1 = AddItem(rule);
-                    else return;
+                    else continue;
                 }
 
                 item1.ToBeRemoved = false;
