@@ -36,6 +36,8 @@ namespace NLClientApp.Networks
     {
       // The filter is tied to the shared search parser only on start, not in the constructor.
       DataFilter.SearchString = MainVM.Current.SearchStringParser;
+      MainVM.Current.SearchStringChanged -= NLClient_SearchStringChanged;
+      MainVM.Current.SearchStringChanged += NLClient_SearchStringChanged;
     }
 
     public void OnIsShownChanged(bool isShown)
