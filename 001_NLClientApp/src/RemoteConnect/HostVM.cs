@@ -39,7 +39,7 @@ namespace NLClientApp.RemoteConnect
         public NLServiceState State { get { return _state; } }
         public string StateString { get { return _state.ToString(); } }
 
-        public bool CanConnect { get { return State == NLServiceState.Closed; } }
+        public bool CanConnect { get { return State == NLServiceState.Created; } }
         public bool CanDisconnect { get { return State == NLServiceState.Opened;  } }
 
         /// <summary>
