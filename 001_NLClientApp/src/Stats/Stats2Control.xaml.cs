@@ -1000,7 +1000,12 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 	private void CreateCountryList()
 	{
 		CountryList.Clear();
-		foreach (StatsItemData value in IpList.Values)
+		List<StatsItemData> ipItems;
+		lock (IpList)
+		{
+			ipItems = IpList.Values.ToList();
+		}
+		foreach (StatsItemData value in ipItems)
 		{
 			// IPs without a location are grouped under the empty-string key. The first IP of a
 			// country copies its values, and later ones go through AddResultValue.
@@ -1314,11 +1319,21 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 		{
 			// Only the last new address of a finished batch gets task id 1. _updater_DataAcquired
 			// returns early for ids <= 0, so the country list and its header are rebuilt once per
-			// query rather than once per address. If the final batch adds no new addresses, no
-			// task carries 1.
+			// query rather than once per address. If the final batch adds no new addresses, a
+			// known address is queued again with id 1.
 			int taskId = ((finished && i == newIpItems.Count - 1) ? 1 : 0);
 			IpTaskCounter++;
 			DataUpdater_Location.AddTask(taskId, newIpItems[i].Ip, null, IpDataUpdaterTaskType.Location, _currentUpdaterStamp);
+		}
+		if (finished && newIpItems.Count == 0)
+		{
+			lock (IpList)
+			{
+				if (IpList.Count > 0)
+				{
+					DataUpdater_Location.AddTask(1, IpList.Keys.Last(), null, IpDataUpdaterTaskType.Location, _currentUpdaterStamp);
+				}
+			}
 		}
 		foreach (Stats2ResultDataPort port in res.Ports)
 		{
@@ -1464,11 +1479,14 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 		{
 			if (_curQuery != null && !(_curQuery.Name != e.QueryName))
 			{
-				// A query that finishes with Reset only gets its stamp removed and the grid
-				// re-enabled. Nothing is queued for loading.
+				// A query that finishes with Reset gets its stamp removed, its state cleared and
+				// the grid re-enabled. Nothing is queued for loading.
 				if (e.Finished && e.FinishReason == StatsQueryFinishReason.Reset)
 				{
+					MainVM.Current.ActiveClient.Model.StatsQueryUpdate -= OnStatsQueryUpdate;
 					DataUpdater_QueryResults.RemoveStamp(_curQuery.Name);
+					_processedItem = null;
+					_curQuery = null;
 					grdMain.IsEnabled = true;
 				}
 				else
