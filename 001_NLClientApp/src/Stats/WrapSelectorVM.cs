@@ -149,14 +149,13 @@ namespace NLClientApp.Stats
             get { return _selectedItem; }
             set
             {
-                if (_selectedItem != value)
+                if (_selectedItem != value && value != null)
                 {
                     // Multi-select types never store the item: each pick flips that item, and
                     // _selectedItem stays null, so picking the same item again flips it again.
                     if (typeof(T) == typeof(NetSelectorType) || typeof(T) == typeof(DaysOfWeekSelectorType) || typeof(T) == typeof(HoursOfDaySelectorType))
                     {
-                        // Throws if value is null, since null differs from the stored null only
-                        // when... it never does; a null assignment is skipped by the check above.
+                        // value is never null here: the check above skips a null assignment.
                         value.IsSelected = !value.IsSelected;
                     }
                     else if (typeof(T) == typeof(StatsSubViewType))
