@@ -14,8 +14,8 @@ using NLInfoTools;
 namespace NLClientApp.Core.IPInfoResolver
 {
 	/// <summary>
-	/// Cached lookup state for one address and client; the DNS and location lookups each run at
-	/// most once and are shared by all requests.
+	/// Cached lookup state for one address and client; the DNS and location lookups each run
+	/// once, unless cancelled, and are shared by all requests.
 	/// </summary>
 	public class IPInfo
 	{
@@ -66,15 +66,16 @@ namespace NLClientApp.Core.IPInfoResolver
 				if (_reqList.Count == 0)
 				{
 					_cancellationTokenSource.Cancel();
+					_cancellationTokenSource = new CancellationTokenSource();
 				}
 			}
 		}
 
 		public async Task ResolveDnsAsync(Action<IPInfo> onresolved)
 		{
-			// Reuses the existing task, so later callers await the same lookup instead of starting
-			// a new one.
-			_dnsTask = _dnsTask ?? GetDnsTask();
+			// Reuses the existing task unless it was cancelled, so later callers await the same
+			// lookup instead of starting a new one.
+			_dnsTask = (_dnsTask == null || _dnsTask.IsCanceled) ? GetDnsTask() : _dnsTask;
 			await _dnsTask;
 			onresolved?.Invoke(this);
 		}
@@ -102,7 +103,7 @@ namespace NLClientApp.Core.IPInfoResolver
 
 		public async Task ResolveLocationAsync(Action<IPInfo> onresolved)
 		{
-			_locTask = _locTask ?? GetLocationTask();
+			_locTask = (_locTask == null || _locTask.IsCanceled) ? GetLocationTask() : _locTask;
 			await _locTask;
 			onresolved?.Invoke(this);
 		}
