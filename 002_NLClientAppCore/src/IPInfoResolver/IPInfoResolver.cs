@@ -57,7 +57,7 @@ namespace NLClientApp.Core.IPInfoResolver
 			// Called right away with whatever is cached, then again as each lookup finishes.
 			onresolved?.Invoke(info);
 			await Task.WhenAll(
-				resolveDns ? info.ResolveDnsAsync(onresolved) : Task.CompletedTask, 
+				resolveDns && ResolveDnsEnabled ? info.ResolveDnsAsync(onresolved) : Task.CompletedTask, 
 				info.ResolveLocationAsync(onresolved));
 		}
 
