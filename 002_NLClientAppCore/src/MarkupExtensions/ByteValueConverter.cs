@@ -151,7 +151,7 @@ namespace NLClientApp.Core.MarkupExtensions
             {
                 // Text is parsed with the current culture and scaled to bytes, for example "2" in
                 // Kilobyte units gives 2048.
-                uint ret = (uint)Convert((string)value, _units);
+                uint ret = checked((uint)Convert((string)value, _units));
                 return ret;
             }
             catch
