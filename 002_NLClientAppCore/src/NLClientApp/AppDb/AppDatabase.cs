@@ -533,12 +533,17 @@ namespace NLClientApp.AppDb
 
                             int tagId = tag.Id;
 
-                            // When the name already exists, the caller's tag.Id is used for the
-                            // link.
-                            if (!tagsCol.Exists(x => x.Name == tag.Name)) // #if tag is new, insert to db
+                            // When the name already exists, a tag with Id 0 takes the stored tag's
+                            // Id for the link.
+                            var existingTag = tagsCol.FindOne(x => x.Name == tag.Name);
+                            if (existingTag == null) // #if tag is new, insert to db
                             {
                                 tagId = (int)tagsCol.Insert(tag);
                                 tagsCol.EnsureIndex(x => x.Name);
+                            }
+                            else if (tagId == 0)
+                            {
+                                tagId = existingTag.Id;
                             }
 
                             // Checked first so repeated saves do not duplicate links.
