@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using NetLimiter.Service;
 using NLClientApp.Core.MarkupExtensions;
 
@@ -81,6 +82,7 @@ namespace NLClientApp.Core.ViewModels
 							// Removal runs before insertion so a Replace or Move event, which
 							// carries both old and new items, ends with the new items at the new
 							// index.
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null)
 							{
@@ -103,6 +105,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null)
 							{
@@ -120,6 +123,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValPathVM>().Select(x => x.Model));
 						};
@@ -133,6 +137,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValNetworkVM>().Select(x => x.Model));
 						};
@@ -144,6 +149,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValTagVM>().Select(x => x.Model));
 						};
@@ -155,6 +161,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValPortRangeVM>().Select(x => x.Model));
 						};
@@ -166,6 +173,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValIPRangeVM>().Select(x => x.Model));
 						};
@@ -179,6 +187,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							// Cast<ulong> throws InvalidCastException for any new item that is not
 							// a boxed ulong, such as an int.
@@ -192,6 +201,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValProtoVM>().Select(x => x.Value));
 						};
@@ -203,6 +213,7 @@ namespace NLClientApp.Core.ViewModels
 
 						_values.CollectionChanged += (s, a) =>
 						{
+							if (a.Action == NotifyCollectionChangedAction.Reset) ff.Values.Clear();
 							if (a.OldItems != null) ff.Values.RemoveRange(a.OldStartingIndex, a.OldItems.Count);
 							if (a.NewItems != null) ff.Values.InsertRange(a.NewStartingIndex, a.NewItems.Cast<FilterValDomainNameVM>().Select(x => x.Model));
 						};
