@@ -380,8 +380,8 @@ namespace NLClientApp.Core.ViewModels
             _baseFilters = new SCollections.ObservableCollection<FilterVM>();
 
             // Ids with no matching filter in Client.Filters are skipped, so the collection can be
-            // shorter than Model.BaseFilters. Later index-based mirroring then lines up only when
-            // both lists match.
+            // shorter than Model.BaseFilters. Later insertions, mirrored by index, then line up
+            // only when both lists match.
             if (Model.BaseFilters != null && Client != null)
             {                
                 foreach (var fltId in Model.BaseFilters)
@@ -403,17 +403,20 @@ namespace NLClientApp.Core.ViewModels
         }
 
         /// <summary>
-        /// Mirrors edits into the model's id list by index. A Move removes, then reinserts, and a
-        /// Replace does the same. A Reset carries no OldItems, so the model is left untouched.
+        /// Mirrors edits into the model's id list, removing by id and inserting by index. A Move
+        /// removes, then reinserts, and a Replace does the same. A Reset carries no OldItems, so the model is left untouched.
         /// </summary>
         private void _baseFilters_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)
             {
-                this.Model.BaseFilters.RemoveRange(e.OldStartingIndex, e.OldItems.Count);
+                foreach (var old in e.OldItems.Cast<FilterVM>())
+                    this.Model.BaseFilters.Remove(old.Model.Id);
             }
             if (e.NewItems != null)
             {
+                if (this.Model.BaseFilters == null)
+                    this.Model.BaseFilters = new List<string>();
                 this.Model.BaseFilters.InsertRange(e.NewStartingIndex, e.NewItems.Cast<FilterVM>().Select(x => x.Model.Id));
             }
             InitFullName();
