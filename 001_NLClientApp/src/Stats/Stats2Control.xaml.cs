@@ -479,29 +479,28 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 	/// </summary>
 	private StatsItemData GetItemFromNode(object node)
 	{
-		NLAppNodeVM nLAppNodeVM = node as NLAppNodeVM;
+		NLAppNodeVM appNode = node as NLAppNodeVM;
 		AppVM appVM = node as AppVM;
-		NLInstNodeVM nLInstNodeVM = node as NLInstNodeVM;
-		NLCnnNodeVM nLCnnNodeVM = node as NLCnnNodeVM;
-		NLFltNodeVM nLFltNodeVM = node as NLFltNodeVM;
+		NLInstNodeVM instNode = node as NLInstNodeVM;
+		NLCnnNodeVM cnnNode = node as NLCnnNodeVM;
+		NLFltNodeVM fltNode = node as NLFltNodeVM;
 		FilterVM filterVM = node as FilterVM;
 		AppId appId = null;
-		CoreLib.Net.IPAddress iPAddress = null;
+		CoreLib.Net.IPAddress ipAddress = null;
 		Filter filter = null;
 		string domain = null;
 		string appName = null;
 		bool isForward = false;
 		StatsItemData statsItemData = new StatsItemData();
-		NLNodeVM nLNodeVM;
-		if (nLAppNodeVM != null)
+		if (appNode != null)
 		{
-			if (nLAppNodeVM.AppNode.IsForward)
+			if (appNode.AppNode.IsForward)
 			{
 				isForward = true;
 			}
 			else
 			{
-				appId = nLAppNodeVM.AppNode.AppId;
+				appId = appNode.AppNode.AppId;
 				AppVM appInfo = MainVM.Current.ActiveClient.GetAppInfo(appId);
 				appName = appInfo?.Name;
 			}
@@ -511,39 +510,39 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			appId = appVM.AppId;
 			appName = appVM.Name;
 		}
-		else if (nLInstNodeVM != null)
+		else if (instNode != null)
 		{
-			if (nLInstNodeVM.Model.Parent.IsForward)
+			if (instNode.Model.Parent.IsForward)
 			{
 				isForward = true;
 			}
 			else
 			{
-				appId = nLInstNodeVM.Model.Parent.AppId;
-				AppVM appInfo2 = MainVM.Current.ActiveClient.GetAppInfo(appId);
-				appName = appInfo2?.Name;
+				appId = instNode.Model.Parent.AppId;
+				AppVM appInfo = MainVM.Current.ActiveClient.GetAppInfo(appId);
+				appName = appInfo?.Name;
 			}
 		}
-		else if (nLCnnNodeVM != null)
+		else if (cnnNode != null)
 		{
-			appId = nLCnnNodeVM.Model.Parent.Parent.AppId;
-			AppVM appInfo3 = MainVM.Current.ActiveClient.GetAppInfo(appId);
-			appName = appInfo3?.Name;
-			iPAddress = nLCnnNodeVM.Model.RemoteAddress;
-			domain = nLCnnNodeVM.Model.DnsName;
+			appId = cnnNode.Model.Parent.Parent.AppId;
+			AppVM appInfo = MainVM.Current.ActiveClient.GetAppInfo(appId);
+			appName = appInfo?.Name;
+			ipAddress = cnnNode.Model.RemoteAddress;
+			domain = cnnNode.Model.DnsName;
 		}
-		else if (nLFltNodeVM != null)
+		else if (fltNode != null)
 		{
-			filter = nLFltNodeVM.Filter.Model;
+			filter = fltNode.Filter.Model;
 		}
 		else if (filterVM != null)
 		{
 			filter = filterVM.Model;
 		}
-		if (appId != null && iPAddress != (CoreLib.Net.IPAddress)null)
+		if (appId != null && ipAddress != null)
 		{
 			statsItemData.Type = StatsItemType.AppIp;
-			statsItemData.Ip = iPAddress.ToSystemNetAddress();
+			statsItemData.Ip = ipAddress.ToSystemNetAddress();
 			statsItemData.Domain = domain;
 			statsItemData.AppId = appId;
 			statsItemData.AppName = appName;
@@ -553,7 +552,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			appItem.AppId = appId;
 			appItem.AppName = appName;
 			ipItem.Type = StatsItemType.Ip;
-			ipItem.Ip = iPAddress.ToSystemNetAddress();
+			ipItem.Ip = ipAddress.ToSystemNetAddress();
 			ipItem.Domain = domain;
 			AppNodeItem = appItem;
 			CnnNodeItem = ipItem;
@@ -566,10 +565,10 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			AppNodeItem = statsItemData;
 			CnnNodeItem = null;
 		}
-		else if (iPAddress != (CoreLib.Net.IPAddress)null)
+		else if (ipAddress != null)
 		{
 			statsItemData.Type = StatsItemType.Ip;
-			statsItemData.Ip = iPAddress.ToSystemNetAddress();
+			statsItemData.Ip = ipAddress.ToSystemNetAddress();
 			statsItemData.Domain = domain;
 			AppNodeItem = null;
 			CnnNodeItem = statsItemData;
@@ -595,8 +594,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 		{
 			statsItemData.Type = StatsItemType.All;
 		}
-		nLNodeVM = node as NLNodeVM;
-		statsItemData.NodeName = nLNodeVM?.Name;
+		statsItemData.NodeName = (node as NLNodeVM)?.Name;
 		return statsItemData;
 	}
 
@@ -1281,7 +1279,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 		{
 			StatsItemData ipItem;
 			System.Net.IPAddress key;
-			if (res.IpLookUpTable[(int)appIpPort.IpIx].IpV6 != (CoreLib.Net.IPAddress)null)
+			if (res.IpLookUpTable[(int)appIpPort.IpIx].IpV6 != null)
 			{
 				key = res.IpLookUpTable[(int)appIpPort.IpIx].IpV6.ToSystemNetAddress();
 			}
@@ -1375,7 +1373,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 				{
 					// The user name stays "unknown" when the SID doesn't resolve, and lookup
 					// failures are ignored.
-					if (Sid.FromString(user.Sid) != (Sid)null)
+					if (Sid.FromString(user.Sid) != null)
 					{
 						SidName sidName = MainVM.Current.ActiveClient.Model.GetSidName(Sid.FromString(user.Sid));
 						userItem.UserName = ((sidName != null) ? sidName.Name : "unknown");
@@ -1413,7 +1411,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 	{
 		// Only ResultLoad events whose stamp equals the current query's name are processed, so
 		// results of a stopped or replaced query are ignored.
-		if (!(e.Stamp != _curQuery.Name) && e.Type == IpDataUpdaterTaskType.ResultLoad)
+		if (e.Stamp == _curQuery.Name && e.Type == IpDataUpdaterTaskType.ResultLoad)
 		{
 			try
 			{
@@ -1477,7 +1475,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 	{
 		try
 		{
-			if (_curQuery != null && !(_curQuery.Name != e.QueryName))
+			if (_curQuery != null && _curQuery.Name == e.QueryName)
 			{
 				// A query that finishes with Reset gets its stamp removed, its state cleared and
 				// the grid re-enabled. Nothing is queued for loading.
@@ -1724,7 +1722,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			WindowStartupLocation = WindowStartupLocation.CenterOwner
 		}.ShowDialog() == true && viewModel.AnyDataSelected)
 		{
-			string text;
+			string timeRange;
 			// The file name format depends on the enum order Step0..Step8. Below Step5 is
 			// intraday, below Step7 is daily, below Step8 is monthly, and the rest is yearly.
 			if (_curTimeStep < StatsTimeStep.Step5)
@@ -1732,39 +1730,38 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 				// Culture is fixed to en-US so file names don't vary with locale. Colons and
 				// slashes are replaced because Windows file names can't contain them, so HH:mm:ss
 				// becomes HH-mm-ss.
-				text = _curTimePeriod.Start.ToString("s", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-") + "-" + _curTimePeriod.End.ToString("s", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-");
+				timeRange = _curTimePeriod.Start.ToString("s", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-") + "-" + _curTimePeriod.End.ToString("s", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-");
 			}
 			else if (_curTimeStep < StatsTimeStep.Step7)
 			{
-				text = _curTimePeriod.Start.ToString("d", CultureInfo.GetCultureInfo("en-US")).Replace("/", "-") + "-" + _curTimePeriod.End.ToString("d", CultureInfo.GetCultureInfo("en-US")).Replace("/", "-");
+				timeRange = _curTimePeriod.Start.ToString("d", CultureInfo.GetCultureInfo("en-US")).Replace("/", "-") + "-" + _curTimePeriod.End.ToString("d", CultureInfo.GetCultureInfo("en-US")).Replace("/", "-");
 			}
 			else if (_curTimeStep < StatsTimeStep.Step8)
 			{
-				text = _curTimePeriod.Start.ToString("y", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-") + "-" + _curTimePeriod.End.ToString("y", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-");
+				timeRange = _curTimePeriod.Start.ToString("y", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-") + "-" + _curTimePeriod.End.ToString("y", CultureInfo.GetCultureInfo("en-US")).Replace(":", "-");
 			}
 			else
 			{
 				int year = _curTimePeriod.Start.Year;
-				text = year.ToString() + "-" + _curTimePeriod.End.Year;
+				timeRange = year.ToString() + "-" + _curTimePeriod.End.Year;
 			}
 			if (viewModel.ExpTimeStats)
 			{
 				try
 				{
-					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Time-" + text + ".csv");
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Time-" + timeRange + ".csv");
 					streamWriter.WriteLine(((_curTimeStep < StatsTimeStep.Step5) ? (LangExtension.GetString("StatsTSStartTime") + ", " + LangExtension.GetString("StatsTSEndTime")) : LangExtension.GetString("CnnLogHdrTime")) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (Stats2ResultDataTime resultTimeDatum in ResultTimeData)
 					{
-						string text2 = "";
-						text2 = ((_curTimeStep < StatsTimeStep.Step5) ? (resultTimeDatum.Start.ToLongTimeString() + ", " + resultTimeDatum.End.ToLongTimeString()) : ((_curTimeStep < StatsTimeStep.Step7) ? resultTimeDatum.Start.ToString("d") : ((_curTimeStep < StatsTimeStep.Step8) ? resultTimeDatum.Start.ToString("y") : resultTimeDatum.Start.Year.ToString())));
-						text2 = text2 + ", " + resultTimeDatum.In;
-						text2 = text2 + ", " + resultTimeDatum.Out;
-						streamWriter.WriteLine(text2);
+						string line = ((_curTimeStep < StatsTimeStep.Step5) ? (resultTimeDatum.Start.ToLongTimeString() + ", " + resultTimeDatum.End.ToLongTimeString()) : ((_curTimeStep < StatsTimeStep.Step7) ? resultTimeDatum.Start.ToString("d") : ((_curTimeStep < StatsTimeStep.Step8) ? resultTimeDatum.Start.ToString("y") : resultTimeDatum.Start.Year.ToString())));
+						line = line + ", " + resultTimeDatum.In;
+						line = line + ", " + resultTimeDatum.Out;
+						streamWriter.WriteLine(line);
 					}
 				}
-				catch (Exception e1)
+				catch (Exception ex)
 				{
-					UIHelper.ShowError(this, e1.Message);
+					UIHelper.ShowError(this, ex.Message);
 					return;
 				}
 			}
@@ -1772,20 +1769,20 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			{
 				try
 				{
-					using StreamWriter streamWriter2 = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Apps-" + text + ".csv");
-					streamWriter2.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Apps) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Apps) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Apps-" + timeRange + ".csv");
+					streamWriter.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Apps) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Apps) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (KeyValuePair<ushort, StatsItemData> app in AppList)
 					{
-						string text3 = app.Value.Name;
-						text3 = text3 + ", \"" + app.Value.AppId.Path + "\"";
-						text3 = text3 + ", " + app.Value.DataIn;
-						text3 = text3 + ", " + app.Value.DataOut;
-						streamWriter2.WriteLine(text3);
+						string line = app.Value.Name;
+						line = line + ", \"" + app.Value.AppId.Path + "\"";
+						line = line + ", " + app.Value.DataIn;
+						line = line + ", " + app.Value.DataOut;
+						streamWriter.WriteLine(line);
 					}
 				}
-				catch (Exception e2)
+				catch (Exception ex)
 				{
-					UIHelper.ShowError(this, e2.Message);
+					UIHelper.ShowError(this, ex.Message);
 					return;
 				}
 			}
@@ -1793,15 +1790,15 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			{
 				try
 				{
-					using StreamWriter streamWriter3 = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Ips-" + text + ".csv");
-					streamWriter3.WriteLine(LangExtension.GetString("CnnHistHdrIPAddr") + ", " + LangExtension.GetString("StatsExportDomain") + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Ips-" + timeRange + ".csv");
+					streamWriter.WriteLine(LangExtension.GetString("CnnHistHdrIPAddr") + ", " + LangExtension.GetString("StatsExportDomain") + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (KeyValuePair<System.Net.IPAddress, StatsItemData> ip in IpList)
 					{
-						string text4 = ip.Value.Ip.ToString();
-						text4 = text4 + ", " + ip.Value.Domain;
-						text4 = text4 + ", " + ip.Value.DataIn;
-						text4 = text4 + ", " + ip.Value.DataOut;
-						streamWriter3.WriteLine(text4);
+						string line = ip.Value.Ip.ToString();
+						line = line + ", " + ip.Value.Domain;
+						line = line + ", " + ip.Value.DataIn;
+						line = line + ", " + ip.Value.DataOut;
+						streamWriter.WriteLine(line);
 					}
 				}
 				catch (Exception ex)
@@ -1814,20 +1811,20 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			{
 				try
 				{
-					using StreamWriter streamWriter4 = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Ports-" + text + ".csv");
-					streamWriter4.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Ports) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Ports) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Ports-" + timeRange + ".csv");
+					streamWriter.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Ports) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Ports) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (KeyValuePair<ushort, StatsItemData> port in PortList)
 					{
-						string text5 = port.Value.Port.ToString();
-						text5 = text5 + ", " + ((port.Value.PortInfo == null) ? "" : port.Value.PortInfo.Name);
-						text5 = text5 + ", " + port.Value.DataIn;
-						text5 = text5 + ", " + port.Value.DataOut;
-						streamWriter4.WriteLine(text5);
+						string line = port.Value.Port.ToString();
+						line = line + ", " + ((port.Value.PortInfo == null) ? "" : port.Value.PortInfo.Name);
+						line = line + ", " + port.Value.DataIn;
+						line = line + ", " + port.Value.DataOut;
+						streamWriter.WriteLine(line);
 					}
 				}
-				catch (Exception e3)
+				catch (Exception ex)
 				{
-					UIHelper.ShowError(this, e3.Message);
+					UIHelper.ShowError(this, ex.Message);
 					return;
 				}
 			}
@@ -1835,20 +1832,20 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			{
 				try
 				{
-					using StreamWriter streamWriter5 = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Users-" + text + ".csv");
-					streamWriter5.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Users) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Users) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Users-" + timeRange + ".csv");
+					streamWriter.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Users) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Users) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (KeyValuePair<ushort, StatsItemData> user in UserList)
 					{
-						string text6 = user.Value.UserName;
-						text6 = text6 + ", " + user.Value.Info2;
-						text6 = text6 + ", " + user.Value.DataIn;
-						text6 = text6 + ", " + user.Value.DataOut;
-						streamWriter5.WriteLine(text6);
+						string line = user.Value.UserName;
+						line = line + ", " + user.Value.Info2;
+						line = line + ", " + user.Value.DataIn;
+						line = line + ", " + user.Value.DataOut;
+						streamWriter.WriteLine(line);
 					}
 				}
-				catch (Exception e4)
+				catch (Exception ex)
 				{
-					UIHelper.ShowError(this, e4.Message);
+					UIHelper.ShowError(this, ex.Message);
 					return;
 				}
 			}
@@ -1856,20 +1853,19 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			{
 				try
 				{
-					using StreamWriter streamWriter6 = new StreamWriter(viewModel.SavePath.TrimEnd(new char[1] { '\\' }) + "\\Stats-Countries-" + text + ".csv");
-					streamWriter6.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Countries) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Countries) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
+					using StreamWriter streamWriter = new StreamWriter(viewModel.SavePath.TrimEnd('\\') + "\\Stats-Countries-" + timeRange + ".csv");
+					streamWriter.WriteLine(GetPrimaryColummHeaderName(StatsSubViewType.Countries) + ", " + GetSecondaryColummHeaderName(StatsSubViewType.Countries) + ", " + LangExtension.GetString("StatsStreamTypeLongDown") + ", " + LangExtension.GetString("StatsStreamTypeLongUp"));
 					foreach (KeyValuePair<string, StatsItemData> country in CountryList)
 					{
-						string text7 = "";
-						text7 = ((country.Value.CountryInfo == null) ? "Unknown, Unknown" : (country.Value.CountryInfo.CommonName + ", " + country.Value.CountryInfo.Region));
-						text7 = text7 + ", " + country.Value.DataIn;
-						text7 = text7 + ", " + country.Value.DataOut;
-						streamWriter6.WriteLine(text7);
+						string line = ((country.Value.CountryInfo == null) ? "Unknown, Unknown" : (country.Value.CountryInfo.CommonName + ", " + country.Value.CountryInfo.Region));
+						line = line + ", " + country.Value.DataIn;
+						line = line + ", " + country.Value.DataOut;
+						streamWriter.WriteLine(line);
 					}
 				}
-				catch (Exception e5)
+				catch (Exception ex)
 				{
-					UIHelper.ShowError(this, e5.Message);
+					UIHelper.ShowError(this, ex.Message);
 					return;
 				}
 			}
@@ -1904,7 +1900,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 	private void LvIpListColumnHeader_Click(object sender, RoutedEventArgs e)
 	{
 		GridViewColumnHeader gridViewColumnHeader = e.OriginalSource as GridViewColumnHeader;
-		if (gridViewColumnHeader != null && gridViewColumnHeader.Column != null && !((string)gridViewColumnHeader.Column.Header == ""))
+		if (gridViewColumnHeader != null && gridViewColumnHeader.Column != null && (string)gridViewColumnHeader.Column.Header != "")
 		{
 			if (_sortColumn == gridViewColumnHeader)
 			{
@@ -1979,7 +1975,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 			return;
 		}
 		// A user row whose SID doesn't parse can't become a filter, so it is rejected here.
-		if (sid.Type == StatsItemType.User && Sid.FromString(sid.UserSid) == (Sid)null)
+		if (sid.Type == StatsItemType.User && Sid.FromString(sid.UserSid) == null)
 		{
 			UIHelper.ShowError(NLClientApp.MainWindow.MainWindow.Current, "The User ID is invalid. It cant be Inspected.");
 			return;
