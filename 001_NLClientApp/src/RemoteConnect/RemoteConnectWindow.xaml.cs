@@ -178,8 +178,8 @@ namespace NLClientApp.RemoteConnect
       // compare case-insensitively.
       return _hosts.FirstOrDefault(x => {
         // Map empty and "localhost" to the same default
-        string currentHostName = string.IsNullOrEmpty(hostName) ? "localhost" : hostName;
-        string existingHostName = string.IsNullOrEmpty(x.HostName) ? "localhost" : x.HostName;
+        string currentHostName = string.IsNullOrEmpty(hostName) ? HostVM.LocalHost : hostName;
+        string existingHostName = string.IsNullOrEmpty(x.HostName) ? HostVM.LocalHost : x.HostName;
         // Map empty user names to the same default
         string currentUserName = x.UserName == null ? "" : x.UserName;
         string existingUserName = userName == null ? "" : userName;

@@ -163,11 +163,11 @@ namespace NLClientApp.StatsManager
                 m.Exists = DoFileCheck ? File.Exists(m.Path) || m.Path == "system" : false;
                 // Bytes plus overhead in MiB, two decimals. For example, 3,145,728 + 52,429 bytes
                 // gives 3.05.
-                m.DataIn = Math.Round(((r.Y.DataIn + r.Y.DataInOH) / 1048576.0), 2);
-                m.DataOut = Math.Round(((r.Y.DataOut + r.Y.DataOutOH) / 1048576.0), 2);
+                m.DataIn = Math.Round(((r.Y.DataIn + r.Y.DataInOH) / ByteValueConverter.MegabyteSize), 2);
+                m.DataOut = Math.Round(((r.Y.DataOut + r.Y.DataOutOH) / ByteValueConverter.MegabyteSize), 2);
                 // Estimated at 48 bytes per IPv4 row and 72 per IPv6 row. For example, 1000 v4 and
                 // 500 v6 rows give 84,000 bytes, shown as 0.080.
-                m.DiskSpace = Math.Round(((long)(r.RowCountV4 * 48 + r.RowCountV6 * 72) / 1048576.0), 3);
+                m.DiskSpace = Math.Round(((long)(r.RowCountV4 * 48 + r.RowCountV6 * 72) / ByteValueConverter.MegabyteSize), 3);
 
                 // Zero or tiny sizes show as 0.001 so an app with data never reads as empty.
                 m.DiskSpace = m.DiskSpace > 0 ? m.DiskSpace : 0.001;
