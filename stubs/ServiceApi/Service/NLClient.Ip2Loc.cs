@@ -103,13 +103,15 @@ namespace NetLimiter.Service
                         entry.ExtractToFile(csv, true);
                     }
                 }
-                Ip2LocDb.Load(csv, DateTime.MinValue);
+                var db = Ip2LocDb.Load(csv, DateTime.MinValue);
                 Directory.CreateDirectory(folder);
                 lock (_ip2LocLock)
                 {
-                    File.Copy(csv, Path.Combine(folder, Ip2LocFileName), true);
+                    var dest = Path.Combine(folder, Ip2LocFileName);
+                    File.Copy(csv, dest, true);
                     File.WriteAllText(Path.Combine(folder, Ip2LocVersionFileName), Ip2LocVersionOf(filePath).ToString());
-                    _ip2Loc = null;
+                    db.Stamp = File.GetLastWriteTimeUtc(dest);
+                    _ip2Loc = db;
                 }
                 return null;
             }
@@ -154,7 +156,7 @@ namespace NetLimiter.Service
             private string[] _codes;
             private string[] _names;
 
-            public DateTime Stamp { get; private set; }
+            public DateTime Stamp { get; set; }
 
             /// <summary>Reads the file; a row that is not a range with a country throws FormatException.</summary>
             public static Ip2LocDb Load(string path, DateTime stamp)
