@@ -19,7 +19,7 @@ namespace NetLimiter.Service
         /// filter's) answers it on its log event, a denial as Block; where that rule asks, or
         /// there is none and the direction's default action is Ask, a request is recorded.
         /// </summary>
-        private void AskFirewall(ConnectionNode node, List<Action> pending)
+        private void AskFirewall(ConnectionNode node, CnnLogEvent evt, List<Action> pending)
         {
             if (!IsFwEnabled)
                 return;
@@ -30,18 +30,13 @@ namespace NetLimiter.Service
                 .OrderByDescending(x => x.Item2.Weight != 0 ? x.Item2.Weight : x.Item1.EffectiveWeight).FirstOrDefault();
             var filter = best?.Item1;
             var rule = best?.Item2;
-            CnnLogEvent evt;
-            _openEvents.TryGetValue(node, out evt);
             if (filter != null && rule.Action != FwAction.Ask)
             {
-                if (evt != null)
-                {
-                    evt.fwAction = rule.Action == FwAction.Deny ? FwAction.Block : rule.Action;
-                    evt.filterId = filter.InternalId;
-                    evt.filterGuid = filter.Id;
-                    evt.ruleId = rule.InternalId;
-                    evt.ruleGuid = rule.Id;
-                }
+                evt.fwAction = rule.Action == FwAction.Deny ? FwAction.Block : rule.Action;
+                evt.filterId = filter.InternalId;
+                evt.filterGuid = filter.Id;
+                evt.ruleId = rule.InternalId;
+                evt.ruleGuid = rule.Id;
                 return;
             }
             if (filter == null && (dir == RuleDir.Out ? _defFwaOut : _defFwaIn) != FwAction.Ask)
@@ -91,8 +86,7 @@ namespace NetLimiter.Service
                 if (stored == null)
                     throw new NLException("The firewall request is not pending");
                 _fwRequests.Remove(stored);
-                if (stored.Event != null)
-                    stored.Event.fwAction = action == FwAction.Deny ? FwAction.Block : action;
+                stored.Event.fwAction = action == FwAction.Deny ? FwAction.Block : action;
             }
         }
 

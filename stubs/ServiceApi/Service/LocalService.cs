@@ -216,8 +216,7 @@ namespace NetLimiter.Service
                     node.Parent = GetInstanceNode(pair.Value.Item2, pending);
                     _cnns.Add(pair.Key, node);
                     _rates.Add(node.Id, new RateHistory(node));
-                    OnConnectionOpened(node, now);
-                    AskFirewall(node, pending);
+                    AskFirewall(node, OnConnectionOpened(node, now), pending);
                     pending.Add(() => _client.RaiseNodeCreated(node));
                 }
 
@@ -768,7 +767,8 @@ namespace NetLimiter.Service
 
         #region Connection log
 
-        private void OnConnectionOpened(ConnectionNode node, DateTime now)
+        /// <summary>Logs the new connection; returns its log event.</summary>
+        private CnnLogEvent OnConnectionOpened(ConnectionNode node, DateTime now)
         {
             var evt = new CnnLogEvent
             {
@@ -797,6 +797,7 @@ namespace NetLimiter.Service
                 if (_sessions.Count > MaxSessions)
                     _sessions.RemoveRange(0, _sessions.Count / 2);
             }
+            return evt;
         }
 
         private void OnConnectionClosed(ConnectionNode node, DateTime now)
