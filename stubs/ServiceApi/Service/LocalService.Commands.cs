@@ -81,14 +81,19 @@ namespace NetLimiter.Service
             {
                 var stored = FindQuotaRule(rule.Id);
                 var counter = GetCounter(stored, quotaPtr);
-                var filterId = _rules.First(x => x.Value.Contains(stored)).Key;
+                var filterId = FilterIdOf(stored);
                 var start = QuotaPeriodStart(stored, DateTime.UtcNow);
                 var records = filterId == AnyFilterId ? _byteRecords.Where(x => x.Time >= start).ToList() : new List<ByteRecord>();
-                counter.Total = stored.Dir == RuleDir.In ? records.Sum(x => x.In)
-                    : stored.Dir == RuleDir.Out ? records.Sum(x => x.Out) : records.Sum(x => x.In + x.Out);
+                counter.Total = records.Sum(x => DirBytes(stored.Dir, x.In, x.Out));
                 SetOverflow(stored, counter, !ignore && counter.Total >= stored.Quota, pending);
             }
             Run(pending);
+        }
+
+        /// <summary>The bytes a rule of the direction counts of what came in and went out.</summary>
+        private static long DirBytes(RuleDir dir, long bytesIn, long bytesOut)
+        {
+            return dir == RuleDir.In ? bytesIn : dir == RuleDir.Out ? bytesOut : bytesIn + bytesOut;
         }
 
         /// <summary>

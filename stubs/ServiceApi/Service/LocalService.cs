@@ -400,7 +400,7 @@ namespace NetLimiter.Service
             foreach (var rule in _rules[AnyFilterId].OfType<QuotaRule>().Where(x => x.IsEnabled))
             {
                 var counter = _quotas[rule.Id];
-                counter.Total += rule.Dir == RuleDir.In ? dIn : rule.Dir == RuleDir.Out ? dOut : dIn + dOut;
+                counter.Total += DirBytes(rule.Dir, dIn, dOut);
                 if (!counter.IsOverflow && counter.Total >= rule.Quota && counter.IgnoredPeriod != QuotaPeriodStart(rule, _lastPollTime))
                     SetOverflow(rule, counter, true, pending);
             }
@@ -712,6 +712,12 @@ namespace NetLimiter.Service
                 }
             }
             throw new NLException("Rule not found");
+        }
+
+        /// <summary>The id of the filter that holds the stored rule.</summary>
+        private string FilterIdOf(Rule stored)
+        {
+            return _rules.First(x => x.Value.Contains(stored)).Key;
         }
 
         private QuotaRule FindQuotaRule(string ruleId)
@@ -1272,7 +1278,7 @@ namespace NetLimiter.Service
             stored.IsOverflow = overflow;
             if (overflow)
                 stored.IsAnswered = false;
-            var info = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(stored)).Key, stored.Clone());
+            var info = new RuleUpdateInfo(FilterIdOf(stored), stored.Clone());
             pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, info));
             if (!overflow || !stored.RunActions)
                 return;
@@ -1280,7 +1286,7 @@ namespace NetLimiter.Service
             {
                 rule.IsEnabled = rule.IsActive = true;
                 rule.UpdatedTime = DateTime.UtcNow;
-                var ruleInfo = new RuleUpdateInfo(_rules.First(x => x.Value.Contains(rule)).Key, rule.Clone());
+                var ruleInfo = new RuleUpdateInfo(FilterIdOf(rule), rule.Clone());
                 pending.Add(() => _client.RaiseRuleChange(ChangeKind.Updated, ruleInfo));
             }
         }
@@ -1295,7 +1301,8 @@ namespace NetLimiter.Service
             {
                 var stored = FindQuotaRule(quotaRuleId);
                 GetCounter(stored, quotaPtr);
-                ids = CnnIds(_filters.First(x => _rules[x.Id].Contains(stored)));
+                var filterId = FilterIdOf(stored);
+                ids = CnnIds(_filters.First(x => x.Id == filterId));
             }
             KillCnns(ids);
         }
