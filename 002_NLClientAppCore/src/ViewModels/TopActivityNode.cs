@@ -11,7 +11,8 @@ namespace NLClientApp.Core.ViewModels
         public TopActivityNode(ActivityVM activity, NLTopNodeVM node) : base(activity, node)
         {
             IsExpanded = true;
-            node.PropertyChanged += TopNode_PropertyChanged;
+            // The base passes each change of the node on to this row, and Close ends that.
+            PropertyChanged += TopNode_PropertyChanged;
         }
 
         public NLTopNodeVM TopNode => (NLTopNodeVM)Node;
