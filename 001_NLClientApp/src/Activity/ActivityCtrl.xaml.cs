@@ -47,7 +47,6 @@ namespace NLClientApp.Activity
             CBVisibility.SelectedItem = _settings.VisibilityType;
             CBColProfile.ItemsSource = _settings.ColProfiles;
             CBColProfile.SelectedIndex = _settings.ActiveColProfileIx;
-            InitHighlighters();
         }
 
         public void OnStarted()
