@@ -25,7 +25,6 @@ namespace NLClientApp.Networks
       DataContext = this;
 
       DataFilter.Changed += DataFilter_Changed;
-      MainVM.Current.SearchStringChanged += NLClient_SearchStringChanged;
     }
     ~NetworksCtrl()
     {
@@ -34,9 +33,9 @@ namespace NLClientApp.Networks
 
     public void OnStarted()
     {
-      // The filter is tied to the shared search parser only on start, not in the constructor.
+      // The filter is tied to the shared search parser and its changes only on start, not in the
+      // constructor; OnStopped lets go of the changes.
       DataFilter.SearchString = MainVM.Current.SearchStringParser;
-      MainVM.Current.SearchStringChanged -= NLClient_SearchStringChanged;
       MainVM.Current.SearchStringChanged += NLClient_SearchStringChanged;
     }
 
