@@ -1421,10 +1421,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 				}
 				if (e.QueryUpdateArgs.Finished)
 				{
-					MainVM.Current.ActiveClient.Model.StatsQueryUpdate -= OnStatsQueryUpdate;
-					DataUpdater_QueryResults.RemoveStamp(_curQuery.Name);
-					_processedItem = null;
-					_curQuery = null;
+					EndQuery();
 					// A parked request starts right away and the grid stays disabled, because
 					// StartQuery disables it again. Otherwise sorting and input are restored.
 					if (_newSelectedItem != null)
@@ -1471,6 +1468,17 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 		}
 	}
 
+	/// <summary>
+	/// Lets go of the finished query: its updates, its results stamp and its state.
+	/// </summary>
+	private void EndQuery()
+	{
+		MainVM.Current.ActiveClient.Model.StatsQueryUpdate -= OnStatsQueryUpdate;
+		DataUpdater_QueryResults.RemoveStamp(_curQuery.Name);
+		_processedItem = null;
+		_curQuery = null;
+	}
+
 	private void OnStatsQueryUpdate(object sender, StatsQueryUpdateEventArgs e)
 	{
 		try
@@ -1481,10 +1489,7 @@ public partial class Stats2Control : UserControl, IModule, INotifyPropertyChange
 				// the grid re-enabled. Nothing is queued for loading.
 				if (e.Finished && e.FinishReason == StatsQueryFinishReason.Reset)
 				{
-					MainVM.Current.ActiveClient.Model.StatsQueryUpdate -= OnStatsQueryUpdate;
-					DataUpdater_QueryResults.RemoveStamp(_curQuery.Name);
-					_processedItem = null;
-					_curQuery = null;
+					EndQuery();
 					grdMain.IsEnabled = true;
 				}
 				else
