@@ -62,6 +62,8 @@ namespace NLClientApp.Stats
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Mbit);
                         case StatsUnitsType.Giga:
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Gbit);
+                        case StatsUnitsType.Tera:
+                            return "Tbit";
                     }
                 }
                 else
@@ -76,10 +78,12 @@ namespace NLClientApp.Stats
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Megabyte);
                         case StatsUnitsType.Giga:
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Gigabyte);
+                        case StatsUnitsType.Tera:
+                            return LangExtension.GetString("StatsUnitsTypeShortTeraBytes");
                     }
                 }
 
-                // Tera has no case here in either mode, so it reaches this fallback text.
+                // Reached only for a value outside the listed types.
                 return "UnknownType";
             }
         }
@@ -102,6 +106,8 @@ namespace NLClientApp.Stats
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Mbit);
                         case StatsUnitsType.Giga:
                             return ByteUnitsToStringConverter.Convert(ByteUnits.Gbit);
+                        case StatsUnitsType.Tera:
+                            return "Tbit";
                     }
                 }
                 else
@@ -121,7 +127,7 @@ namespace NLClientApp.Stats
                     }
                 }
 
-                // Reached for bit Tera and for any value outside the listed types.
+                // Reached only for a value outside the listed types.
                 return "UnknownType";
             }
         }

@@ -261,7 +261,7 @@ namespace NLClientApp.StatsManager
                         m.Exists = File.Exists(m.Path) || m.Path == "system";
                         m.DataIn = 0;
                         m.DataOut = 0;
-                        m.DiskSpace = a.Id;
+                        m.DiskSpace = 0;
 
                         m.Id = a.Id;
                         m.Sid = a.Sid;
@@ -343,7 +343,7 @@ namespace NLClientApp.StatsManager
         private void lvAppListColumnHeaderClick(object sender, RoutedEventArgs e)
         {
             // Verify that this is a header that was clicked
-            if (e.OriginalSource is GridViewColumnHeader header &&
+            if (e.OriginalSource is GridViewColumnHeader header && header.Column != null &&
                 (string)((GridViewColumnHeader)e.OriginalSource).Column.Header != "")
             {
                 // If clicking on the same column, change the sort order
@@ -571,9 +571,10 @@ namespace NLClientApp.StatsManager
 
 #pragma warning disable CS0618 // Type or member is obsolete
             _values.Type = SMType.DeleteDataByTime;
-            // The pickers hold local time; the range is passed on in UTC.
-            _values.Start = dpStart.Value.Value.ToUniversalTime();
-            _values.End = dpEnd.Value.Value.ToUniversalTime();
+            // The pickers hold local time; the range is passed on in UTC. An empty picker leaves
+            // its end of the range open.
+            _values.Start = (dpStart.Value ?? DateTime.MinValue).ToUniversalTime();
+            _values.End = (dpEnd.Value ?? DateTime.MaxValue).ToUniversalTime();
             _values.DelCnnData = DelCnnData;
             _values.DelTrnData = DelTrnData;
 
